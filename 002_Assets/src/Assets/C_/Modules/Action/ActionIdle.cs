@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ActionIdle : MonoBehaviour {
+
+	void Awake () {
+	}
+
+	void Update () {
+	}
+
+}

@@ -1,0 +1,1 @@
+public enum CacheTypeEnum { Grow, Fixed, Reuse }

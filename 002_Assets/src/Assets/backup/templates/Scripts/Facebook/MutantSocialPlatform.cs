@@ -1,0 +1,5 @@
+using UnityEngine.SocialPlatforms;
+
+internal interface MutantSocialPlatform : ISocialPlatform {
+  void Logout();
+}
