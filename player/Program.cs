@@ -10,11 +10,13 @@ static class Program
 	static int Main(string[] args)
 	{
 		string length = args.Length > 0 ? args[0] : "300";
-		Host.Build(() => {
+		Host.StartScene("MainMenuScene", () => {
 			GameObject camera = new GameObject("Main Camera");
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>().orthographic = true;
+			camera.AddComponent<CameraAdaptable>();
 		});
+		MainMenu.Initialize();
 		if (length.EndsWith("s"))
 			Host.RunSeconds(float.Parse(length.TrimEnd('s'), CultureInfo.InvariantCulture));
 		else

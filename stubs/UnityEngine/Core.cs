@@ -136,6 +136,7 @@ namespace UnityEngine
 				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
+			if (c is MonoBehaviour) Host.FillSerialized(c, 0);
 			components.Add(c);
 			if (activeInHierarchy && !Host.IsBuilding(this)) Host.Wake(c);
 			return c;
@@ -196,7 +197,9 @@ namespace UnityEngine
 				MethodInfo m = Host.FindMethod(mb.GetType(), methodName, true);
 				if (m == null) continue;
 				received = true;
-				object result = m.Invoke(mb, m.GetParameters().Length == 1 ? new object[] { value } : null);
+				object result;
+				try { result = m.Invoke(mb, m.GetParameters().Length == 1 ? new object[] { value } : null); }
+				catch (TargetInvocationException e) { Host.Report(e); continue; }
 				if (result is IEnumerator) mb.StartCoroutine((IEnumerator)result);
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -532,6 +535,22 @@ namespace UnityEngine
 		}
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
+		// The first scene, loaded as the player starts: the level that loadedLevelName names, as
+		// additive loads leave it.
+		public static void StartScene(string name, Action build)
+		{
+			Build(build);
+			Application.loadedLevelName = name;
+		}
+
+		// An exception in a script is logged and the frame goes on, as in the engine.
+		public static readonly List<Exception> exceptions = new List<Exception>();
+		internal static void Report(Exception e)
+		{
+			if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+			exceptions.Add(e);
+			Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+		}
 		public static void RegisterPrefab(string resourcesPath, Func<GameObject> build)
 		{
 			prefabs[resourcesPath] = build;
@@ -564,6 +583,7 @@ namespace UnityEngine
 			Time.time = 0; Time.deltaTime = 0; Time.realtimeSinceStartup = 0; Time.frameCount = 0;
 			Time.fixed_time = 0; Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; frameDelta = 1f / 60f;
 			Application.loadedLevelName = null;
+			exceptions.Clear();
 			quitRequested = false;
 			Input.Reset();
 			Physics2D.Reset();
@@ -624,7 +644,6 @@ namespace UnityEngine
 			{
 				pending_loads.Remove(load);
 				Build(scenes[load.Key]);
-				Application.loadedLevelName = load.Key;
 				load.Value.isDone = true;
 			}
 		}
@@ -659,7 +678,7 @@ namespace UnityEngine
 			if (m == null) return;
 			object result;
 			try { result = m.Invoke(c, null); }
-			catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
+			catch (TargetInvocationException e) { Report(e); return; }
 			if (result is IEnumerator && c is MonoBehaviour && message != "OnDestroy" && message != "OnDisable")
 				((MonoBehaviour)c).StartCoroutine((IEnumerator)result);
 		}
@@ -731,7 +750,10 @@ namespace UnityEngine
 		static void Advance(Routine r)
 		{
 			r.frame = Time.frameCount;
-			if (!r.body.MoveNext())
+			bool more;
+			try { more = r.body.MoveNext(); }
+			catch (Exception e) { Report(e); more = false; }
+			if (!more)
 			{
 				routines.Remove(r);
 				r.handle.done = true;
@@ -800,6 +822,28 @@ namespace UnityEngine
 			}
 			if (from is Behaviour) ((Behaviour)to).enabled = ((Behaviour)from).enabled;
 		}
+		// As Unity's serializer does for a new script: serialized strings, arrays, lists and
+		// [Serializable] classes are never null.
+		internal static void FillSerialized(object target, int depth)
+		{
+			for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+					if (f.GetValue(target) != null || !Serializable(f.FieldType)) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(target, "");
+					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType) f.SetValue(target, Activator.CreateInstance(ft));
+					else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && depth < 7 && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object value = Activator.CreateInstance(ft);
+						FillSerialized(value, depth + 1);
+						f.SetValue(target, value);
+					}
+				}
+		}
+
 		static bool Serializable(Type t)
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;

@@ -44,7 +44,7 @@ public class MainMenu : MonoBehaviour
     }
   }
 
-  public static void LeaveMenus(bool _destroy)
+  public static void LeaveMenus(bool _destroy = false)
   {
     if (!_instance) return;
     if (_destroy)
@@ -122,7 +122,7 @@ public class MainMenu : MonoBehaviour
     return _instance == null ? null : _instance.menuMusic;
   }
 
-  public static void GoToMenu(string new_menu, bool hide_others)
+  public static void GoToMenu(string new_menu, bool hide_others = false)
   {
     if (!_instance)
       Initialize();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-[RequireComponent(typeof(Judas.Characters.SetupCharacter))]  // garanto q teremos um modelo associado
+[RequireComponent(typeof(SetupCharacter))]  // garanto q teremos um modelo associado
 public class StateHandler : MonoBehaviour
 {
   [System.Serializable]
@@ -134,7 +134,7 @@ public class StateHandler : MonoBehaviour
   // -----------------------------------------------------------------
   void InitHandler()
   {
-    _animator = GetComponent<Judas.Characters.SetupCharacter>().GetAnimator();
+    _animator = GetComponent<SetupCharacter>().GetAnimator();
     inactive_states = new List<ControllerState>(GetComponents<ControllerState>());
     active_states = new List<ControllerState>(inactive_states.Count);
     force_states = new List<ControllerState>(inactive_states.Count);

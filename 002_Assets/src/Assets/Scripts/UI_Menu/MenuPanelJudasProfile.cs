@@ -691,10 +691,10 @@ public class MenuPanelJudasProfile : MenuPanel {
         Transform touched_icon = transform.FindChild(arrStr[0]);
         bool open_right = touched_icon != null && ((touched_icon.position.x - CameraAdaptable.cam_t.position.x) > 0f);
         panel_tooltip.parentUI_x = touched_icon.gameObject;
-        panel_tooltip.ref_corner_x = open_right ? RefAnchorHorizontal.LEFT : RefAnchorHorizontal.RIGHT;
+        panel_tooltip.ref_corner_x = open_right ? RefAnchorHorizontal.left : RefAnchorHorizontal.right;
 
         panel_tooltip.parentUI_y = touched_icon.gameObject;
-        tooltip_tip.ref_corner_x = open_right ? RefAnchorHorizontal.RIGHT : RefAnchorHorizontal.LEFT;
+        tooltip_tip.ref_corner_x = open_right ? RefAnchorHorizontal.right : RefAnchorHorizontal.left;
         tooltip_tip.offsetValue_x = open_right ? -0.25f : 0.25f;
 
         panel_tooltip.gameObject.SetActive(true);

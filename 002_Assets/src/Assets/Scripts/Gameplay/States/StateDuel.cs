@@ -1,5 +1,4 @@
 using UnityEngine;
-using Judas.Utils;
 
 public class StateDuel : ControllerState
 {

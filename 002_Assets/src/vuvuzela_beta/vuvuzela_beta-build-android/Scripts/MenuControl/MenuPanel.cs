@@ -74,7 +74,7 @@ public class MenuPanel : MonoBehaviour
 			_anim.Play("base.show");
 		}
 		else
-			OnShow();
+			SendMessage("OnShow");
 
 	}
 	
@@ -90,7 +90,7 @@ public class MenuPanel : MonoBehaviour
 		if(_anim)
 			_anim.Play("base.hide");
 		else
-			OnHide();
+			SendMessage("OnHide");
 	}
 	
 	public void OnHide()

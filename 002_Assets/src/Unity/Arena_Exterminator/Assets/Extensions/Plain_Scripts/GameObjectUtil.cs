@@ -166,14 +166,22 @@ namespace WeldaTor {
 		public static T[] FindAllObjectsOfTypeInScene<T> () where T : Component
 		{
 			List<T> type_list = new List<T>();
-			
+			foreach (Transform t in UnityEngine.Object.FindObjectsOfType(typeof(Transform))) {
+				if (t.parent == null) {
+					type_list.AddRange (t.GetComponentsInChildren<T> (true));
+				}
+			}
 			return type_list.ToArray ();
 		}
 		
 		public static T[] FindAllObjectsOfTypeInSceneWithTag<T> (string _tag) where T : Component
 		{
 			List<T> type_list = new List<T>();
-			
+			foreach (T c in FindAllObjectsOfTypeInScene<T> ()) {
+				if (c.gameObject.CompareTag (_tag)) {
+					type_list.Add (c);
+				}
+			}
 			return type_list.ToArray ();
 		}
 		#endregion

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MenuPanelUserProfile : MenuPanel {
+	
+	// In game user images, by GameManager.game_user.user_image
+	public Sprite[] defaultUserImages;
+}
