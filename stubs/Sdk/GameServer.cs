@@ -11,6 +11,8 @@ public static class GameServer
 	static readonly List<JsonObject> profiles = new List<JsonObject>();
 	static int last_id;
 	static JsonObject special_event;
+	static JsonObject configs = new JsonObject();
+	static int config_version;
 
 	/// <summary>The LogEvent forms received, field by field (for tests).</summary>
 	public static readonly List<Dictionary<string, string>> Events = new List<Dictionary<string, string>>();
@@ -21,11 +23,16 @@ public static class GameServer
 		profiles.Clear();
 		Events.Clear();
 		special_event = null;
+		configs = new JsonObject();
+		config_version = 0;
 		last_id = 0;
 	}
 
 	/// <summary>What the studio uploaded as the current special event (its special_data.json): served by requestspecialevent.</summary>
 	public static void PublishSpecialEvent(string specialDataJson) { special_event = JsonNode.Parse(specialDataJson).AsObject(); }
+
+	/// <summary>What the studio uploaded as a new version of a config ("offers/current_offers.json"): served by requestconfigs.</summary>
+	public static void PublishConfig(string relPath, string json) { configs[relPath] = JsonNode.Parse(json); config_version++; }
 
 	/// <summary>The stored profile of a user id as the server holds it, or null (for tests).</summary>
 	public static string Profile(string userId)
@@ -69,6 +76,9 @@ public static class GameServer
 			case "requestspecialevent":
 				bool newer = special_event != null && Num(special_event["spLvlVersion"]) > Num(f["spEvVersion"]);
 				return new JsonObject { ["special_event_version"] = newer ? special_event.DeepClone() : new JsonObject() }.ToJsonString();
+			case "requestconfigs":
+				bool newer_configs = config_version > Num(f["config_version"]);
+				return new JsonObject { ["config_version"] = config_version.ToString(CultureInfo.InvariantCulture), ["configs"] = newer_configs ? configs.DeepClone() : new JsonObject() }.ToJsonString();
 			case "RecordList":
 			{
 				int level = int.Parse(f["level_id"]);

@@ -1362,7 +1362,11 @@ public class GameManager : MonoBehaviour
             if (MainThing == null)
             {
                 MainThing = new GameObject("_MutantManagers");
+                MainThing.SetActive(false);
                 _instance = MainThing.AddComponent<GameManager>();
+                MainThing.AddComponent<MarketPlace>(); MainThing.AddComponent<SocialManager>(); MainThing.AddComponent<AudioManager>(); MainThing.AddComponent<ZendaRen>();
+                ConfigLoader.LoadFromJSON(MainThing, "mutant_managers");
+                MainThing.SetActive(true);
             }
             else
             {
