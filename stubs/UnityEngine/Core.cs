@@ -539,8 +539,8 @@ namespace UnityEngine
 		// additive loads leave it.
 		public static void StartScene(string name, Action build)
 		{
-			Build(build);
 			Application.loadedLevelName = name;
+			Build(build);
 		}
 
 		// An exception in a script is logged and the frame goes on, as in the engine.

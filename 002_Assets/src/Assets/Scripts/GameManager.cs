@@ -334,7 +334,7 @@ public class GameManager : MonoBehaviour
         public int souls = 0;
         const int souls_hour_reset = 15;
         public System.DateTime next_souls_date;
-        public int souls_current_day = 0;
+        public int souls_current_day = 1;
         public float timeLastBuyWithMoney = 0.0f;
         public System.DateTime last_date_played;
 
