@@ -573,10 +573,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in world.ToArray())
-			{
-				go.destroyed = true; go.in_world = false;
-				foreach (Component c in go.components) c.destroyed = true;
-			}
+				if (go.transform.parent_t == null) go.DestroyNow();
 			world.Clear(); scenes.Clear(); prefabs.Clear(); prefab_assets.Clear();
 			destroy_queue.Clear(); pending_loads.Clear(); invokes.Clear(); routines.Clear();
 			building = null; building_assets = 0;
