@@ -1,0 +1,54 @@
+using UnityEngine;
+using Xunit;
+using static Services.ServiceScene;
+
+namespace Services {
+
+public class LocalizationTests
+{
+	[Fact] // Job 5: texts and buttons show the profile's language; loading another reparses them all; a missing key shows itself.
+	public void TextsAndButtonsFollowTheLanguage()
+	{
+		World.Reset();
+		Boot();
+		TextMesh label = null, button = null;
+		Host.Build(() => {
+			label = Make("objective_lbl").AddComponent<TextMesh>();
+			Inspector(label.gameObject.AddComponent<LocalizeText>()).text_id = "SURVIVE";
+			mUIButton b = Inspector(Make("retry_bt").AddComponent<mUIButton>());
+			b.but_name = "retry_bt";
+			b.but_text = "KILL ALL";
+			button = Make("retry_bt/button_text").AddComponent<TextMesh>();
+		});
+		Assert.Equal("SURVIVE", label.text);
+		Assert.Equal("KILL ALL", button.text);
+		Assert.True(LocalizationManager.LoadLanguage("spanish", true));
+		Assert.Equal("SOBREVIVE", label.text);
+		Assert.Equal("MÁTALOS A TODOS", button.text);
+		Assert.Equal("no_such_key", LocalizationManager.GetText("no_such_key"));
+		NoErrors();
+	}
+
+	[Fact] // An unknown language falls back to English; a text follows a change of its id; the objectives read localized.
+	public void UnknownLanguageFallsBackAndTextIdChangesFollow()
+	{
+		World.Reset();
+		Boot();
+		LocalizationManager.LoadLanguage("german");
+		TextMesh label = null;
+		Host.Build(() => {
+			label = Make("objective_lbl").AddComponent<TextMesh>();
+			Inspector(label.gameObject.AddComponent<LocalizeText>()).text_id = "NO HIT";
+		});
+		Assert.Equal("OHNE TREFFER", label.text);
+		Assert.True(LocalizationManager.LoadLanguage("klingon", true));
+		Assert.Equal("NO HIT", label.text);
+		label.GetComponent<LocalizeText>().text_id = "KILL ALL";
+		Host.Step();
+		Assert.Equal("KILL ALL", label.text);
+		LocalizationManager.LoadLanguage("spanish");
+		Assert.Equal("SOBREVIVE", new GameManager.GameLevelData.LevelWinCondition().ToString());
+		NoErrors();
+	}
+}
+}

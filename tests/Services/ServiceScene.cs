@@ -1,0 +1,135 @@
+// The first scene for the service tests: the _MutantManagers prefab as the project held it, and the camera that boots
+// the game (CameraAdaptable → GameManager.Initialize) in the menu scene, as the player starts it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Services {
+
+public static class ServiceScene
+{
+	public static GameManager.UserData User { get { return GameManager.game_user; } }
+	public static GameManager Manager { get { return GameManager.GetManagerObject().GetComponent<GameManager>(); } }
+
+	// Boots with the managers prefab (setup changes what it held), then lets the profile sync come back.
+	public static GameObject Boot(Action<GameObject> setup = null)
+	{
+		GameManager.current_level_data = null;
+		GameManager.showAds = true;
+		Host.RegisterPrefab("_MutantManagers", () => Managers(setup));
+		GameObject cam = null;
+		Host.StartScene("MainMenuScene", () => {
+			cam = new GameObject("Main Camera") { tag = "MainCamera" };
+			cam.AddComponent<Camera>();
+			CameraAdaptable ca = cam.AddComponent<CameraAdaptable>();
+			ca.safeZone = new Vector2(1280, 720);
+			ca.pixelRatio = 100;	// 12.8 x 7.2 units, 100 pixels a unit
+		});
+		Host.Step();
+		return cam;
+	}
+
+	static GameObject Managers(Action<GameObject> setup)
+	{
+		GameObject go = new GameObject("_MutantManagers");
+		GameManager gm = Inspector(go.AddComponent<GameManager>());
+		((GameManager.UserData)typeof(GameManager).GetField("_user", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gm)).souls_current_day = 1;
+		gm.levelsList.Add(Inspector(new GameManager.GameLevelData { levelID = 0, levelFile = "Level-01" }));
+		GameManager.GameLevelData tut = Inspector(new GameManager.GameLevelData { levelID = -1000, levelFile = "Level-Tut01" });
+		tut.levelType = GameManager.GameLevelData.MapSpotType.tut_charge;
+		gm.levelsList.Add(tut);
+		gm.levelsList.Add(Inspector(new GameManager.GameLevelData { levelID = 10000, levelFile = "Level-Special" }));
+		for (int i = 0; i < 4; i++) gm.relicList.Add(new GameManager.RelicInfo { name = "relic_" + i, collection = i / 2, price = 100 * (i + 1) });
+		gm.relicCollectionPerksList.AddRange(new[] { "perk_relic_more_health", "perk_relic_more_power" });
+		gm.dailyKillsCountList.AddRange(new[] { 5, 10, 15, 20, 25 });
+		Inspector(go.AddComponent<MarketPlace>());
+		SocialManager social = Inspector(go.AddComponent<SocialManager>());
+		social.achievement_ids.Add(new SocialManager.AchievementInfo { id = "com.veldezo.fistofjesus.ach.relic00", completeValue = 4 });
+		social.leaderboard_ids.Add(new SocialManager.LeaderBoardInfo { id_iOS = "com.veldezo.fistofjesus.board.totalstars", id_GooglePlay = "CgkStars" });
+		AudioManager audio = Inspector(go.AddComponent<AudioManager>());
+		audio.AudioCategories.Add(new AudioManager.AudioCategory { category = "SFX", volume = 1f });
+		audio.AudioCategories.Add(new AudioManager.AudioCategory { category = "Music", volume = 1f });
+		go.AddComponent<ZendaRen>();
+		if (setup != null) setup(go);
+		return go;
+	}
+
+	// As the inspector leaves a serialized object: no serialized list or array is null.
+	public static T Inspector<T>(T o)
+	{
+		for (Type t = o.GetType(); t != null && t.Assembly != typeof(UnityEngine.Object).Assembly && t != typeof(object); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(o) != null) continue;
+				if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(f.FieldType));
+			}
+		return o;
+	}
+
+	// A child made at path under parent (or a root object), with the components T.
+	public static GameObject Make(string path, Transform parent = null)
+	{
+		foreach (string name in path.Split('/'))
+		{
+			GameObject root = parent ? null : GameObject.Find("/" + name);
+			Transform next = parent ? parent.FindChild(name) : root ? root.transform : null;
+			if (!next) { next = new GameObject(name).transform; next.parent = parent; }
+			parent = next;
+		}
+		return parent.gameObject;
+	}
+
+	// The level's heroes as its scene held them (LevelLayers/Heros/Jesus and Judas, with their models and skeletons), the level on.
+	public static void Heroes()
+	{
+		Host.RegisterPrefab("Tests/skel", () => { GameObject s = new GameObject("skel"); s.AddComponent<Animator>(); Inspector(s.AddComponent<SkeletalSprite>()); return s; });
+		GameObject skel = (GameObject)Resources.Load("Tests/skel");
+		Host.Build(() => {
+			GameObject layers = Make("LevelLayers");
+			layers.AddComponent<LayerManager>();
+			foreach (string hero in new[] { "Jesus", "Judas" })
+			{
+				GameObject h = Make("Heros/" + hero, layers.transform);
+				h.AddComponent<ModelInfo>();
+				SetupCharacter sc = h.AddComponent<SetupCharacter>();
+				sc.prefabSkel = skel;
+				sc.controller = new RuntimeAnimatorController();
+				h.AddComponent<GameElement>();
+			}
+		});
+		GameManager.current_level_data = GameManager.GetLevelData(0);
+		LevelManager.Initialize();
+	}
+
+	public static Sprite Square(float units) { return Sprite.Create(new Texture2D(100, 100, TextureFormat.RGBA32, false, false), new Rect(0, 0, 100 * units, 100 * units), new Vector2(0.5f, 0.5f), 100); }
+
+	// Screen pixels of a world point (camera at the origin, 100 pixels a unit, 1280 x 720).
+	public static Vector2 Screen(float x, float y) { return new Vector2(640 + 100 * x, 360 + 100 * y); }
+
+	// No script failed (the engine logs an exception and goes on).
+	public static void NoErrors() { Assert.Empty(Host.exceptions); }
+
+	// A sound AudioManager played (playing by the camera, or back in its pool).
+	public static bool Played(string clip)
+	{
+		return CameraAdaptable.cam_t.FindChild("sound_tmp_" + clip) || GameManager.GetManagerObject().transform.FindChild("sound_tmp_" + clip);
+	}
+
+	public static void Run(IEnumerator routine) { Manager.StartCoroutine(routine); Host.Step(); }
+
+	// The game's log while act runs.
+	public static string Log(Action act)
+	{
+		TextWriter old = Console.Out;
+		StringWriter w = new StringWriter();
+		Console.SetOut(w);
+		try { act(); } finally { Console.SetOut(old); }
+		return w.ToString();
+	}
+}
+}
