@@ -775,6 +775,9 @@ namespace UnityEngine
 				foreach (KeyValuePair<Object, Object> pair in map.ToArray())
 					if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
 				GameObject copy = (GameObject)map[source];
+				copy.transform.parent_t = null;
+				copy.transform.localPosition = source.transform.position;
+				copy.transform.localRotation = source.transform.rotation;
 				copy.name = source.name + "(Clone)";
 				if (place != null) place(copy.transform);
 			}

@@ -72,4 +72,135 @@ public class LevelRuleTests : System.IDisposable
 		PoolManager.PrecachePool(new PoolManager.CachePoolData { spawnPath = "FX/powup", cacheSize = 2, cacheType = CacheTypeEnum.Reuse });
 		Assert.Equal(2, GameObject.Find("PoolManager").GetComponentsInChildren<FX>(true).Length);
 	}
+
+	static int Spawned(string spawner) { return System.Array.FindAll((ModelInfo[])Object.FindObjectsOfType(typeof(ModelInfo)), m => m.GetString("spawner_creator_name") == spawner && m.gameObject.activeSelf).Length; }
+
+	[Fact] // Spawner conditions: player health above / below a value, points reached
+	public void SpawnersWaitForTheirHealthAndPointsConditions()
+	{
+		GameObject root = null;
+		System.Action<string, Spawner.SpawnConditionType, float> spawner = (n, c, v) => {
+			Spawner sp = LevelScene.Add<Spawner>(root, n); sp.spawnList.Add(new Spawner.Spawn { spawnPath = "Items/coin" });
+			sp.spawnConditions = new[] { new Spawner.SpawnCondition { condType = c, condValue = v } }; };
+		GameObject hero = LevelScene.Start(null, () => {
+			root = new GameObject("Spawners"); root.SetActive(false);
+			spawner("healthy", Spawner.SpawnConditionType.PlayerHealth, 50f);
+			spawner("weak", Spawner.SpawnConditionType.PlayerHealth, -30f);
+			spawner("score", Spawner.SpawnConditionType.Points, 200f); });
+		ModelInfo mi = hero.GetComponent<ModelInfo>();
+		mi.SetFloat("health", 20f);
+		root.SetActive(true);
+		LevelManager.level_points += 150;
+		Host.Run(2);
+		Assert.Equal(0, Spawned("healthy"));
+		Assert.Equal(1, Spawned("weak"));
+		Assert.Equal(0, Spawned("score"));
+		mi.SetFloat("health", 100f);
+		LevelManager.level_points += 50;
+		Host.Run(2);
+		Assert.Equal(1, Spawned("healthy"));
+		Assert.Equal(1, Spawned("score"));
+	}
+
+	static DamageData Blow(GameObject from, string type, float damage) { return new DamageData { damage = damage, attackType = type, damageOrigin = from.transform, damageModel = from.GetComponent<ModelInfo>() }; }
+	static GameObject Brute(System.Action<GameObject> setup, string path = "Zombies/brute")
+	{
+		Host.RegisterPrefab(path, () => { GameObject b = LevelScene.Zombie(); setup(b); return b; });
+		GameObject z = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = path });
+		z.transform.position = new Vector3(0.6f, 0, 0);
+		return z;
+	}
+
+	[Fact] // Damage filters: per-attack multiplier and dead type, a zero multiplier blocks, projectile shield, attacker's power
+	public void DamageFiltersMultiplyAndBlockBlows()
+	{
+		GameObject hero = LevelScene.Start();
+		GameObject z = Brute(b => { ActionDamage d = b.GetComponent<ActionDamage>();
+			d.damageFilterList.Add(new DamageFilter { attackType = "normal_attack_03", damageMultiplier = 2f, deadType = 2f, fxSpawnInfo = new SpawnInfo() });
+			d.damageFilterList.Add(new DamageFilter { attackType = "zombie_bite", damageMultiplier = 0f, fxSpawnInfo = new SpawnInfo() });
+			LevelScene.Model(b, new System.Collections.Generic.Dictionary<string, float> { { "throw.shield_mult", 0.5f } }); });
+		ModelInfo zm = z.GetComponent<ModelInfo>();
+		hero.GetComponent<ModelInfo>().SetFloat("power.damage_mult", 1.5f);
+		DamageBox box = z.GetComponentInChildren<DamageBox>();
+		Assert.True(box.SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+		Assert.Equal(15f, zm.GetFloat("health"));
+		Assert.True(box.SetDamageData(Blow(hero, "proj_stone", 10f)));
+		Assert.Equal(7.5f, zm.GetFloat("health"));
+		Assert.False(box.SetDamageData(Blow(hero, "zombie_bite", 10f)));
+		Assert.Equal(7.5f, zm.GetFloat("health"));
+		Assert.True(LevelScene.Anim(z).GetBool("punch_blocked"));
+		Assert.True(box.SetDamageData(Blow(hero, "normal_attack_03", 10f)));
+		Assert.Equal(0f, zm.GetFloat("health"));
+		Assert.Equal(2f, LevelScene.Anim(z).GetFloat("deadType"));
+		Assert.True(LevelScene.Anim(z).GetBool("die"));
+		Assert.False(box.SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+	}
+
+	[Fact] // Shields and stun: invincible, shield weapon, back-only damage, armor, stun probability and its duration
+	public void ShieldsTurnBlowsAsideAndStunHolds()
+	{
+		GameObject hero = LevelScene.Start();
+		hero.transform.position = Vector3.zero;
+		GameObject z = Brute(b => { b.GetComponent<ActionDamage>().genericDamageFilter.stunProb = 1f; b.GetComponent<StateIAMove>().forceBeginAtStart = false; });
+		ModelInfo zm = z.GetComponent<ModelInfo>();
+		DamageBox box = z.GetComponentInChildren<DamageBox>();
+		zm.SetFlag("is_invencible", true);
+		Assert.False(box.SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+		Assert.True(LevelScene.Anim(z).GetBool("punch_blocked"));
+		zm.SetGameObject("weapon", new GameObject("wooden_shield"));
+		Assert.False(box.SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+		Assert.True(LevelScene.Anim(z).GetBool("punch_shielded"));
+		zm.SetFlag("is_invencible", false); zm.SetGameObject("weapon", null);
+		z.GetComponent<ActionDamage>().onlyBackDamage = true;
+		z.GetComponentInChildren<SkeletalSprite>().isMirror = true;
+		Assert.False(box.SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+		z.GetComponentInChildren<SkeletalSprite>().isMirror = false;
+		Assert.True(box.SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+		Assert.Equal(20f, zm.GetFloat("health"));
+		Assert.Equal(1f, LevelScene.Anim(z).GetFloat("stun_type"));
+		LevelScene.Play(z, "hit", "hit");
+		Assert.True(z.GetComponent<StateHit>().CanDoFatality());
+		Host.RunSeconds(1f);
+		Assert.False(LevelScene.Anim(z).GetBool("go_idle"));
+		Host.RunSeconds(0.6f);
+		Assert.True(LevelScene.Anim(z).GetBool("go_idle"));
+		LevelScene.Play(z, "idle", "idle");
+		Assert.Equal(0f, LevelScene.Anim(z).GetFloat("stun_type"));
+		GameObject c = Brute(b => { Object.DestroyImmediate(b.GetComponent<ActionDamageEnemy>()); LevelScene.Damage<ActionDamageCenturion>(b);
+			LevelScene.Model(b, new System.Collections.Generic.Dictionary<string, float> { { "armor_health", 20f } }); }, "Zombies/centurion");
+		Assert.True(c.GetComponentInChildren<DamageBox>().SetDamageData(Blow(hero, "normal_attack_01", 10f)));
+		Assert.Equal(30f, c.GetComponent<ModelInfo>().GetFloat("health"));
+		Assert.Equal(10f, c.GetComponent<ModelInfo>().GetFloat("armor_health"));
+		Assert.Equal(3f, LevelScene.Anim(c).GetFloat("armor_state"));
+		Assert.True(LevelScene.Anim(c).GetBool("destroy_armor"));
+	}
+
+	[Fact] // Win conditions: each WinConditionType, with tags; a hit fails NoHit and ends the level
+	public void EachWinConditionCountsOnlyItsOwnEvents()
+	{
+		System.Func<GameManager.GameLevelData.WinConditionType, int, string, GameManager.GameLevelData.LevelWinCondition> W = (t, v, tag) => new GameManager.GameLevelData.LevelWinCondition { winCondition = t, winValue = v, winTag = tag };
+		GameObject hero = LevelScene.Start(l => l.levelWinConditions = new System.Collections.Generic.List<GameManager.GameLevelData.LevelWinCondition> {
+			W(GameManager.GameLevelData.WinConditionType.JustSurvive, 0, null), W(GameManager.GameLevelData.WinConditionType.GetPoints, 100, null),
+			W(GameManager.GameLevelData.WinConditionType.GetCoins, 5, null), W(GameManager.GameLevelData.WinConditionType.PickItems, 1, "relic"),
+			W(GameManager.GameLevelData.WinConditionType.DoFatality, 1, "Heart Attack"), W(GameManager.GameLevelData.WinConditionType.UseSpecialAttack, 1, "special_ki"),
+			W(GameManager.GameLevelData.WinConditionType.KillEnemiesType, 1, "Boss"), W(GameManager.GameLevelData.WinConditionType.NoHit, 0, null) });
+		System.Func<int, bool> done = LevelManager.IsObjectiveCompleted;
+		LevelManager.level_points += 99; Assert.False(done(1)); LevelManager.level_points += 1; Assert.True(done(1));
+		LevelManager.level_coins += 4; Assert.False(done(2)); LevelManager.level_coins += 1; Assert.True(done(2));
+		LevelManager.ItemPicked(new GameObject("coin")); Assert.False(done(3)); LevelManager.ItemPicked(new GameObject("relic")); Assert.True(done(3));
+		LevelManager.DoneFatality("Zombie Pruning"); Assert.False(done(4)); LevelManager.DoneFatality("Heart Attack"); Assert.True(done(4));
+		LevelManager.DoneSpecialAttack("special_kame"); Assert.False(done(5)); LevelManager.DoneSpecialAttack("special_ki"); Assert.True(done(5));
+		LevelManager.EnemyKilled(new GameObject("z") { tag = "Zombie" }); Assert.False(done(6)); LevelManager.EnemyKilled(new GameObject("b") { tag = "Boss" }); Assert.True(done(6));
+		Assert.True(done(7));
+		Assert.False(done(0));
+		Host.Step();
+		Assert.False(LevelManager.IsLevelEnded());
+		hero.GetComponent<ActionDamage>().ApplyModelHealth(5f);
+		Assert.False(done(7));
+		Host.Step();
+		Assert.True(LevelManager.IsLevelEnded());
+		Assert.False(LevelManager.IsLevelCompleted());
+		LevelManager.level_time_remaining = 0f;
+		Assert.True(done(0));
+	}
 }

@@ -28,7 +28,7 @@ public static class LevelScene
 
 	static List<K> L<K>(params K[] items) { return new List<K>(items); }
 	static StateHandler.StateQuery Q(string name, params string[] tags) { return new StateHandler.StateQuery { query_name = name, state_tags = tags }; }
-	static T State<T>(GameObject go, params string[] tags) where T : ControllerState { T s = go.AddComponent<T>(); s.state_tags = tags; return s; }
+	public static T State<T>(GameObject go, params string[] tags) where T : ControllerState { T s = go.AddComponent<T>(); s.state_tags = tags; return s; }
 
 	public static ModelInfo Model(GameObject go, Dictionary<string, float> floats, params string[] flags)
 	{
@@ -76,7 +76,7 @@ public static class LevelScene
 		return sc;
 	}
 
-	static ActionDamage Damage<T>(GameObject go) where T : ActionDamage
+	public static ActionDamage Damage<T>(GameObject go) where T : ActionDamage
 	{
 		T d = go.AddComponent<T>();
 		d.genericDamageFilter = new DamageFilter { fxSpawnInfo = new SpawnInfo() };
@@ -123,12 +123,22 @@ public static class LevelScene
 		go.AddComponent<StateHandler>().stateQueries = new[] { Q("IsDead", "dead"), Q("IsAttacking", "attack"), Q("CanNotBeHit", "dead") };
 		State<StateIAMove>(go).forceBeginAtStart = true;
 		State<StateAttack>(go, "attack").maxChain = 1;
-		State<StateHit>(go, "hit"); State<StateDead>(go, "dead").dead_time = 1f;
+		State<StateHit>(go, "hit"); State<StateDead>(go, "dead").dead_time = 1f; State<StateBlink>(go, "blink").respawn_time = 1f;
 		go.AddComponent<ActionMove>();
 		ActionAttack aa = go.AddComponent<ActionAttack>();
 		aa.attackList = L(Attack("zombie_bite", 10f)); aa.sensorLayers = 1 << HeroLayer;
 		Damage<ActionDamageEnemy>(go);
 		go.AddComponent<GameElement>();
+		return go;
+	}
+
+	// A weapon prefab: held in the weapon socket, or thrown as a Projectile whose rig carries the damage socket.
+	public static GameObject Weapon(string name, WeaponType type, float damage)
+	{
+		GameObject go = new GameObject(name);
+		HeroWeapon hw = go.AddComponent<HeroWeapon>(); hw.weaponType = type; hw.attackInfo = Attack("proj_" + name, damage, "damage_socket");
+		Projectile p = go.AddComponent<Projectile>(); p.speed = 4f; p.destroyOnHit = true;
+		Add<BoneTip>(Go(go, "skel", typeof(Animator), typeof(SkeletalSprite)), "bones/damage_socket");
 		return go;
 	}
 
@@ -253,6 +263,8 @@ public static class LevelScene
 		cam.AddComponent<CameraAdaptable>();
 	}
 
+	public static void RegisterLevelScene(string file, Action scene) { Host.RegisterScene(file, () => { LevelSceneBuild(); if (scene != null) scene(); }); }
+
 	// Registers the prefabs and the level scene, then boots the game as the player does.
 	public static void Boot(Action<GameManager.GameLevelData> level = null, Action scene = null)
 	{
@@ -272,7 +284,7 @@ public static class LevelScene
 		Host.RegisterPrefab("Zombies/zombie", Zombie);
 		Host.RegisterPrefab("Items/coin", () => Item("UpdateCoinsScore", "coins", 5));
 		Host.RegisterPrefab("FX/powup", PowerUpFX);
-		Host.RegisterScene(File, () => { LevelSceneBuild(); if (scene != null) scene(); });
+		RegisterLevelScene(File, scene);
 		GameManager.current_level_data = null;
 		Host.StartScene("MainMenuScene", () => {
 			GameObject cam = Go(null, "Main Camera", typeof(Camera)); cam.tag = "MainCamera";

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 public class LevelTests : System.IDisposable
@@ -192,5 +193,294 @@ public class LevelTests : System.IDisposable
 		Assert.InRange(game.Remaining(), 0.45f, 0.55f);
 		game.Pause(); Host.RunSeconds(1f); game.Resume();
 		Assert.InRange(game.Remaining(), 0.45f, 0.55f);
+	}
+
+	[Fact] // 4. Weapons: boost weapon, equip_bt, launch_bt, throwEvent -> HeroWeapon.ThrowWeapon -> Projectile
+	public void TheBoostWeaponIsEquippedThrownAndHitsTheZombie()
+	{
+		World.Reset();
+		LevelScene.Boot(l => { l.collisionZone = new Rect(0, 0, 40f, 4f);
+			l.weaponOffers = new[] { new GameManager.GameLevelData.WeaponOffer { waeponPath = "Weapons/stone", weaponThumb = new Sprite() } }; });
+		Host.RegisterPrefab("Weapons/stone", () => { GameObject w = LevelScene.Weapon("stone", WeaponType.Throw, 10f); w.GetComponent<HeroWeapon>().weaponUses = 1; return w; });
+		MainMenu.boostWeapon = 0;
+		GameObject hero = LevelScene.Load();
+		ModelInfo mi = hero.GetComponent<ModelInfo>();
+		GameObject stone = mi.GetGameObject("weapon_inventory");
+		Assert.True(CameraAdaptable.cam_t.FindChild("GameUI/equip_bt").gameObject.activeSelf);
+		Input.SetButton("equip_bt", true); Host.Step(); Input.SetButton("equip_bt", false); Host.Step();
+		Assert.Same(stone, mi.GetGameObject("weapon"));
+		Assert.Equal("weapon", stone.transform.parent.name);
+		Assert.Equal((float)WeaponType.Throw, LevelScene.Anim(hero).GetFloat("weapon_type"));
+		Assert.Equal(1, LevelManager.weapon_count);
+		LevelScene.Press("launch_bt");
+		Assert.True(LevelScene.Anim(hero).GetBool("throw_attack"));
+		GameObject z = Zombie(hero.transform.position + new Vector3(1.5f, 0, 0));
+		hero.GetComponent<SetupCharacter>().GetSkeletal().SendMessage("throwEvent", new AnimationEvent());
+		Host.Step();
+		Projectile proj = System.Array.Find((Projectile[])Object.FindObjectsOfType(typeof(Projectile)), p => p.gameObject != stone && p.gameObject.activeSelf);
+		Assert.Null(mi.GetGameObject("weapon"));
+		Assert.False(stone.activeSelf);
+		Host.RunSeconds(0.4f);
+		Assert.Equal(20f, Health(z));
+		Assert.True(proj.GetComponentInChildren<Animator>().GetBool("impact"));
+		proj.SendMessage("destroyEvent", new AnimationEvent());
+		Host.Step();
+		Assert.False(proj.gameObject.activeSelf);
+	}
+
+	[Fact] // 5. Special attacks: UIChargeButton charges, special_*_bt starts it, SkelSpecialProj spawns its blasts
+	public void TheChargedSpecialButtonStartsTheExplosionRing()
+	{
+		World.Reset();
+		LevelScene.Boot(l => { l.collisionZone = new Rect(0, 0, 40f, 4f);
+			l.levelWinConditions[0] = new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.UseSpecialAttack, winValue = 1 }; });
+		Host.RegisterPrefab("FX/special_explosion", () => { GameObject b = new GameObject("blast"); b.AddComponent<Animator>(); return b; });
+		GameManager.game_user.user_perks["perk_specialexplosion_jesus"] = 0;
+		GameObject hero = LevelScene.Load();
+		ModelInfo mi = hero.GetComponent<ModelInfo>();
+		mi.SetFloat("special_explosion_ring_0", 4f); mi.SetFloat("special_explosion_dist_0", 1f);
+		mUIButton bt = CameraAdaptable.cam_t.FindChild("GameUI/special_explosion_bt").GetComponent<mUIButton>();
+		Assert.Equal("special_breads_bt", bt.but_name);
+		LevelScene.Press("special_breads_bt");
+		Assert.False(LevelScene.Anim(hero).GetBool("special_attack"));
+		Host.RunSeconds(0.5f);
+		Assert.InRange(mi.GetFloat("special_explosion_charge"), 0.4f, 0.6f);
+		Assert.False(bt.IsActive());
+		Host.RunSeconds(0.6f);
+		Assert.Equal(1f, mi.GetFloat("special_explosion_charge"));
+		Assert.True(bt.IsActive());
+		LevelScene.Press("special_breads_bt");
+		Assert.True(LevelScene.Anim(hero).GetBool("special_attack"));
+		Assert.Equal(2f, LevelScene.Anim(hero).GetFloat("attack_idx"));
+		Assert.True(mi.GetFloat("special_explosion_charge") < 0.1f);
+		Assert.True(LevelManager.IsObjectiveCompleted(0));
+		hero.GetComponent<SetupCharacter>().GetSkeletal().SendMessage("SkelSpecialProj", new AnimationEvent { stringParameter = "FX/special_explosion", intParameter = 0 });
+		Host.Step();
+		Animator[] blasts = System.Array.FindAll((Animator[])Object.FindObjectsOfType(typeof(Animator)), a => a.name == "FX/special_explosion" && a.gameObject.activeSelf);
+		Assert.Equal(4, blasts.Length);
+		Assert.Equal(hero.transform.position.x + 1f, blasts[0].transform.position.x, 3);
+	}
+
+	[Fact] // 6. Fatality: a stunned zombie in range, attack_bt -> StateHit.TryFatality -> GoFatalityGo
+	public void AttackingAStunnedZombieInRangeDoesTheFatality()
+	{
+		World.Reset();
+		LevelScene.Boot();
+		Host.RegisterPrefab("Zombies/zombie", () => { GameObject zp = LevelScene.Zombie(); zp.GetComponent<StateHit>().fatality_ui = LevelScene.Go(null, "fatality_gauge", typeof(Animator)); return zp; });
+		GameManager.game_user.user_perks["perk_divine01"] = 0;
+		GameObject hero = LevelScene.Load();
+		GameObject z = Zombie(hero.transform.position + new Vector3(0.6f, 0, 0));
+		LevelScene.Anim(z).SetFloat("stun_type", 1f);
+		LevelScene.Play(z, "hit", "hit");
+		Assert.NotNull(z.GetComponentInChildren<SkeletalSprite>().GetSocketBone("gauge_socket").socket_t.FindChild("fatality_gauge"));
+		Host.Run(10);
+		Assert.Same(z.GetComponent<StateHit>(), StateHit.fatality_target);
+		LevelScene.Press("attack_bt");
+		Assert.True(TimeManager.pause_game && LevelManager.IsDoingFatality());
+		Assert.Equal(1f, LevelScene.Anim(hero).GetFloat("fatality_kill"));
+		Assert.Equal(-1f, LevelScene.Anim(z).GetFloat("deadType"));
+		Assert.Equal(1, LevelManager.fatality_count);
+		Assert.Equal(hero.transform.position.x + 0.7f, z.transform.position.x, 3);
+		Assert.True(CameraAdaptable.cam_t.FindChild("GameUI/fatality_backdrop").gameObject.activeSelf);
+		LevelScene.Play(hero, "fatality", "fatality");
+		LevelScene.Play(hero, "idle", "idle");
+		Host.Step();
+		Assert.False(TimeManager.pause_game || LevelManager.IsDoingFatality());
+		Assert.Equal(0f, Health(z));
+		Assert.False(CameraAdaptable.cam_t.FindChild("GameUI/fatality_backdrop").gameObject.activeSelf);
+	}
+
+	// A zombie killed: its death clip ends, it blinks and goes back to the pool.
+	static void Kill(GameObject z, GameObject hero)
+	{
+		z.GetComponent<ActionDamage>().ApplyDamage(new DamageData { damage = 100f, attackType = "normal_attack_01", damageOrigin = hero.transform, damageModel = hero.GetComponent<ModelInfo>() });
+		Assert.True(LevelScene.Anim(z).GetBool("die"));
+		LevelScene.Play(z, "dead", "dead", 1f);
+		Host.RunSeconds(1.1f);
+		Assert.True(LevelScene.Anim(z).GetBool("go_blink"));
+		LevelScene.Play(z, "blink", "blink");
+		Host.RunSeconds(1.1f);
+	}
+
+	[Fact] // 8. Spawning, enemy AI and recycling: Spawner -> PoolManager -> StateIAMove; StateDead -> StateBlink -> pool
+	public void TheSpawnerSendsZombiesThatSurroundTheHeroDieAndAreRecycled()
+	{
+		GameObject hero = LevelScene.Start(l => l.levelWinConditions[0] = new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.NoMoreEnemies, winTag = "zombies" },
+			() => { Spawner sp = LevelScene.Add<Spawner>(null, "Spawners/zombies");
+				sp.spawnList.Add(new Spawner.Spawn { spawnPath = "Zombies/zombie" }); sp.spawnCount = 2; sp.spawnType = Spawner.SpawnType.Sequential;
+				sp.spawnPoints.Add(new Vector3(3f, 0, 0)); sp.spawnPoints.Add(new Vector3(-3f, 0, 0));
+				sp.spawnConditions = new[] { new Spawner.SpawnCondition { condType = Spawner.SpawnConditionType.Time, condValue = 0.5f } }; });
+		Host.RunSeconds(0.4f);
+		Assert.Equal(0, LayerManager.GetChildCount("Zombies"));
+		Host.RunSeconds(0.2f);
+		Assert.Equal(2, LayerManager.GetChildCount("Zombies"));
+		GameObject right = LayerManager.GetChildByIdx(0, "Zombies").gameObject, left = LayerManager.GetChildByIdx(1, "Zombies").gameObject;
+		Assert.True(right.transform.position.x > 2.5f && left.transform.position.x < -2.5f);
+		Host.RunSeconds(3f);
+		Assert.InRange(right.transform.position.x - hero.transform.position.x, 0.5f, 0.7f);
+		Assert.InRange(hero.transform.position.x - left.transform.position.x, 0.5f, 0.7f);
+		Assert.True(LevelScene.Anim(right).GetBool("do_attack"));
+		Kill(right, hero);
+		Assert.False(right.activeSelf);
+		Assert.Equal(100, LevelManager.level_points);
+		Assert.False(LevelManager.IsObjectiveCompleted(0));
+		Kill(left, hero);
+		Assert.True(LevelManager.IsObjectiveCompleted(0));
+		GameObject again = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Zombies/zombie" });
+		Assert.True(again == right || again == left);
+		Assert.Equal(30f, Health(again));
+	}
+
+	[Fact] // 10. Breakable props: ObjectDestroyable broken by the hero's blows, recycled once its clip ends
+	public void AJarHitUntilBrokenIsRecycledAndCountsForItsAchievement()
+	{
+		GameObject hero = LevelScene.Start();
+		Host.RegisterPrefab("Props/break_jar", () => {
+			GameObject j = new GameObject("jar") { tag = "Item" };
+			LevelScene.Model(j, new System.Collections.Generic.Dictionary<string, float> { { "health", 20f } });
+			j.AddComponent<Animator>(); LevelScene.Add<SkeletalSprite>(j, "skel");
+			GameObject hit = LevelScene.Go(j, "collisions/HitBox", typeof(BoxCollider2D), typeof(DamageBox));
+			hit.layer = LevelScene.ZombieLayer; hit.transform.localPosition = new Vector3(0, 0.5f, 0);
+			LevelScene.Damage<ActionDamageObject>(j); j.AddComponent<ObjectDestroyable>(); j.AddComponent<GameElement>();
+			return j; });
+		GameObject jar = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Props/break_jar" });
+		jar.transform.position = hero.transform.position + new Vector3(0.6f, 0, 0);
+		Hit(hero, "normal_attack_01");
+		Assert.Equal(0.5f, jar.GetComponent<Animator>().GetFloat("health"));
+		Hit(hero, "normal_attack_01");
+		Assert.True(jar.GetComponent<Animator>().GetBool("die"));
+		Assert.False(jar.transform.FindChild("collisions/HitBox").gameObject.activeSelf);
+		Assert.True(jar.activeSelf);
+		jar.GetComponent<Animator>().SetState(0, "base.broken", "", 1f);
+		Host.Step();
+		Assert.False(jar.activeSelf);
+		Assert.Equal(1f, GameManager.game_user.UserAchievement("com.veldezo.fistofjesus.ach.jardestroy00").currentValue);
+	}
+
+	static GameObject Armed(GameObject character) { character.GetComponent<ModelInfo>().default_strings_k.Add("weapon.path"); character.GetComponent<ModelInfo>().default_strings_v.Add("Weapons/pistol"); return character; }
+	static void UntilDuelOpens() { for (int i = 0; i < 900 && !LevelManager.IsDuelOpen(); i++) Host.Step(); Assert.True(LevelManager.IsDuelOpen()); }
+
+	[Fact] // 14. Duel bonus level: GameUI.ShowDuelCountdown, the hero's and StateDuel's shots, ScoreDuel, three wins end it
+	public void TheDuelIsWonByShootingFirstThreeTimes()
+	{
+		World.Reset();
+		GameObject z = null;
+		LevelScene.Boot(l => { l.levelID = -2; l.charactersAvailable = GameManager.GameLevelData.CharactersAvailableType.OnlyJesus; }, () => {
+			z = Armed(LevelScene.Zombie()); z.name = "ZombieDuel"; z.transform.position = new Vector3(2f, 0, 0);
+			z.GetComponent<StateIAMove>().forceBeginAtStart = false;
+			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); });
+		Host.RegisterPrefab("Players/JesusPlayer", () => Armed(LevelScene.Hero("JesusPlayer")));
+		Host.RegisterPrefab("Weapons/pistol", () => LevelScene.Weapon("pistol", WeaponType.Shoot1Hand, 0f));
+		GameObject hero = LevelScene.Load(-2);
+		Transform ui = CameraAdaptable.cam_t.FindChild("GameUI");
+		Assert.True(ui.FindChild("duel_score").gameObject.activeSelf && !ui.FindChild("time_pnl").gameObject.activeSelf);
+		LevelScene.Play(hero, "duel_idle", "duel_idle"); LevelScene.Play(z, "duel_idle", "duel_idle");
+		Assert.True(LevelScene.Anim(hero).GetBool("go_duel_idle"));
+		Assert.False(z.GetComponent<ModelInfo>().GetGameObject("weapon").activeSelf);
+		Host.RunSeconds(1.5f);
+		LevelScene.Press("attack_bt");
+		Assert.True(LevelScene.Anim(hero).GetBool("go_duel_fail"));
+		UntilDuelOpens();
+		LevelScene.Press("attack_bt");
+		Assert.Equal(1, LevelManager.duel_score_player);
+		Assert.True(LevelScene.Anim(z).GetBool("go_duel_dead") && hero.GetComponent<ModelInfo>().GetGameObject("weapon").activeSelf);
+		Assert.True(ui.FindChild("duel_score/duel_score_player/point_0").gameObject.activeSelf);
+		UntilDuelOpens();
+		Host.RunSeconds(0.6f);
+		Assert.Equal(1, LevelManager.duel_score_zombie);
+		Assert.True(LevelScene.Anim(hero).GetBool("go_duel_dead"));
+		for (int r = 0; r < 2; r++) { UntilDuelOpens(); LevelScene.Press("attack_bt"); }
+		Assert.Equal(3, LevelManager.duel_score_player);
+		Host.RunSeconds(4f);
+		Assert.True(LevelManager.IsLevelCompleted());
+		Assert.True(MainMenu.IsMenuOpen("Menu.BonusEndPrize"));
+	}
+
+	[Fact] // 18. Skeleton sprites, overrides, layers and ordering
+	public void RigsPlaceTheirSpritesAndTheLayersOrderThemByHeight()
+	{
+		GameObject hero = LevelScene.Start(l => l.secureZone = new Rect(0, 0, 40f, 3.6f));
+		SkeletalSprite sk = hero.GetComponent<SetupCharacter>().GetSkeletal();
+		SpriteRenderer body = sk.transform.FindChild("sprites/b_root_sprite").GetComponent<SpriteRenderer>();
+		Assert.Same(sk.spriteList[0].sprite, body.sprite);
+		Assert.Equal("GamePlane", body.sortingLayerName);
+		sk.GetComponentInChildren<BoneTip>().bone_pos = new Vector2(0.2f, 0);
+		sk.isMirror = true;
+		Host.Step();
+		Assert.Equal(hero.transform.position.x - 0.2f, body.transform.position.x, 3);
+		Assert.Equal(-1f, body.transform.localScale.x);
+		Assert.Equal(hero.transform.position.x - 0.6f, sk.GetSocketBone("attack_socket").socket_t.position.x, 3);
+		GameObject low = Zombie(new Vector3(0, -1f, 0)), high = Zombie(new Vector3(0, 1f, 0));
+		Host.Step();
+		Assert.True(low.GetComponentInChildren<SpriteRenderer>().sortingOrder > high.GetComponentInChildren<SpriteRenderer>().sortingOrder);
+		Sprite head = new Sprite { name = "head" }, gold = new Sprite { name = "head_gold" }, tile = Sprite.Create(null, new Rect(0, 0, 200, 100), new Vector2(0.5f, 0.5f), 100f);
+		GameObject statue = null, deco = null; ScrollSprite scroll = null; Animator skin = null;
+		RuntimeAnimatorController ctrl = new RuntimeAnimatorController(); AnimationClip walk = new AnimationClip(), walk_gold = new AnimationClip();
+		Host.Build(() => {
+			skin = LevelScene.Add<Animator>(null, "skin"); skin.runtimeAnimatorController = ctrl;
+			typeof(AnimationSetOverride).GetField("clipOverrides", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(skin.gameObject.AddComponent<AnimationSetOverride>(),
+				new[] { new AnimationSetOverride.AnimationClipOverride { originalClip = walk, overrideWith = walk_gold } });
+			GameObject rig = new GameObject("rig");
+			rig.AddComponent<SkeletalSprite>().spriteList.Add(new SkeletalSprite.SpriteInfo { sprite = head });
+			LevelScene.Add<BoneTip>(rig, "bones/b_head").spriteIdx = 0;
+			statue = new GameObject("statue"); rig.transform.parent = statue.transform;
+			SkeletalSpriteOverride ov = statue.AddComponent<SkeletalSpriteOverride>(); ov.packagesDefaults = new System.Collections.Generic.List<string> { "gold" };
+			ov.spritePackages = new[] { new SkeletalSpriteOverride.SpriteOverridePackage { packageName = "gold", spriteOverrides = new[] {
+				new SkeletalSpriteOverride.SkeletalSpriteOverrideInfo { originalSprite = "head", overrideWithSprite = gold } } } };
+			deco = new GameObject("deco"); deco.AddComponent<SpriteOrderer>().onlyOnce = true;
+			LevelScene.Add<SpriteRenderer>(deco, "far").transform.position = new Vector3(0, 1f, 0);
+			LevelScene.Add<SpriteRenderer>(deco, "near").transform.position = new Vector3(0, -1f, 0);
+			scroll = LevelScene.Add<ScrollSprite>(null, "sky"); scroll.tiledSprite = tile; scroll.nSpritesOnY = 1; scroll.useCamLimX = true; });
+		AnimatorOverrideController aoc = (AnimatorOverrideController)skin.runtimeAnimatorController;
+		Assert.Same(walk_gold, aoc[walk]);
+		Assert.Same(ctrl, aoc.runtimeAnimatorController);
+		SpriteRenderer headR = statue.transform.FindChild("rig/sprites/b_head_sprite").GetComponent<SpriteRenderer>();
+		Assert.Same(gold, headR.sprite);
+		statue.SetActive(false);
+		Assert.Same(head, headR.sprite);
+		Host.Run(2);
+		Assert.Equal(1, deco.transform.FindChild("near").GetComponent<SpriteRenderer>().sortingOrder);
+		Assert.Equal(0, deco.transform.FindChild("far").GetComponent<SpriteRenderer>().sortingOrder);
+		Assert.False(deco.GetComponent<SpriteOrderer>().enabled);
+		Assert.Equal(5, scroll.transform.childCount);
+		hero.transform.position += new Vector3(3f, 0, 0);
+		Host.Run(4);
+		float[] xs = new float[5];
+		for (int k = 0; k < 5; k++) xs[k] = scroll.transform.GetChild(k).position.x;
+		Assert.Equal(6.8f, System.Linq.Enumerable.Max(xs), 3);
+		Assert.Equal(-1.2f, System.Linq.Enumerable.Min(xs), 3);
+	}
+
+	[Fact] // 19. Special event level building: SpecialLvlLoader from special_data.json
+	public void TheSpecialLevelIsBuiltFromTheEventData()
+	{
+		World.Reset();
+		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
+		ev["decorationList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"resourcePath\": \"Deco/palm\", \"tag\": \"Deco\", \"pos\": {\"x\": 1, \"y\": 2, \"z\": 0}, \"rot\": {\"x\": 0, \"y\": 0, \"z\": 0, \"w\": 1}, \"scale\": {\"x\": 2, \"y\": 2, \"z\": 1}, \"sortingLayer\": 0, \"orderInLayer\": 7}]");
+		ev["spawnersList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"name\": \"wave\", \"position\": {\"x\": 3, \"y\": 0, \"z\": 0}, \"loopCount\": 1, \"spawnCount\": 2, \"spawnType\": \"Sequential\", \"spawnList\": [{\"spawnPath\": \"Zombies/zombie\", \"probability\": 1}], \"spawnConditions\": [{\"condType\": \"Time\", \"condValue\": 1}]}, {\"name\": \"wave2\", \"parentSpawner\": \"wave\", \"loopCount\": 1, \"spawnCount\": 1}]");
+		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
+		LevelScene.Boot();
+		LevelScene.RegisterLevelScene("Level-Special", () => {
+			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
+			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
+			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); });
+		Host.RegisterPrefab("Deco/palm", () => { GameObject d = new GameObject("palm"); d.AddComponent<SpriteRenderer>(); return d; });
+		((GameManager)Object.FindObjectOfType(typeof(GameManager))).levelsList.Add(new GameManager.GameLevelData { levelName = "Level-Special", levelFile = "Level-Special",
+			charactersAvailable = GameManager.GameLevelData.CharactersAvailableType.OnlyJesus, gameObjectPoolList = new System.Collections.Generic.List<PoolManager.CachePoolData>(),
+			beginLvlDialogue = new System.Collections.Generic.List<GameManager.GameLevelData.DialogueBox>(), endLvlDialogue = new System.Collections.Generic.List<GameManager.GameLevelData.DialogueBox>() });
+		GameManager.game_spLvlInfo.LoadSpecialLevelData();
+		GameObject hero = LevelScene.Load(10000);
+		Assert.True(LevelManager.IsSpecialLevel());
+		Assert.Equal("Jesus", hero.name);
+		Assert.Equal(new Vector3(-3f, -1f, 0), hero.transform.localPosition);
+		Assert.Equal(3f, hero.GetComponent<ModelInfo>().GetFloat("fish_count"));
+		Transform palm = GameObject.Find("Deco").transform.FindChild("palm");
+		Assert.Equal(new Vector3(1f, 2f, 0), palm.localPosition);
+		Assert.Equal(7, palm.GetComponent<SpriteRenderer>().sortingOrder);
+		Spawner wave = GameObject.Find("Spawners/wave").GetComponent<Spawner>();
+		Assert.Same(wave, GameObject.Find("Spawners/wave2").GetComponent<Spawner>().parentSpawner);
+		Assert.Equal(2, wave.spawnCount);
+		Host.RunSeconds(1.2f);
+		Assert.Equal(2, LayerManager.GetChildCount("Zombies"));
 	}
 }

@@ -190,9 +190,9 @@ public class Spawner : MonoBehaviour {
 						break;
 					case SpawnConditionType.PlayerHealth:
                         if (spawnConditions[i].condValue > 0.0f) {
-                            full_filled &= LevelManager.game_player_model.GetFloat("health") > -spawnConditions[i].condValue;
+                            full_filled &= LevelManager.game_player_model.GetFloat("health") > spawnConditions[i].condValue;
                         } else {
-                            full_filled &= LevelManager.game_player_model.GetFloat("health") < spawnConditions[i].condValue;
+                            full_filled &= LevelManager.game_player_model.GetFloat("health") < -spawnConditions[i].condValue;
                         }
 						
 						break;
