@@ -68,6 +68,25 @@ public static class MenuScene
 		Host.Step();
 	}
 
+	// LevelScene's level played from this menu scene: LevelScene registers its prefabs and level scene and boots, its bare
+	// start scene makes way for this one (its level in the list), then GameManager.LoadLevel as the pre-game's play. Answers the hero.
+	public static GameObject InLevel(Action<GameManager.GameLevelData> level = null, Action scene = null)
+	{
+		BootLevel(level, scene);
+		return LevelScene.Load(LevelScene.Level.levelID);
+	}
+	public static void BootLevel(Action<GameManager.GameLevelData> level = null, Action scene = null)
+	{
+		World.Reset();
+		LevelScene.Boot(level, scene);
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType(typeof(Transform))) if (t && !t.parent) UnityEngine.Object.DestroyImmediate(t.gameObject);
+		Boot(gm => {
+			gm.levelsList.RemoveAll(l => l.levelID == LevelScene.Level.levelID);
+			gm.levelsList.Add(LevelScene.Level);
+			gm.GetComponent<AudioManager>().gameSounds = new AudioManager.Sounds();
+		});
+	}
+
 	// The loading screen's curtain as its controller plays it: closed (idle), then, once asked to go, gone.
 	public static void PassLoading()
 	{
