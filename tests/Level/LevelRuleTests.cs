@@ -54,6 +54,38 @@ public class LevelRuleTests : System.IDisposable
 		Assert.Equal(650, LevelManager.level_points);
 	}
 
+	[Fact] // Points multipliers: a knockout blow, a fatality and its perk multiplier, a weapon in hand and its multiplier (never below 1)
+	public void KnockoutsFatalitiesAndWeaponsMultiplyThePoints()
+	{
+		GameObject hero = LevelScene.Start();
+		ModelInfo mi = hero.GetComponent<ModelInfo>();
+		mi.SetInt("attack_open", 1);
+		Input.SetAxis("joystick_move.y", 1f);
+		LevelScene.Play(hero, "attack_03", "attack");
+		Input.SetAxis("joystick_move.y", 0f);
+		Assert.Equal(-1f, LevelScene.Anim(hero).GetFloat("attack_idx"));
+		LevelManager.level_points += 100;
+		Assert.Equal(120, LevelManager.level_points);
+		LevelScene.Play(hero, "idle", "idle");
+		hero.GetComponent<ActionAttack>().DoFatality(1);
+		LevelManager.level_points += 100;
+		Assert.Equal(320, LevelManager.level_points);
+		mi.SetFloat("fatality.pts_mult", 1.5f);
+		LevelManager.level_points += 100;
+		Assert.Equal(620, LevelManager.level_points);
+		LevelScene.Play(hero, "fatality", "fatality");
+		LevelScene.Play(hero, "idle", "idle");
+		LevelManager.level_points += 100;
+		Assert.Equal(720, LevelManager.level_points);
+		LevelScene.Weapon("stick", WeaponType.Throw, 5f).GetComponent<HeroWeapon>().EquipWeapon(mi, null);
+		mi.SetFloat("weapon.pts_mult", 0.5f);
+		LevelManager.level_points += 100;
+		Assert.Equal(820, LevelManager.level_points);
+		mi.SetFloat("weapon.pts_mult", 2f);
+		LevelManager.level_points += 100;
+		Assert.Equal(1020, LevelManager.level_points);
+	}
+
 	[Fact] // 17. Pooling and JSON component configs
 	public void PooledObjectsTakeTheirConfigAndAreReusedOnceRecovered()
 	{

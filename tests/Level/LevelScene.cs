@@ -114,9 +114,10 @@ public static class LevelScene
 	}
 
 	// A zombie prefab: moves to the hero with StateIAMove, attacks, is hit, dies and is recycled.
-	public static GameObject Zombie()
+	public static GameObject Zombie() { return Zombie<ActionDamageEnemy>("zombie"); }
+	public static GameObject Zombie<D>(string name) where D : ActionDamage
 	{
-		GameObject go = new GameObject("zombie") { tag = "Zombie" };
+		GameObject go = new GameObject(name) { tag = "Zombie" };
 		Model(go, new Dictionary<string, float> { { "health", 30f } });
 		go.GetComponent<ModelInfo>().default_ints_k.Add("killPoints"); go.GetComponent<ModelInfo>().default_ints_v.Add(100);
 		Character(go, Skeleton(ZombieLayer));
@@ -127,7 +128,7 @@ public static class LevelScene
 		go.AddComponent<ActionMove>();
 		ActionAttack aa = go.AddComponent<ActionAttack>();
 		aa.attackList = L(Attack("zombie_bite", 10f)); aa.sensorLayers = 1 << HeroLayer;
-		Damage<ActionDamageEnemy>(go);
+		Damage<D>(go);
 		go.AddComponent<GameElement>();
 		return go;
 	}

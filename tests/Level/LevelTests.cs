@@ -331,6 +331,111 @@ public class LevelTests : System.IDisposable
 		Assert.Equal(30f, Health(again));
 	}
 
+	[Fact] // 8. Enemy AI: StateIAIdle attacks the hero in reach, StateIADash dashes through the hero and hands over to StateIAMove; StateCenturion throws its knife fans
+	public void AnIdleZombieDashesAndTheCenturionThrowsItsKnifeFans()
+	{
+		World.Reset();
+		LevelScene.Boot(l => l.collisionZone = new Rect(0, 0, 40f, 10f));
+		Host.RegisterPrefab("Zombies/lazarus", () => {
+			GameObject zp = LevelScene.Zombie(); zp.GetComponent<StateIAMove>().forceBeginAtStart = false;
+			LevelScene.State<StateIAIdle>(zp, "idle");
+			StateIADash d = LevelScene.State<StateIADash>(zp, "ai_dash", "attack");
+			d.dashLimitLeft = new Vector2(-3f, 0f); d.dashLimitRight = new Vector2(3f, 0f); d.dashLimitLeftSize = d.dashLimitRightSize = 2f;
+			AttackParameters dash = LevelScene.Attack("lazarus_dash", 15f); dash.attackDuration = 5f;
+			zp.GetComponent<ActionAttack>().attackList.Add(dash);
+			return zp; });
+		Host.RegisterPrefab("Weapons/knife", () => LevelScene.Weapon("knife", WeaponType.Throw, 10f));
+		Host.RegisterPrefab("Zombies/centurion", () => {
+			GameObject cp = LevelScene.Zombie<ActionDamageCenturion>("centurion"); cp.GetComponent<StateIAMove>().forceBeginAtStart = false;
+			cp.GetComponent<ModelInfo>().default_floats_k.Add("armor_health"); cp.GetComponent<ModelInfo>().default_floats_v.Add(20f);
+			ActionThrow th = cp.AddComponent<ActionThrow>(); th.throw_socket = "throw_socket"; th.sensorLayers = 1 << LevelScene.HeroLayer;
+			StateCenturion c = LevelScene.State<StateCenturion>(cp); c.forceBeginAtStart = true;
+			c.weaponPathList = new[] { "Weapons/knife" }; c.weaponConfigList = new string[0];
+			c.amoredSteps = new[] { Step(1f, StateCenturion.CenturionActionType.ThrowKnives, 3, 60f), Step(1f, StateCenturion.CenturionActionType.SpawnZombie, 0, 0f) };
+			c.nakedSteps = new[] { Step(0.5f, StateCenturion.CenturionActionType.ThrowKnives, 5, 90f) };
+			return cp; });
+		GameObject hero = LevelScene.Load();
+		GameObject z = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Zombies/lazarus" });
+		z.transform.position = new Vector3(0.5f, 0f, 0f);
+		LevelScene.Play(z, "idle", "idle");
+		Assert.True(LevelScene.Anim(z).GetBool("do_attack"));
+		LevelScene.Anim(z).ResetTrigger("do_attack");
+		LevelScene.Play(z, "dash", "ai_dash");
+		Assert.Equal(-1f, LevelScene.Anim(z).GetFloat("weapon_type"));
+		Host.RunSeconds(2.2f);
+		Assert.Equal(85f, Health(hero));
+		Assert.InRange(z.transform.position.x, -3.05f, -3f);
+		Assert.False(z.GetComponent<SetupCharacter>().GetSkeletal().isMirror);
+		Assert.False(z.GetComponent<ActionDamage>().ApplyDamage(Blow(hero, 20f)));
+		for (int i = 0; i < 120 && !LevelScene.Anim(z).GetBool("do_attack"); i++) Host.Step();
+		Assert.Equal(1f, LevelScene.Anim(z).GetFloat("is_vulnerable"));
+		LevelScene.Play(z, "dash_attack", "attack");
+		LevelScene.Play(z, "dash", "ai_dash");
+		Assert.True(z.GetComponent<ActionDamage>().ApplyDamage(Blow(hero, 20f)));
+		Host.Step();
+		LevelScene.Play(z, "hit", "hit");
+		Assert.Equal(0f, LevelScene.Anim(z).GetFloat("weapon_type"));
+		LevelScene.Play(z, "move", "move");
+		Host.RunSeconds(3f);
+		Assert.InRange(z.transform.position.x, -0.7f, -0.5f);
+		Assert.True(LevelScene.Anim(z).GetBool("do_attack"));
+		GameObject c = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Zombies/centurion" });
+		c.transform.position = new Vector3(-3f, 0f, 0f);
+		LevelScene.Play(c, "idle", "idle");
+		Host.RunSeconds(0.9f);
+		Assert.False(LevelScene.Anim(c).GetBool("do_throw"));
+		Host.RunSeconds(0.2f);
+		Assert.True(LevelScene.Anim(c).GetBool("do_throw"));
+		ModelInfo cm = c.GetComponent<ModelInfo>();
+		Assert.Equal("Weapons/knife", cm.GetGameObject("weapon").name);
+		Assert.Equal(3, cm.GetInt("Weapons/knife.num_proj"));
+		Fan(c, 3, 60f);
+		Host.RunSeconds(0.4f);
+		Assert.Equal(75f, Health(hero));
+		Assert.Single(Knives(c), k => k.GetComponentInChildren<Animator>().GetBool("impact"));
+		Host.RunSeconds(0.5f);
+		Assert.False(LevelScene.Anim(c).GetBool("do_throw"));
+		c.GetComponent<ActionDamage>().ApplyDamage(Blow(hero, 20f));
+		Assert.Equal(30f, Health(c));
+		Assert.True(LevelScene.Anim(c).GetBool("destroy_armor"));
+		Host.RunSeconds(0.4f);
+		Assert.False(LevelScene.Anim(c).GetBool("do_throw"));
+		Host.RunSeconds(0.15f);
+		Assert.True(LevelScene.Anim(c).GetBool("do_throw"));
+		Fan(c, 5, 90f);
+	}
+
+	// The centurion's throw clip sends throwEvent: "<knife>.num_proj" knives fly from its hand, spread evenly over "<knife>.arc" degrees.
+	static void Fan(GameObject c, int num, float arc)
+	{
+		LevelScene.Play(c, "throw", "throw");
+		LevelScene.Anim(c).ResetTrigger("do_throw");
+		System.Collections.Generic.List<Projectile> before = new System.Collections.Generic.List<Projectile>(Knives(c));
+		c.GetComponent<SetupCharacter>().GetSkeletal().SendMessage("throwEvent", new AnimationEvent());
+		Host.Step();
+		Projectile[] knives = System.Array.FindAll(Knives(c), k => !before.Contains(k));
+		Assert.Equal(num, knives.Length);
+		Vector3 from = c.transform.position + new Vector3(0.4f, 0.5f, 0f);
+		Host.RunSeconds(0.2f);
+		System.Array.Sort(knives, (a, b) => a.transform.position.y.CompareTo(b.transform.position.y));
+		for (int i = 0; i < num; i++)
+		{
+			Vector3 d = knives[i].transform.position - from;
+			Assert.Equal(arc * ((float)i / (num - 1) - 0.5f), (float)System.Math.Atan2(d.y, d.x) * Mathf.Rad2Deg, 1);
+		}
+		LevelScene.Play(c, "idle", "idle");
+	}
+
+	static DamageData Blow(GameObject hero, float damage) { return new DamageData { damage = damage, attackType = "normal_attack_01", damageOrigin = hero.transform, damageModel = hero.GetComponent<ModelInfo>() }; }
+	static Projectile[] Knives(GameObject thrower)
+	{
+		return System.Array.FindAll((Projectile[])Object.FindObjectsOfType(typeof(Projectile)), p => p.name == "Weapons/knife" && p.gameObject.activeSelf && p.transform.parent != thrower.transform);
+	}
+	static StateCenturion.CenturionActionStepInfo Step(float time, StateCenturion.CenturionActionType type, int num, float arc)
+	{
+		return new StateCenturion.CenturionActionStepInfo { stepTime = time, stepType = type, stepProjNum = num, stepProjArc = arc };
+	}
+
 	[Fact] // 10. Breakable props: ObjectDestroyable broken by the hero's blows, recycled once its clip ends
 	public void AJarHitUntilBrokenIsRecycledAndCountsForItsAchievement()
 	{
