@@ -23,6 +23,12 @@ public class BootTests
 		string data = World.Reset();
 		Boot();
 		Assert.Equal(1, GameManager.game_user.num_sessions);
+		// the managers' settings of mutant_managers.json: levels, relics and daily targets
+		Assert.Equal(50, GameManager.full_level_list.FindAll(l => l.levelID >= 0 && l.levelID < 10000).Count);
+		Assert.Equal("Credits", GameManager.GetLevelData(-2000).levelFile);
+		Assert.Equal(6, GameManager.relic_list.Count);
+		Assert.Equal(new[] { "perk_relic_more_health", "perk_relic_more_power" }, GameManager.relic_collection_list);
+		Assert.Equal(10, GameManager.game_user.SoulsTargetForToday());
 		GameManager.game_user.coins = 1234;
 		GameManager.game_user.user_perks["perk_power_jesus"] = 2;
 		Host.Shutdown();

@@ -1,5 +1,4 @@
-// The level as its scene and prefabs held it: the _MutantManagers prefab (GameManager with the level's
-// levelsList entry, AudioManager, SocialManager), the heroes' and a zombie's prefabs (SetupCharacter with
+// The level as its scene and prefabs held it: the heroes' and a zombie's prefabs (SetupCharacter with
 // its skeleton prefab, StateHandler with its queries, the states, ModelInfo, the Action modules), the
 // loading screen, and the level scene (LevelLayers with its groups, a camera holding GameUI) under its levelFile.
 using System;
@@ -8,7 +7,6 @@ using UnityEngine;
 
 public static class LevelScene
 {
-	public const string File = "lvl_test";
 	public const int HeroLayer = 8, ZombieLayer = 9, FootLayer = 10;
 	public static GameManager.GameLevelData Level;
 
@@ -163,24 +161,6 @@ public static class LevelScene
 		return go;
 	}
 
-	static GameObject Managers()
-	{
-		GameObject go = new GameObject("_MutantManagers");
-		GameManager gm = go.AddComponent<GameManager>();
-		gm.levelsList = L(Level);
-		gm.gameObjectPoolGenericList = new List<PoolManager.CachePoolData>();
-		gm.perkIcons = new List<GameManager.PerkIcon>(); gm.weaponIcons = new List<Sprite>();
-		AudioManager am = go.AddComponent<AudioManager>();
-		am.gameSounds = new AudioManager.Sounds();
-		am.AudioCategories = L(new AudioManager.AudioCategory { category = "SFX" }, new AudioManager.AudioCategory { category = "Music" });
-		SocialManager sm = go.AddComponent<SocialManager>();
-		sm.leaderboard_ids = new List<SocialManager.LeaderBoardInfo>();
-		sm.achievement_ids = new List<SocialManager.AchievementInfo>();
-		foreach (string a in new[] { "combo", "zombiekill", "fatheart", "jardestroy", "zombieleg", "kamekills" })
-			for (int i = 0; i < 3; i++) sm.achievement_ids.Add(new SocialManager.AchievementInfo { id = "com.veldezo.fistofjesus.ach." + a + "0" + i, completeValue = 100 });
-		return go;
-	}
-
 	static GameObject LoadingScreenPrefab()
 	{
 		GameObject go = new GameObject("loading_screen");
@@ -266,26 +246,24 @@ public static class LevelScene
 
 	public static void RegisterLevelScene(string file, Action scene) { Host.RegisterScene(file, () => { LevelSceneBuild(); if (scene != null) scene(); }); }
 
-	// Registers the prefabs and the level scene, then boots the game as the player does.
-	public static void Boot(Action<GameManager.GameLevelData> level = null, Action scene = null)
+	// The prefabs the level loads by their Resources paths.
+	public static void RegisterPrefabs()
 	{
-		Level = new GameManager.GameLevelData {
-			levelName = "Test", levelFile = File, levelID = 1, levelTime = 60f,
-			levelWinConditions = L(new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.KillEnemiesType, winValue = 3 }),
-			gameObjectPoolList = new List<PoolManager.CachePoolData>(), beginLvlDialogue = new List<GameManager.GameLevelData.DialogueBox>(),
-			endLvlDialogue = new List<GameManager.GameLevelData.DialogueBox>(),
-		};
-		if (level != null) level(Level);
-		MainMenu.boostWeapon = -1;
-		LevelManager.isDoingSwitchChar = false; LevelManager.level_loaded = false;
-		Host.RegisterPrefab("_MutantManagers", Managers);
 		Host.RegisterPrefab("UI/loading_screen", LoadingScreenPrefab);
 		Host.RegisterPrefab("Players/JesusPlayer", () => Hero("JesusPlayer"));
 		Host.RegisterPrefab("Players/JudasPlayer", () => Hero("JudasPlayer"));
 		Host.RegisterPrefab("Zombies/zombie", Zombie);
 		Host.RegisterPrefab("Items/coin", () => Item("UpdateCoinsScore", "coins", 5));
 		Host.RegisterPrefab("FX/powup", PowerUpFX);
-		RegisterLevelScene(File, scene);
+	}
+
+	// Registers the prefabs and boots the game as the player does, then takes the game's level id (level changes
+	// what a test is about) and registers its scene under the level's file.
+	public static void Boot(Action<GameManager.GameLevelData> level = null, Action scene = null, int id = 1)
+	{
+		MainMenu.boostWeapon = -1;
+		LevelManager.isDoingSwitchChar = false; LevelManager.level_loaded = false;
+		RegisterPrefabs();
 		GameManager.current_level_data = null;
 		Host.StartScene("MainMenuScene", () => {
 			GameObject cam = Go(null, "Main Camera", typeof(Camera)); cam.tag = "MainCamera";
@@ -293,12 +271,20 @@ public static class LevelScene
 			Menus();
 		});
 		Host.Step();
+		UseLevel(id, level, scene);
+	}
+
+	public static void UseLevel(int id, Action<GameManager.GameLevelData> level, Action scene)
+	{
+		Level = GameManager.GetLevelData(id);
+		if (level != null) level(Level);
+		RegisterLevelScene(Level.levelFile, scene);
 	}
 
 	// GameManager.LoadLevel as the map does, the loading curtain playing its destroy clip once asked, until the level runs.
-	public static GameObject Load(int id = 1)
+	public static GameObject Load()
 	{
-		CameraAdaptable.cam_t.GetComponent<CameraAdaptable>().StartCoroutine(GameManager.LoadLevel(id));
+		CameraAdaptable.cam_t.GetComponent<CameraAdaptable>().StartCoroutine(GameManager.LoadLevel(Level.levelID));
 		for (int i = 0; i < 300 && !LevelManager.level_loaded; i++)
 		{
 			GameObject ls = GameManager.current_loading_screen;

@@ -470,13 +470,13 @@ public class LevelTests : System.IDisposable
 	{
 		World.Reset();
 		GameObject z = null;
-		LevelScene.Boot(l => { l.levelID = -2; l.charactersAvailable = GameManager.GameLevelData.CharactersAvailableType.OnlyJesus; }, () => {
+		LevelScene.Boot(null, () => {
 			z = Armed(LevelScene.Zombie()); z.name = "ZombieDuel"; z.transform.position = new Vector3(2f, 0, 0);
 			z.GetComponent<StateIAMove>().forceBeginAtStart = false;
-			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); });
+			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); }, -2);
 		Host.RegisterPrefab("Players/JesusPlayer", () => Armed(LevelScene.Hero("JesusPlayer")));
 		Host.RegisterPrefab("Weapons/pistol", () => LevelScene.Weapon("pistol", WeaponType.Shoot1Hand, 0f));
-		GameObject hero = LevelScene.Load(-2);
+		GameObject hero = LevelScene.Load();
 		Transform ui = CameraAdaptable.cam_t.FindChild("GameUI");
 		Assert.True(ui.FindChild("duel_score").gameObject.activeSelf && !ui.FindChild("time_pnl").gameObject.activeSelf);
 		LevelScene.Play(hero, "duel_idle", "duel_idle"); LevelScene.Play(z, "duel_idle", "duel_idle");
@@ -564,19 +564,15 @@ public class LevelTests : System.IDisposable
 		ev["decorationList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"resourcePath\": \"Deco/palm\", \"tag\": \"Deco\", \"pos\": {\"x\": 1, \"y\": 2, \"z\": 0}, \"rot\": {\"x\": 0, \"y\": 0, \"z\": 0, \"w\": 1}, \"scale\": {\"x\": 2, \"y\": 2, \"z\": 1}, \"sortingLayer\": 0, \"orderInLayer\": 7}]");
 		ev["spawnersList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"name\": \"wave\", \"position\": {\"x\": 3, \"y\": 0, \"z\": 0}, \"loopCount\": 1, \"spawnCount\": 2, \"spawnType\": \"Sequential\", \"spawnList\": [{\"spawnPath\": \"Zombies/zombie\", \"probability\": 1}], \"spawnConditions\": [{\"condType\": \"Time\", \"condValue\": 1}]}, {\"name\": \"wave2\", \"parentSpawner\": \"wave\", \"loopCount\": 1, \"spawnCount\": 1}]");
 		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
-		LevelScene.Boot();
-		LevelScene.RegisterLevelScene("Level-Special", () => {
+		LevelScene.Boot(null, () => {
 			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
 			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
-			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); });
+			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
 		Host.RegisterPrefab("Deco/palm", () => { GameObject d = new GameObject("palm"); d.AddComponent<SpriteRenderer>(); return d; });
-		((GameManager)Object.FindObjectOfType(typeof(GameManager))).levelsList.Add(new GameManager.GameLevelData { levelName = "Level-Special", levelFile = "Level-Special",
-			charactersAvailable = GameManager.GameLevelData.CharactersAvailableType.OnlyJesus, gameObjectPoolList = new System.Collections.Generic.List<PoolManager.CachePoolData>(),
-			beginLvlDialogue = new System.Collections.Generic.List<GameManager.GameLevelData.DialogueBox>(), endLvlDialogue = new System.Collections.Generic.List<GameManager.GameLevelData.DialogueBox>() });
 		GameManager.game_spLvlInfo.LoadSpecialLevelData();
-		GameObject hero = LevelScene.Load(10000);
+		GameObject hero = LevelScene.Load();
 		Assert.True(LevelManager.IsSpecialLevel());
-		Assert.Equal("Jesus", hero.name);
+		Assert.Equal("Judas", hero.name);
 		Assert.Equal(new Vector3(-3f, -1f, 0), hero.transform.localPosition);
 		Assert.Equal(3f, hero.GetComponent<ModelInfo>().GetFloat("fish_count"));
 		Transform palm = GameObject.Find("Deco").transform.FindChild("palm");

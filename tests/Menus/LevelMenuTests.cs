@@ -135,9 +135,9 @@ public class LevelMenuTests : System.IDisposable
 	[Fact] // Job 22: the level's end dialog types its lines, skips ahead, brings in the speakers and, closed, goes on to the results.
 	public void EndDialogPlaysThenShowsTheResults()
 	{
-		GameObject hero = MenuScene.InLevel(l => l.endLvlDialogue.AddRange(new[] {
+		GameObject hero = MenuScene.InLevel(l => l.endLvlDialogue = new System.Collections.Generic.List<GameManager.GameLevelData.DialogueBox> {
 			new GameManager.GameLevelData.DialogueBox { charName = "fb_post_title", message = "push_not_first_msg", image = new Sprite { name = "jesus" } },
-			new GameManager.GameLevelData.DialogueBox { charName = "Enemy", message = "sp_msg_2", image = new Sprite { name = "zombie" }, showOnTheRight = true } }),
+			new GameManager.GameLevelData.DialogueBox { charName = "Enemy", message = "sp_msg_2", image = new Sprite { name = "zombie" }, showOnTheRight = true } },
 			() => {
 				GameObject box = MenuScene.Kid(GameObject.Find("GameUI").transform, "dialog_box", "dialog_box/dialog_msg:TY", "dialog_box/dialog_char_name:T", "dialog_box/dialog_imgL:SY", "dialog_box/dialog_imgR:SY").transform.parent.gameObject;
 				GameDialog d = box.AddComponent<GameDialog>(); d.timeBetweenChars = 0.05f; d.timeBeforeShowDialog = 0.5f;
@@ -173,14 +173,14 @@ public class LevelMenuTests : System.IDisposable
 	public void DuelBonusPrizeGivesTheGiftAndLeaves()
 	{
 		GameObject z = null;
-		MenuScene.BootLevel(l => { l.levelID = -2; l.charactersAvailable = GameManager.GameLevelData.CharactersAvailableType.OnlyJesus; l.bonusPerksGifts = new[] { "gift_coins" }; }, () => {
+		MenuScene.BootLevel(null, () => {
 			z = Armed(LevelScene.Zombie()); z.name = "ZombieDuel"; z.transform.position = new Vector3(2f, 0, 0);
 			z.GetComponent<StateIAMove>().forceBeginAtStart = false;
-			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); });
+			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); }, -2);
 		Host.RegisterPrefab("Players/JesusPlayer", () => Armed(LevelScene.Hero("JesusPlayer")));
 		Host.RegisterPrefab("Weapons/pistol", () => LevelScene.Weapon("pistol", WeaponType.Shoot1Hand, 0f));
 		MenuScene.Panel("Menu.BonusEndPrize").AddComponent<Animator>();
-		GameObject hero = LevelScene.Load(-2);
+		GameObject hero = LevelScene.Load();
 		LevelScene.Play(hero, "duel_idle", "duel_idle"); LevelScene.Play(z, "duel_idle", "duel_idle");
 		UntilDuelOpens();
 		Host.RunSeconds(0.6f);

@@ -11,7 +11,7 @@ public class MapTests
 	public void MapSpotsAndLevelSelect()
 	{
 		World.Reset();
-		MenuScene.Boot(gm => gm.levelsList.Find(l => l.levelID == 10000).levelName = "special");
+		MenuScene.Boot();
 		MainMenu.GoToMenu("Menu.MapGalilea", true);
 		Host.Step();
 		Assert.Equal("normal", Spot("map_spot_lvl_0"));
@@ -36,7 +36,9 @@ public class MapTests
 	static GameObject PreGame(int coins)
 	{
 		World.Reset();
-		MenuScene.Boot();
+		MenuScene.Boot(gm => GameManager.GetLevelData(0).weaponOffers = new[] {
+			new GameManager.GameLevelData.WeaponOffer { waeponPath = "Weapons/sword", weaponPrice = 300, weaponThumb = new Sprite() },
+			new GameManager.GameLevelData.WeaponOffer() });
 		Host.RegisterScene("Level-01", () => new GameObject("level_01_marker"));
 		GameManager.game_user.coins = coins;
 		MainMenu.GoToMenu("Menu.MapGalilea", true);

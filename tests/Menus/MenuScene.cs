@@ -1,4 +1,4 @@
-// The menu scene, the managers prefab and the loading screen as the project's assets held them, built for the menu tests.
+// The menu scene and the loading screen as the project's assets held them, built for the menu tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,11 +20,11 @@ public static class MenuScene
 	public static void NoErrors() { Xunit.Assert.Empty(Host.exceptions.Select(e => e.GetType().Name + ": " + e.Message + e.StackTrace)); }
 
 	// Boots as the player does (the menu scene with the camera → GameManager, MainMenu), with the menus given
-	// (name → children "path:codes"; see Kid) besides the map, counters and dim layers every menu scene holds.
+	// (name → children "path:codes"; see Kid) besides the map, counters and dim layers every menu scene holds;
+	// managers changes what a test is about in the managers GameManager made.
 	public static void Boot(Action<GameManager> managers = null, Action<Transform> menus = null)
 	{
 		ResetStatics();
-		Host.RegisterPrefab("_MutantManagers", () => Managers(managers));
 		Host.RegisterPrefab("UI/loading_screen", () => {
 			GameObject l = new GameObject("loading_screen");
 			l.AddComponent<Animator>();
@@ -63,28 +63,25 @@ public static class MenuScene
 			Inspector(cam.AddComponent<CameraAdaptable>()).safeZone = new Vector2(6.4f, 3.6f);
 			scene();
 		});
+		if (managers != null) managers(GameManager.GetManagerObject().GetComponent<GameManager>());
 		foreach (Transform[] l in loose) l[0].parent = l[1];
 		loose.Clear();
 		Host.Step();
 	}
 
-	// LevelScene's level played from this menu scene: LevelScene registers its prefabs and level scene and boots, its bare
-	// start scene makes way for this one (its level in the list), then GameManager.LoadLevel as the pre-game's play. Answers the hero.
+	// A level of the game played from this menu scene with LevelScene's prefabs and level scene, then GameManager.LoadLevel
+	// as the pre-game's play. Answers the hero.
 	public static GameObject InLevel(Action<GameManager.GameLevelData> level = null, Action scene = null)
 	{
 		BootLevel(level, scene);
-		return LevelScene.Load(LevelScene.Level.levelID);
+		return LevelScene.Load();
 	}
-	public static void BootLevel(Action<GameManager.GameLevelData> level = null, Action scene = null)
+	public static void BootLevel(Action<GameManager.GameLevelData> level = null, Action scene = null, int id = 1)
 	{
 		World.Reset();
-		LevelScene.Boot(level, scene);
-		foreach (Transform t in UnityEngine.Object.FindObjectsOfType(typeof(Transform))) if (t && !t.parent) UnityEngine.Object.DestroyImmediate(t.gameObject);
-		Boot(gm => {
-			gm.levelsList.RemoveAll(l => l.levelID == LevelScene.Level.levelID);
-			gm.levelsList.Add(LevelScene.Level);
-			gm.GetComponent<AudioManager>().gameSounds = new AudioManager.Sounds();
-		});
+		LevelScene.RegisterPrefabs();
+		Boot();
+		LevelScene.UseLevel(id, level, scene);
 	}
 
 	// The loading screen's curtain as its controller plays it: closed (idle), then, once asked to go, gone.
@@ -111,54 +108,6 @@ public static class MenuScene
 		GameManager.current_loading_screen = null;
 		GameManager.showAds = true;
 		LevelManager.is_level_ended = false;
-	}
-
-	// What the _MutantManagers prefab held: GameManager with its level list, relics and daily targets, the shop,
-	// the social manager with its achievements, the local notifications and the audio categories.
-	static GameObject Managers(Action<GameManager> setup)
-	{
-		GameObject go = new GameObject("_MutantManagers");
-		GameManager gm = Inspector(go.AddComponent<GameManager>());
-		User(gm).souls_current_day = 1;
-		for (int i = 0; i < 50; i++) gm.levelsList.Add(Level(i, "Level-" + (i + 1).ToString("00")));
-		gm.levelsList[0].weaponOffers = new[] {
-			new GameManager.GameLevelData.WeaponOffer { waeponPath = "Weapons/sword", weaponPrice = 300, weaponThumb = new Sprite() },
-			new GameManager.GameLevelData.WeaponOffer() };
-		gm.levelsList[5].miracleStars = 3;
-		GameManager.GameLevelData bonus = Level(-2, "Level-Bonus");
-		bonus.bonusPrice = 50;
-		bonus.bonusPerksGifts = new[] { "perk_power_jesus" };
-		gm.levelsList.Add(bonus);
-		GameManager.GameLevelData tut = Level(-1001, "Level-Tut01");
-		tut.levelType = GameManager.GameLevelData.MapSpotType.tut_charge;
-		gm.levelsList.Add(tut);
-		gm.levelsList.Add(Level(10000, "Level-Special"));
-		for (int i = 0; i < 12; i++) gm.relicList.Add(new GameManager.RelicInfo { name = "relic_" + i, collection = i / 3, price = 100 * (i + 1), icon = new Sprite() });
-		gm.relicCollectionPerksList.AddRange(new[] { "perk_relic_more_health", "perk_relic_more_power", "perk_relic_more_coins", "perk_relic_more_xp" });
-		gm.levelsList.Add(Level(-2000, "Credits"));
-		gm.dailyKillsCountList.AddRange(new[] { 10, 20, 30, 40, 50 });
-		MarketPlace market = Inspector(go.AddComponent<MarketPlace>());
-		for (int i = 0; i < 4; i++)
-			market.productList.Add(new MarketPlace.Product { marketID = "coins0" + i, productName = "buy_coins_0" + i, productDescription = "coins " + i, price = (i + 1) + ",99€", productValue = i + 0.99f });
-		SocialManager social = Inspector(go.AddComponent<SocialManager>());
-		foreach (string a in new[] { "equip", "zombiekill", "combo", "fatheart", "relic", "3starslvl", "faithlevel" })
-			for (int i = 0; i < 3; i++)
-				social.achievement_ids.Add(new SocialManager.AchievementInfo { id = "com.veldezo.fistofjesus.ach." + a + "0" + i, idGooglePlay = a + i, completeValue = (float)System.Math.Pow(10, i + 1) });
-		Inspector(go.AddComponent<ZendaRen>());
-		AudioManager audio = Inspector(go.AddComponent<AudioManager>());
-		audio.AudioCategories.Add(new AudioManager.AudioCategory { category = "SFX", volume = 0.5f });
-		audio.AudioCategories.Add(new AudioManager.AudioCategory { category = "Music", volume = 0.5f });
-		if (setup != null) setup(gm);
-		return go;
-	}
-
-	public static GameManager.UserData User(GameManager gm) { return (GameManager.UserData)typeof(GameManager).GetField("_user", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gm); }
-
-	public static GameManager.GameLevelData Level(int id, string file)
-	{
-		return Inspector(new GameManager.GameLevelData {
-			levelID = id, levelFile = file, levelName = "name." + file, levelTime = 100, levelStarFull = 1000, continuePrice = 100,
-			levelWinConditions = new List<GameManager.GameLevelData.LevelWinCondition> { new GameManager.GameLevelData.LevelWinCondition() } });
 	}
 
 	// The map of Galilea: the scroll zone, its layout, the spots of levels 0, 1, the miracle 5, the tutorial and the special event.
@@ -208,7 +157,7 @@ public static class MenuScene
 			p => p.miracleThumbs = new[] { new MenuPanelMiracleInfo.MiracleThumbInfo { levelID = 5, buyCoins = 500, labelID = "miracle_water", pendingThumb = new Sprite(), workedThumb = new Sprite { name = "worked" } } });
 		MenuPanel<MenuPanelCoinShop>(m, "Menu.CoinShop", "advice_ads_lbl processing_bar:S processing_bar/processing_txt:T processing_bar/coin_icon_lt processing_bar/coin_icon_rt panel_title -panel_offer/offer_timebar_lbl:T "
 			+ Each("-coin_offer_{0}_discount/coin_offer_{0}_discount_lbl_0:T panel_coin_offer_{0}/coin_offer_lbl:T panel_coin_offer_{0}/buy_coins_0{0}:B panel_coin_offer_{0}/buy_coins_0{0}/button_text:T", 4),
-			p => p.productPerkList = Enumerable.Range(0, 4).Select(i => new MenuPanelCoinShop.ProductPerk { productName = "buy_coins_0" + i, productID = "coins0" + i, productPerk = "buy_coins_0" + i }).ToList());
+			p => p.productPerkList = Enumerable.Range(0, 4).Select(i => new MenuPanelCoinShop.ProductPerk { productName = "buy_coins_0" + i, productID = "buy_coins_0" + i, productPerk = "buy_coins_0" + i }).ToList());
 		MenuPanel<MenuPanelSettings>(m, "Menu.SettingsPanel", "panel_soundfx_bg/set_volume_slider:Y panel_soundmusic_bg/set_volume_slider:Y panel_soundfx_bg/settings_soundfx_scroll:Z panel_soundmusic_bg/settings_soundmusic_scroll:Z other_buttons/panel_user_profile_bt/sockets/button_socket/button_img:S "
 			+ "panel_pushnot_bg/panel_pushnot_bt:O social_buttons/panel_social_fb_bt:O social_buttons/panel_social_gc_bt:O panel_promo_code/code_number:C panel_promo_code/code_redeemed_lbl");
 		MenuPanel<MenuPanelSpecialEvent>(m, "Menu.SpecialEvent", "panel_relic/panel_relic_name_lbl:T panel_relic/panel_relic_icon:S panel_special_event/panel_rank_lbl:T "

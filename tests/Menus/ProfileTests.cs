@@ -5,10 +5,14 @@ namespace Menus {
 
 public class ProfileTests
 {
+	// With a second page of relics, two more collections.
 	static GameObject Profile(int coins, int level)
 	{
 		World.Reset();
-		MenuScene.Boot();
+		MenuScene.Boot(gm => {
+			for (int i = 6; i < 12; i++) gm.relicList.Add(new GameManager.RelicInfo { name = "relic_" + i, collection = i / 3, price = 100 * (i + 1) });
+			gm.relicCollectionPerksList.AddRange(new[] { "perk_relic_more_coins", "perk_relic_more_xp" });
+		});
 		MainMenu.GoToMenu("Menu.MapGalilea", true);
 		GameManager.game_user.coins = coins;
 		GameManager.game_user.level = level;

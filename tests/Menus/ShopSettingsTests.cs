@@ -15,7 +15,7 @@ public class ShopSettingsTests
 		GameManager.game_user.coins = 10;
 		MainMenu.GoToMenu("Menu.MapGalilea", true);
 		MainMenu.GoToMenu("Menu.CoinShop");
-		Assert.Equal("1,99€", MenuScene.Text("Menu.CoinShop/panel_coin_offer_0/buy_coins_00/button_text"));
+		Assert.Equal("0.99", MenuScene.Text("Menu.CoinShop/panel_coin_offer_0/buy_coins_00/button_text"));
 		Assert.True(MarketPlace.IsOfferActive());
 		Assert.Equal("50%", MenuScene.Text("Menu.CoinShop/coin_offer_0_discount/coin_offer_0_discount_lbl_0"));
 		Assert.Equal("3750 DENARII", MenuScene.Text("Menu.CoinShop/panel_coin_offer_0/coin_offer_lbl"));

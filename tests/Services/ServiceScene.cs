@@ -1,5 +1,5 @@
-// The first scene for the service tests: the _MutantManagers prefab as the project held it, and the camera that boots
-// the game (CameraAdaptable → GameManager.Initialize) in the menu scene, as the player starts it.
+// The first scene for the service tests: the camera that boots the game (CameraAdaptable → GameManager.Initialize)
+// in the menu scene, as the player starts it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,12 +15,11 @@ public static class ServiceScene
 	public static GameManager.UserData User { get { return GameManager.game_user; } }
 	public static GameManager Manager { get { return GameManager.GetManagerObject().GetComponent<GameManager>(); } }
 
-	// Boots with the managers prefab (setup changes what it held), then lets the profile sync come back.
-	public static GameObject Boot(Action<GameObject> setup = null)
+	// Boots as the player does (GameManager makes the managers with their settings), then lets the profile sync come back.
+	public static GameObject Boot()
 	{
 		GameManager.current_level_data = null;
 		GameManager.showAds = true;
-		Host.RegisterPrefab("_MutantManagers", () => Managers(setup));
 		GameObject cam = null;
 		Host.StartScene("MainMenuScene", () => {
 			cam = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -31,31 +30,6 @@ public static class ServiceScene
 		});
 		Host.Step();
 		return cam;
-	}
-
-	static GameObject Managers(Action<GameObject> setup)
-	{
-		GameObject go = new GameObject("_MutantManagers");
-		GameManager gm = Inspector(go.AddComponent<GameManager>());
-		((GameManager.UserData)typeof(GameManager).GetField("_user", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gm)).souls_current_day = 1;
-		gm.levelsList.Add(Inspector(new GameManager.GameLevelData { levelID = 0, levelFile = "Level-01" }));
-		GameManager.GameLevelData tut = Inspector(new GameManager.GameLevelData { levelID = -1000, levelFile = "Level-Tut01" });
-		tut.levelType = GameManager.GameLevelData.MapSpotType.tut_charge;
-		gm.levelsList.Add(tut);
-		gm.levelsList.Add(Inspector(new GameManager.GameLevelData { levelID = 10000, levelFile = "Level-Special" }));
-		for (int i = 0; i < 4; i++) gm.relicList.Add(new GameManager.RelicInfo { name = "relic_" + i, collection = i / 2, price = 100 * (i + 1) });
-		gm.relicCollectionPerksList.AddRange(new[] { "perk_relic_more_health", "perk_relic_more_power" });
-		gm.dailyKillsCountList.AddRange(new[] { 5, 10, 15, 20, 25 });
-		Inspector(go.AddComponent<MarketPlace>());
-		SocialManager social = Inspector(go.AddComponent<SocialManager>());
-		social.achievement_ids.Add(new SocialManager.AchievementInfo { id = "com.veldezo.fistofjesus.ach.relic00", completeValue = 4 });
-		social.leaderboard_ids.Add(new SocialManager.LeaderBoardInfo { id_iOS = "com.veldezo.fistofjesus.board.totalstars", id_GooglePlay = "CgkStars" });
-		AudioManager audio = Inspector(go.AddComponent<AudioManager>());
-		audio.AudioCategories.Add(new AudioManager.AudioCategory { category = "SFX", volume = 1f });
-		audio.AudioCategories.Add(new AudioManager.AudioCategory { category = "Music", volume = 1f });
-		go.AddComponent<ZendaRen>();
-		if (setup != null) setup(go);
-		return go;
 	}
 
 	// As the inspector leaves a serialized object: no serialized list or array is null.

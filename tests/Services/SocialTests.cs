@@ -19,13 +19,12 @@ public class SocialTests
 		Assert.True(SocialManager.GetPlatform("local").localUser.authenticated);
 		GameManager.UserData.SocialUserInfo login = Assert.Single(User.social_logins);
 		Assert.True(login.service == "local" && login.id == User._id && User._id != "0");
-		SocialManager.MutantAchievement relics = User.UserAchievement("com.veldezo.fistofjesus.ach.relic00");
+		SocialManager.MutantAchievement relics = User.UserAchievement("com.veldezo.fistofjesus.ach.relic01");
 		User.GiveRelic("relic_0");
 		User.GiveRelic("relic_1");
-		Assert.Equal(50.0, relics.percentCompleted, 3);
+		Assert.Equal(40.0, relics.percentCompleted, 3);
 		Assert.False(relics.completed);
-		User.GiveRelic("relic_2");
-		User.GiveRelic("relic_3");
+		for (int i = 2; i < 5; i++) User.GiveRelic("relic_" + i);
 		Assert.True(relics.completed);
 		User.SetLevelRecord(Rec(0, 900, 3));
 		GameManager.UpdateServerUserInfo();
@@ -54,7 +53,7 @@ public class SocialTests
 		Host.Reset();
 		Environment.SetEnvironmentVariable("FOJ_DATA_PATH", Path.Combine(Path.GetTempPath(), "FistOfJesusTests", Guid.NewGuid().ToString("N")));
 		Boot();
-		Host.Run(3);
+		for (int i = 0; i < 300 && !SocialManager.scoreBoards_Dict.ContainsKey(10000); i++) Host.Step();	// the boards load one level after another
 		Assert.NotEqual(peter, User._id);
 		SocialManager.MutantScore score = Assert.Single(SocialManager.scoreBoards_Dict[10000].scores);
 		Assert.True(score.points == 700 && score.logins[0].id == peter);
