@@ -1,5 +1,5 @@
 // Stand-in for Unity 4's physics part: the 3D Collider.Raycast against a box collider, and the 2D colliders,
-// Rigidbody2D and Physics2D (area/circle overlap queries, velocity moves, trigger enter/exit messages).
+// Rigidbody2D and Physics2D (area/circle overlap queries, velocity moves, trigger enter messages).
 // Shapes are axis-aligned in world space (rotation ignored); there is no gravity, mass response or contact solving.
 using System.Collections.Generic;
 
@@ -43,38 +43,31 @@ namespace UnityEngine
 		public Vector2 center = Vector2.zero;
 		public bool isTrigger;
 
-		// The collider's world shape: a box (half > 0) or a circle (radius > 0) around c.
+		// The collider's world shape: a box of half size half around c.
 		internal struct Shape
 		{
 			public Collider2D col;
 			public Rigidbody2D body;
 			public Vector2 c, half;
-			public float radius;
-			public bool circle;
 
 			public bool Touches(Vector2 min, Vector2 max)
 			{
-				if (!circle) return c.x - half.x <= max.x && c.x + half.x >= min.x && c.y - half.y <= max.y && c.y + half.y >= min.y;
-				Vector2 near = new Vector2(Mathf.Clamp(c.x, min.x, max.x), Mathf.Clamp(c.y, min.y, max.y));
-				return (c - near).sqrMagnitude <= radius * radius;
+				return c.x - half.x <= max.x && c.x + half.x >= min.x && c.y - half.y <= max.y && c.y + half.y >= min.y;
 			}
 			public bool Touches(Vector2 point, float r)
 			{
-				if (circle) return (c - point).sqrMagnitude <= (r + radius) * (r + radius);
 				Vector2 near = new Vector2(Mathf.Clamp(point.x, c.x - half.x, c.x + half.x), Mathf.Clamp(point.y, c.y - half.y, c.y + half.y));
 				return (point - near).sqrMagnitude <= r * r;
 			}
-			public bool Touches(Shape o) { return o.circle ? Touches(o.c, o.radius) : Touches(o.c - o.half, o.c + o.half); }
+			public bool Touches(Shape o) { return Touches(o.c - o.half, o.c + o.half); }
 		}
 
 		internal Shape WorldShape()
 		{
 			Vector3 s = transform.lossyScale;
 			Shape sh = new Shape { col = this, c = (Vector2)transform.position + new Vector2(center.x * s.x, center.y * s.y) };
-			BoxCollider2D box = this as BoxCollider2D;
-			CircleCollider2D circle = this as CircleCollider2D;
-			if (box != null) sh.half = new Vector2(Mathf.Abs(box.size.x * s.x), Mathf.Abs(box.size.y * s.y)) * 0.5f;
-			else if (circle != null) { sh.circle = true; sh.radius = circle.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); }
+			BoxCollider2D box = (BoxCollider2D)this;
+			sh.half = new Vector2(Mathf.Abs(box.size.x * s.x), Mathf.Abs(box.size.y * s.y)) * 0.5f;
 			// the Rigidbody2D this collider moves with (on its object or a parent)
 			for (Transform t = transform; t != null && sh.body == null; t = t.parent) sh.body = t.GetComponent<Rigidbody2D>();
 			return sh;
@@ -84,11 +77,6 @@ namespace UnityEngine
 	public class BoxCollider2D : Collider2D
 	{
 		public Vector2 size = Vector2.one;
-	}
-
-	public class CircleCollider2D : Collider2D
-	{
-		public float radius = 0.5f;
 	}
 
 	public class Rigidbody2D : Component
@@ -124,24 +112,21 @@ namespace UnityEngine
 		{
 			List<Collider2D.Shape> live = new List<Collider2D.Shape>();
 			foreach (Collider2D c in Object.FindObjectsOfType(typeof(Collider2D)))
-				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (c is BoxCollider2D || c is CircleCollider2D)) live.Add(c.WorldShape());
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c is BoxCollider2D) live.Add(c.WorldShape());
 			return live;
 		}
 
 		// One fixed step: bodies move by their velocity (gravityScale is not applied), then trigger pairs
 		// (a trigger and another collider, at least one of them with a Rigidbody2D, not both on the same body)
-		// that began or stopped overlapping get OnTriggerEnter2D / OnTriggerExit2D on both objects.
-		// A pair that ends because a collider was disabled or destroyed gets nothing.
+		// that began overlapping get OnTriggerEnter2D on both objects.
 		internal static void Simulate(float dt)
 		{
 			foreach (Rigidbody2D rb in Object.FindObjectsOfType(typeof(Rigidbody2D)))
 				if (!rb.isKinematic && rb.velocity != Vector2.zero) rb.transform.position += (Vector3)(rb.velocity * dt);
 
 			List<Collider2D.Shape> live = Live(~0);
-			Dictionary<int, Collider2D> by_id = new Dictionary<int, Collider2D>();
-			foreach (Collider2D.Shape s in live) by_id[s.col.GetInstanceID()] = s.col;
 			HashSet<long> now = new HashSet<long>();
-			List<KeyValuePair<string, Collider2D[]>> messages = new List<KeyValuePair<string, Collider2D[]>>();
+			List<Collider2D[]> entered = new List<Collider2D[]>();
 			for (int i = 0; i < live.Count; i++)
 				for (int j = i + 1; j < live.Count; j++)
 				{
@@ -149,20 +134,14 @@ namespace UnityEngine
 					if ((!a.col.isTrigger && !b.col.isTrigger) || a.body == b.body || !a.Touches(b)) continue;
 					long key = Key(a.col.GetInstanceID(), b.col.GetInstanceID());
 					now.Add(key);
-					if (!touching.Contains(key)) messages.Add(new KeyValuePair<string, Collider2D[]>("OnTriggerEnter2D", new[] { a.col, b.col }));
+					if (!touching.Contains(key)) entered.Add(new[] { a.col, b.col });
 				}
-			foreach (long key in touching)
-			{
-				Collider2D a, b;
-				if (!now.Contains(key) && by_id.TryGetValue((int)(key >> 32), out a) && by_id.TryGetValue((int)key, out b))
-					messages.Add(new KeyValuePair<string, Collider2D[]>("OnTriggerExit2D", new[] { a, b }));
-			}
 			touching = now;
-			foreach (KeyValuePair<string, Collider2D[]> m in messages)
+			foreach (Collider2D[] pair in entered)
 			{
-				Collider2D a = m.Value[0], b = m.Value[1];
-				if (a && b) a.gameObject.SendMessage(m.Key, b, SendMessageOptions.DontRequireReceiver);
-				if (a && b) b.gameObject.SendMessage(m.Key, a, SendMessageOptions.DontRequireReceiver);
+				Collider2D a = pair[0], b = pair[1];
+				if (a && b) a.gameObject.SendMessage("OnTriggerEnter2D", b, SendMessageOptions.DontRequireReceiver);
+				if (a && b) b.gameObject.SendMessage("OnTriggerEnter2D", a, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 		static long Key(int x, int y) { return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x; }
