@@ -48,7 +48,7 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>(); // bools and triggers
+		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>(); // triggers, read by GetBool too
 		readonly List<AnimatorStateInfo> states = new List<AnimatorStateInfo>();
 		readonly List<float> weights = new List<float>();
 		readonly Dictionary<int, AnimatorStateInfo> known = new Dictionary<int, AnimatorStateInfo>(); // states the host described
@@ -60,7 +60,6 @@ namespace UnityEngine
 		public float GetFloat(string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
 		public void SetFloat(string name, float value) { floats[name] = value; }
 		public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-		public void SetBool(string name, bool value) { bools[name] = value; }
 		// A trigger stays set until reset (no transition consumes it here).
 		public void SetTrigger(string name) { bools[name] = true; }
 		public void ResetTrigger(string name) { bools[name] = false; }

@@ -7,12 +7,7 @@ namespace UnityEngine
 {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-	public enum KeyCode
-	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Home = 278
-	}
+	public enum KeyCode { None = 0, Home = 278 }
 
 	public struct Touch
 	{
@@ -59,7 +54,6 @@ namespace UnityEngine
 		// Host API.
 		public static void SetButton(string name, bool pressed) { buttons.Set(name, pressed); }
 		public static void SetAxis(string name, float value) { axes[name] = value; }
-		public static void SetKey(string name, bool pressed) { keys.Set(name.ToLowerInvariant(), pressed); }
 		public static void SetKeyCode(KeyCode key, bool pressed) { keys.Set(KeyName(key), pressed); }
 		public static void SetMouseButton(int button, bool pressed) { mouse.Set(button, pressed); }
 		public static void SetMousePosition(Vector3 position) { mousePosition = position; }

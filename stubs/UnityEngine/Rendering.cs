@@ -48,7 +48,6 @@ namespace UnityEngine
 			return new Sprite { tex = texture, sprite_rect = rect, pivot = pivot, ppu = pixelsPerUnit };
 		}
 		public Texture2D texture { get { return tex; } }
-		public Rect rect { get { return sprite_rect; } }
 		// Local bounds in world units, around the pivot.
 		public Bounds bounds
 		{
@@ -143,8 +142,6 @@ namespace UnityEngine
 		public Sprite sprite;
 		public Color color = Color.white;
 	}
-
-	public class MeshRenderer : Renderer { }
 
 	public class Font : Object { }
 
