@@ -61,7 +61,7 @@ namespace Facebook
 
 namespace Facebook.MiniJSON
 {
-	/// <summary>JSON to and from Dictionary&lt;string,object&gt;, List&lt;object&gt;, long/double, string, bool and null.</summary>
+	/// <summary>JSON to Dictionary&lt;string,object&gt;, List&lt;object&gt;, long/double, string, bool and null.</summary>
 	public static class Json
 	{
 		/// <summary>Null when the text is not JSON.</summary>
@@ -96,8 +96,5 @@ namespace Facebook.MiniJSON
 				default: return null;
 			}
 		}
-
-		/// <summary>Dictionaries, lists, numbers, strings, booleans and null, as JSON text.</summary>
-		public static string Serialize(object obj) { return JsonSerializer.Serialize(obj); }
 	}
 }

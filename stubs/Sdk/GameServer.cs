@@ -17,17 +17,6 @@ public static class GameServer
 	/// <summary>The LogEvent forms received, field by field (for tests).</summary>
 	public static readonly List<Dictionary<string, string>> Events = new List<Dictionary<string, string>>();
 
-	/// <summary>Forgets every profile, event and special event.</summary>
-	public static void Reset()
-	{
-		profiles.Clear();
-		Events.Clear();
-		special_event = null;
-		configs = new JsonObject();
-		config_version = 0;
-		last_id = 0;
-	}
-
 	/// <summary>What the studio uploaded as the current special event (its special_data.json): served by requestspecialevent.</summary>
 	public static void PublishSpecialEvent(string specialDataJson) { special_event = JsonNode.Parse(specialDataJson).AsObject(); }
 

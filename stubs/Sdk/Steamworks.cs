@@ -55,15 +55,8 @@ namespace Steamworks
 	{
 		public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
-		SteamAPICall_t call;
-		APIDispatchDelegate func;
-
-		/// <summary>Waits for the call's result; an invalid handle (all this stand-in hands out) never gets one.</summary>
-		public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
-		{
-			call = hAPICall;
-			this.func = func;
-		}
+		/// <summary>Never calls back: every call handle this stand-in hands out is invalid.</summary>
+		public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null) { }
 	}
 
 	public struct CSteamID
