@@ -11,7 +11,7 @@ public static class GameServer
 	static readonly List<JsonObject> profiles = new List<JsonObject>();
 	static int last_id;
 	static JsonObject special_event;
-	static JsonObject configs = new JsonObject();
+	static JsonObject configs;
 	static int config_version;
 
 	/// <summary>The LogEvent forms received, field by field (for tests).</summary>
@@ -21,7 +21,12 @@ public static class GameServer
 	public static void PublishSpecialEvent(string specialDataJson) { special_event = JsonNode.Parse(specialDataJson).AsObject(); }
 
 	/// <summary>What the studio uploaded as a new version of a config ("offers/current_offers.json"): served by requestconfigs.</summary>
-	public static void PublishConfig(string relPath, string json) { configs[relPath] = JsonNode.Parse(json); config_version++; }
+	public static void PublishConfig(string relPath, string json)
+	{
+		if (configs == null) configs = new JsonObject();
+		configs[relPath] = JsonNode.Parse(json);
+		config_version++;
+	}
 
 	/// <summary>The stored profile of a user id as the server holds it, or null (for tests).</summary>
 	public static string Profile(string userId)

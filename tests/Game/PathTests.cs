@@ -34,7 +34,8 @@ public class PathTests
 	public void LoopsBackToTheFirstPointWhenPathLoopIsSet()
 	{
 		FollowPath path = MakePath(true);
-		Host.Run(28);	// both legs done, then half of the closing leg back to the start
-		Assert.True(path.transform.position.x < 10f && path.transform.position.y < 5f);
+		Host.Run(28);	// both legs and the closing leg back to the start done, then a tenth of the first leg again
+		Assert.Equal(1f, path.transform.position.x, 3);
+		Assert.Equal(0f, path.transform.position.y, 3);
 	}
 }

@@ -141,6 +141,23 @@ public static class LevelScene
 		return go;
 	}
 
+	// The duel bonus level's zombie as its scene holds it: armed, still until the duel, shooting half a second after it opens.
+	public static GameObject DuelZombie()
+	{
+		GameObject z = Armed(Zombie()); z.name = "ZombieDuel"; z.transform.position = new Vector3(2f, 0, 0);
+		z.GetComponent<StateIAMove>().forceBeginAtStart = false;
+		State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f);
+		return z;
+	}
+	// The hero armed with the pistol the duel's zombie draws too.
+	public static void ArmHero()
+	{
+		Host.RegisterPrefab("Players/JesusPlayer", () => Armed(Hero("JesusPlayer")));
+		Host.RegisterPrefab("Weapons/pistol", () => Weapon("pistol", WeaponType.Shoot1Hand, 0f));
+	}
+	static GameObject Armed(GameObject character) { character.GetComponent<ModelInfo>().default_strings_k.Add("weapon.path"); character.GetComponent<ModelInfo>().default_strings_v.Add("Weapons/pistol"); return character; }
+	public static void UntilDuelOpens() { for (int i = 0; i < 900 && !LevelManager.IsDuelOpen(); i++) Host.Step(); Xunit.Assert.True(LevelManager.IsDuelOpen()); }
+
 	// A pickup prefab: ItemCapturable calling captureCallback on the hero whose FootCollider touches it, with a power-up FX.
 	public static GameObject Item(string callback, string key, int value)
 	{

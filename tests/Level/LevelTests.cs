@@ -57,6 +57,7 @@ public class LevelTests : System.IDisposable
 		LevelScene.Press("attack_bt");
 		Assert.True(LevelScene.Anim(hero).GetBool("normal_attack"));
 		LevelScene.Play(hero, "attack_01", "attack");
+		LevelScene.Anim(hero).ResetTrigger("normal_attack");	// taken by the transition into attack_01
 		Assert.Equal(0, hero.GetComponent<ModelInfo>().GetInt("attack_open"));
 		Hit(hero, "normal_attack_01");
 		Assert.Equal(20f, Health(z));
@@ -462,20 +463,14 @@ public class LevelTests : System.IDisposable
 		Assert.Equal(1f, GameManager.game_user.UserAchievement("com.veldezo.fistofjesus.ach.jardestroy00").currentValue);
 	}
 
-	static GameObject Armed(GameObject character) { character.GetComponent<ModelInfo>().default_strings_k.Add("weapon.path"); character.GetComponent<ModelInfo>().default_strings_v.Add("Weapons/pistol"); return character; }
-	static void UntilDuelOpens() { for (int i = 0; i < 900 && !LevelManager.IsDuelOpen(); i++) Host.Step(); Assert.True(LevelManager.IsDuelOpen()); }
 
 	[Fact] // 14. Duel bonus level: GameUI.ShowDuelCountdown, the hero's and StateDuel's shots, ScoreDuel, three wins end it
 	public void TheDuelIsWonByShootingFirstThreeTimes()
 	{
 		World.Reset();
 		GameObject z = null;
-		LevelScene.Boot(null, () => {
-			z = Armed(LevelScene.Zombie()); z.name = "ZombieDuel"; z.transform.position = new Vector3(2f, 0, 0);
-			z.GetComponent<StateIAMove>().forceBeginAtStart = false;
-			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); }, -2);
-		Host.RegisterPrefab("Players/JesusPlayer", () => Armed(LevelScene.Hero("JesusPlayer")));
-		Host.RegisterPrefab("Weapons/pistol", () => LevelScene.Weapon("pistol", WeaponType.Shoot1Hand, 0f));
+		LevelScene.Boot(null, () => z = LevelScene.DuelZombie(), -2);
+		LevelScene.ArmHero();
 		GameObject hero = LevelScene.Load();
 		Transform ui = CameraAdaptable.cam_t.FindChild("GameUI");
 		Assert.True(ui.FindChild("duel_score").gameObject.activeSelf && !ui.FindChild("time_pnl").gameObject.activeSelf);
@@ -485,16 +480,16 @@ public class LevelTests : System.IDisposable
 		Host.RunSeconds(1.5f);
 		LevelScene.Press("attack_bt");
 		Assert.True(LevelScene.Anim(hero).GetBool("go_duel_fail"));
-		UntilDuelOpens();
+		LevelScene.UntilDuelOpens();
 		LevelScene.Press("attack_bt");
 		Assert.Equal(1, LevelManager.duel_score_player);
 		Assert.True(LevelScene.Anim(z).GetBool("go_duel_dead") && hero.GetComponent<ModelInfo>().GetGameObject("weapon").activeSelf);
 		Assert.True(ui.FindChild("duel_score/duel_score_player/point_0").gameObject.activeSelf);
-		UntilDuelOpens();
+		LevelScene.UntilDuelOpens();
 		Host.RunSeconds(0.6f);
 		Assert.Equal(1, LevelManager.duel_score_zombie);
 		Assert.True(LevelScene.Anim(hero).GetBool("go_duel_dead"));
-		for (int r = 0; r < 2; r++) { UntilDuelOpens(); LevelScene.Press("attack_bt"); }
+		for (int r = 0; r < 2; r++) { LevelScene.UntilDuelOpens(); LevelScene.Press("attack_bt"); }
 		Assert.Equal(3, LevelManager.duel_score_player);
 		Host.RunSeconds(4f);
 		Assert.True(LevelManager.IsLevelCompleted());

@@ -166,25 +166,19 @@ public class LevelMenuTests : System.IDisposable
 		Assert.True(MenuScene.Open("Menu.PostGame"));
 	}
 
-	static GameObject Armed(GameObject c) { ModelInfo m = c.GetComponent<ModelInfo>(); m.default_strings_k.Add("weapon.path"); m.default_strings_v.Add("Weapons/pistol"); return c; }
-	static void UntilDuelOpens() { for (int i = 0; i < 900 && !LevelManager.IsDuelOpen(); i++) Host.Step(); }
 
 	[Fact] // Job 10: a duel won 3-1 ends in the bonus prize: its gift given, two stars saved; continue goes to the map.
 	public void DuelBonusPrizeGivesTheGiftAndLeaves()
 	{
 		GameObject z = null;
-		MenuScene.BootLevel(null, () => {
-			z = Armed(LevelScene.Zombie()); z.name = "ZombieDuel"; z.transform.position = new Vector3(2f, 0, 0);
-			z.GetComponent<StateIAMove>().forceBeginAtStart = false;
-			LevelScene.State<StateDuel>(z, "duel_idle").duelTimeRange = new Vector2(0.5f, 0.5f); }, -2);
-		Host.RegisterPrefab("Players/JesusPlayer", () => Armed(LevelScene.Hero("JesusPlayer")));
-		Host.RegisterPrefab("Weapons/pistol", () => LevelScene.Weapon("pistol", WeaponType.Shoot1Hand, 0f));
+		MenuScene.BootLevel(null, () => z = LevelScene.DuelZombie(), -2);
+		LevelScene.ArmHero();
 		MenuScene.Panel("Menu.BonusEndPrize").AddComponent<Animator>();
 		GameObject hero = LevelScene.Load();
 		LevelScene.Play(hero, "duel_idle", "duel_idle"); LevelScene.Play(z, "duel_idle", "duel_idle");
-		UntilDuelOpens();
+		LevelScene.UntilDuelOpens();
 		Host.RunSeconds(0.6f);
-		for (int r = 0; r < 3; r++) { UntilDuelOpens(); LevelScene.Press("attack_bt"); }
+		for (int r = 0; r < 3; r++) { LevelScene.UntilDuelOpens(); LevelScene.Press("attack_bt"); }
 		int coins = GameManager.game_user.user_coins;
 		Host.RunSeconds(4f);
 		Assert.True(MenuScene.Open("Menu.BonusEndPrize") && MenuScene.Open("Menu.DimLayerBonus"));

@@ -35,7 +35,7 @@ public static class MenuScene
 		Action scene = () => {
 			Transform map = Map();
 			GameObject mm = new GameObject("MainMenu");
-			Inspector(mm.AddComponent<MainMenu>()).menuMusic = new AudioClip { name = "menu_music" };
+			mm.AddComponent<MainMenu>().menuMusic = new AudioClip { name = "menu_music" };
 			Transform t = mm.transform;
 			map.parent = t;
 			foreach (string dim in new[] { "Menu.DimLayer", "Menu.DimLayerBonus", "Menu.DimLayerTutorial", "Menu.DimLayerSpecial" })
@@ -44,9 +44,9 @@ public static class MenuScene
 				"Menu.CoinCounter/-coin_offer_discount/coin_offer_discount_lbl_0:T", "Menu.CoinCounter/coin_buy_bt:B",
 				"-Menu.StarCounter/star_counter_panel/star_counter:C", "-Menu.SettingsButton", "-Menu.ProfileButton/profile_bt:B", "Menu.ProfileButton/profile_bt/button_text:T",
 				"-Menu.SoulsBar/souls_saved_panel/souls_bar_fill:S", "Menu.SoulsBar/souls_saved_panel/souls_bar_day:S");
-			Inspector(Find(t, "Menu.ProfileButton").gameObject.AddComponent<MenuPanelProfileButton>());
+			Find(t, "Menu.ProfileButton").gameObject.AddComponent<MenuPanelProfileButton>();
 			Kid(t, "-Menu.SplashScreen/fb_button");
-			Inspector(Find(t, "Menu.SplashScreen").gameObject.AddComponent<MenuPanelSplashScreen>());
+			Find(t, "Menu.SplashScreen").gameObject.AddComponent<MenuPanelSplashScreen>();
 			MenuPanel<MenuPanelUserProfile>(t, "Menu.UserProfile", null).defaultUserImages = new[] { new Sprite { name = "user_fb" }, new Sprite { name = "user_0" }, new Sprite { name = "user_1" } };
 			MenuPanel<MenuPanelDailyKills>(t, "Menu.DailyKills", "souls_saved_panel/souls_bar_fill:S souls_saved_panel/souls_bar_day:S souls_saved_panel_lbl:T souls_saved_timebar_lbl:T "
 				+ string.Join(" ", Enumerable.Range(1, 5).Select(d => string.Format("panel_day{0}_perk/day_perk_icon:S panel_day{0}_perk/panel_info_text:T panel_day{0}_perk/panel_perk/piece:S panel_day{0}_perk/panel_info_bg/bg:S panel_day{0}_perk/day_tittle:T panel_day{0}_perk/day_perk_done", d))),
@@ -60,7 +60,7 @@ public static class MenuScene
 		Host.Build(() => {
 			GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
 			cam.AddComponent<Camera>();
-			Inspector(cam.AddComponent<CameraAdaptable>()).safeZone = new Vector2(6.4f, 3.6f);
+			cam.AddComponent<CameraAdaptable>().safeZone = new Vector2(6.4f, 3.6f);
 			scene();
 		});
 		if (managers != null) managers(GameManager.GetManagerObject().GetComponent<GameManager>());
@@ -120,7 +120,7 @@ public static class MenuScene
 		Kid(map, "map_container/map_layout/map_piece:S", "map_container/map_newstage:A", "map_container/-map_specialstage", "spot_lvl_num:C", "spot_boss_num:C");
 		mini.transform.parent = Find(map, "map_container");
 		Find(map, "map_container/map_layout/map_piece").GetComponent<SpriteRenderer>().sprite = Sprite.Create(null, new Rect(0, 0, 1152, 648), new Vector2(0.5f, 0.5f), 180);
-		MapZoomScroll zoom = Inspector(map.gameObject.AddComponent<MapZoomScroll>());
+		MapZoomScroll zoom = map.gameObject.AddComponent<MapZoomScroll>();
 		zoom.spotTypeThumbs = Enumerable.Range(0, 25).Select(i => new Sprite { name = "thumb_" + i }).ToArray();
 		zoom.normalSpot = new Sprite { name = "normal" }; zoom.blockedSpot = new Sprite { name = "blocked" };
 		zoom.miracleSpot = new Sprite { name = "miracle" };
@@ -129,7 +129,7 @@ public static class MenuScene
 		{
 			GameObject s = Kid(map, "map_container/map_spots/" + spot.Key + ":SB");
 			Kid(s.transform, "map_spot_thumb:S", "-map_spot_star_0", "-map_spot_star_1", "-map_spot_star_2");
-			Inspector(s.AddComponent<MapSpotLevel>()).levelID = spot.Value;
+			s.AddComponent<MapSpotLevel>().levelID = spot.Value;
 		}
 		return map;
 	}
@@ -205,7 +205,7 @@ public static class MenuScene
 	{
 		GameObject p = Kid(menu, "-" + name);
 		if (kids != null) Kid(p.transform, kids.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
-		T panel = Inspector(p.AddComponent<T>());
+		T panel = p.AddComponent<T>();
 		if (setup != null) setup(panel);
 		return panel;
 	}
@@ -258,40 +258,23 @@ public static class MenuScene
 		switch (c)
 		{
 			case 'T': Need<TextMesh>(go); break;
-			case 'L': Need<TextMesh>(go); Inspector(go.AddComponent<LocalizeText>()); break;
+			case 'L': Need<TextMesh>(go); go.AddComponent<LocalizeText>(); break;
 			case 'S': Need<SpriteRenderer>(go); break;
-			case 'Y': Inspector(Need<mUILayout>(go)); break;
-			case 'B': Inspector(go.AddComponent<mUIButton>()).but_name = go.name; break;
+			case 'Y': Need<mUILayout>(go); break;
+			case 'B': go.AddComponent<mUIButton>().but_name = go.name; break;
 			case 'A': Need<Animator>(go); break;
 			case 'O':
-				Inspector(go.AddComponent<SkeletalSprite>()); Inspector(go.AddComponent<SkeletalSpriteOverride>());
+				go.AddComponent<SkeletalSprite>(); go.AddComponent<SkeletalSpriteOverride>();
 				if (go.transform.parent != null) { loose.Add(new[] { go.transform, go.transform.parent }); go.transform.parent = null; }
 				break;
-			case 'C': Inspector(go.AddComponent<mUICounter>()); break;
-			case 'X': Inspector(go.AddComponent<Box2D>()); break;
-			case 'V': Need<Animator>(go); Inspector(go.AddComponent<AnimationSetOverride>()); break;
-			case 'Z': Inspector(go.AddComponent<mUIScrollZone>()).scrollZoneName = go.name; break;
-			case 'F': Need<SpriteRenderer>(go); Inspector(go.AddComponent<mUIFontOverride>()); break;
+			case 'C': go.AddComponent<mUICounter>(); break;
+			case 'X': go.AddComponent<Box2D>(); break;
+			case 'V': Need<Animator>(go); go.AddComponent<AnimationSetOverride>(); break;
+			case 'Z': go.AddComponent<mUIScrollZone>().scrollZoneName = go.name; break;
+			case 'F': Need<SpriteRenderer>(go); go.AddComponent<mUIFontOverride>(); break;
 		}
 	}
 	static T Need<T>(GameObject go) where T : Component { return go.GetComponent<T>() ?? go.AddComponent<T>(); }
 
-	// As the inspector leaves a serialized object: no serialized array or list is null.
-	public static T Inspector<T>(T o)
-	{
-		for (Type t = o.GetType(); t != null && t.Assembly != typeof(UnityEngine.Object).Assembly && t != typeof(object); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-				Type ft = f.FieldType;
-				object v = f.GetValue(o);
-				if (v == null && ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
-				else if (v == null && ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
-				else if (v == null && ft == typeof(string)) f.SetValue(o, string.Empty);
-				else if (v is IList && ft.IsGenericType && ft.GetGenericArguments()[0].IsSerializable && !ft.GetGenericArguments()[0].IsPrimitive)
-					foreach (object item in (IList)v) if (item != null && !(item is string) && !(item is UnityEngine.Object)) Inspector(item);
-			}
-		return o;
-	}
 }
 }

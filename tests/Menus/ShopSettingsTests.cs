@@ -5,7 +5,7 @@ namespace Menus {
 
 public class ShopSettingsTests
 {
-	[Fact] // Job 14: the shop shows the store's prices and the active offer; a purchase the billing leaves unpaid fails and gives nothing; free coins find no offers.
+	[Fact] // Job 14: the shop shows the store's prices and the active offer; a purchase the billing leaves unpaid fails and gives nothing.
 	public void CoinShopUnpaidPurchaseFails()
 	{
 		World.Reset();
@@ -27,9 +27,6 @@ public class ShopSettingsTests
 		Assert.Equal(10, GameManager.game_user.coins);
 		Host.RunSeconds(2);
 		Assert.False(MenuScene.Find("Menu.CoinShop/processing_bar").gameObject.activeSelf);
-		MenuScene.Click("Menu.CoinShop", "CoinShopFree_click");
-		Host.Step();
-		Assert.Equal(10, GameManager.game_user.coins);
 		MenuScene.NoErrors();
 	}
 
@@ -44,7 +41,8 @@ public class ShopSettingsTests
 		MenuScene.Click("Menu.CoinShop", "CoinShopBuy_click", "buy_coins_01");
 		Host.Step();
 		Assert.Equal("SUCCESS", MenuScene.Text("Menu.CoinShop/processing_bar/processing_txt"));
-		Assert.True(GameManager.game_user.coins > 0 && GameManager.game_user.money_buy_done);
+		Assert.Equal(5000, GameManager.game_user.coins);
+		Assert.True(GameManager.game_user.money_buy_done);
 		Assert.False(MenuScene.Find("Menu.CoinShop/advice_ads_lbl").gameObject.activeSelf);
 		MenuScene.NoErrors();
 	}

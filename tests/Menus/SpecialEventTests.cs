@@ -35,7 +35,7 @@ public class SpecialEventTests
 		MainMenu.GoToMenu("Menu.SpecialEvent");
 		Host.Run(2);
 		Assert.True(MenuScene.Open("Menu.DimLayerSpecial") && MenuScene.Open("Menu.RecordStrip"));
-		Assert.EndsWith("1", MenuScene.Text("Menu.SpecialEvent/panel_special_event/panel_rank_lbl"));
+		Assert.Equal(LocalizationManager.GetText("YOUR RANK IS: ") + "1", MenuScene.Text("Menu.SpecialEvent/panel_special_event/panel_rank_lbl"));
 		Assert.Equal("1º - 5000", MenuScene.Text("Menu.SpecialEvent/panel_special_event/panel_reward_1_lbl"));
 		Assert.Contains("h ", MenuScene.Text("Menu.SpecialEvent/panel_special_event/panel_time/timebar_lbl"));
 		MenuScene.Click("Menu.SpecialEvent", "Participate_click");

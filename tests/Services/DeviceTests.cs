@@ -13,13 +13,13 @@ public class DeviceTests
 	{
 		World.Reset();
 		Boot();
-		Host.Build(() => Inspector(Make("pause_bt").AddComponent<mUIButton>()).but_name = "pause_bt");
+		Host.Build(() => Make("pause_bt").AddComponent<mUIButton>().but_name = "pause_bt");
 		Host.RegisterPrefab("UI/loading_screen", () => {
 			GameObject l = new GameObject("loading_screen");
 			l.AddComponent<Animator>();
 			l.AddComponent<LoadingScreen>();
 			Make("loading_text", l.transform).AddComponent<TextMesh>().text = "loading";
-			Inspector(Make("curtain/curtain_drops", l.transform).AddComponent<mUILayout>());
+			Make("curtain/curtain_drops", l.transform).AddComponent<mUILayout>();
 			return l;
 		});
 		GameObject screen = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UI/loading_screen"));

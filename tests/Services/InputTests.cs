@@ -12,7 +12,7 @@ public class InputTests
 		GameObject go = Make(path, parent);
 		go.transform.position = new Vector3(x, 0, 0);
 		go.AddComponent<Box2D>().box_rect = new Rect(-1, -0.5f, 2, 1);
-		mUIButton b = Inspector(go.AddComponent<mUIButton>());
+		mUIButton b = go.AddComponent<mUIButton>();
 		b.but_name = go.name;
 		b.depth = depth;
 		b.press_duration = 0.05f;
@@ -93,17 +93,17 @@ public class InputTests
 		World.Reset();
 		Boot();
 		Host.Build(() => {
-			mUIJoystick joy = Inspector(Make("joystick").AddComponent<mUIJoystick>());
+			mUIJoystick joy = Make("joystick").AddComponent<mUIJoystick>();
 			joy.transform.position = new Vector3(-4, -2, 0);
 			joy.joystickName = "joystick_move";
 			joy.joyRadius = 1; joy.joyRange = new Vector2(1, 1); joy.joyRecoverySpeed = 1000;
 			joy.joyInputCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
 			joy.screenZones.Add(new Rect(0, 0, 640, 360));
 			Make("joystick/joystick_bull");
-			mUIScrollZone scroll = Inspector(Make("map_zone").AddComponent<mUIScrollZone>());
+			mUIScrollZone scroll = Make("map_zone").AddComponent<mUIScrollZone>();
 			scroll.scrollZoneName = "map_scroll";
 			scroll.screenZones.Add(new Rect(0.5f, 0, 0.5f, 1));
-			mUIPinchZone pinch = Inspector(Make("map_zone").AddComponent<mUIPinchZone>());
+			mUIPinchZone pinch = Make("map_zone").AddComponent<mUIPinchZone>();
 			pinch.pinchZoneName = "map_pinch";
 			pinch.screenZones.Add(new Rect(0.5f, 0, 0.5f, 1));
 		});
@@ -134,12 +134,12 @@ public class InputTests
 		Boot();
 		mUIScrollStrip strip = null;
 		Host.Build(() => {
-			strip = Inspector(Make("relic_strip").AddComponent<mUIScrollStrip>());
+			strip = Make("relic_strip").AddComponent<mUIScrollStrip>();
 			strip.stripName = "relic_strip";
 			for (int i = 0; i < 3; i++)
 			{
 				GameObject item = Make("relic_strip/item_" + i);
-				Inspector(item.AddComponent<mUILayout>()).sizeBox = item.AddComponent<Box2D>();
+				item.AddComponent<mUILayout>().sizeBox = item.AddComponent<Box2D>();
 				item.GetComponent<Box2D>().box_rect = new Rect(-1, -1, 2, 2);
 			}
 		});

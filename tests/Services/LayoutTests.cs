@@ -8,7 +8,7 @@ public class LayoutTests
 {
 	static mUILayout Layout(GameObject go, float w, float h)
 	{
-		mUILayout l = Inspector(go.AddComponent<mUILayout>());
+		mUILayout l = go.AddComponent<mUILayout>();
 		l.sizeBox = go.AddComponent<Box2D>();
 		l.sizeBox.box_rect = new Rect(-w / 2, -h / 2, w, h);
 		return l;
@@ -31,7 +31,7 @@ public class LayoutTests
 			badge.parentUI_x = badge.parentUI_y = panel.gameObject;
 			badge.ref_corner_x = RefAnchorHorizontal.right; badge.offsetType_x = RefType.global; badge.offsetValue_x = 0.25f;
 			badge.ref_corner_y = RefAnchorVertical.middle;
-			counter = Inspector(Make("coin_counter").AddComponent<mUICounter>());
+			counter = Make("coin_counter").AddComponent<mUICounter>();
 			counter.numberSprites = counter.shadowSprites = digits;
 			counter.interDigitSpace = 0.1f;
 			counter.number_display = 1234;
@@ -73,7 +73,7 @@ public class LayoutTests
 			fill.gameObject.AddComponent<SpriteRenderer>().sprite = Square(1);
 			fill.refObject = box;
 			fill.x_factor = 1; fill.y_factor = 0.5f; fill.y_margin = 0.2f;
-			path = Inspector(Make("map_path").AddComponent<SpriteUIPath>());
+			path = Make("map_path").AddComponent<SpriteUIPath>();
 			path.steps = 4;
 			path.pathSprite = Square(0.1f);
 			path.path_points.Add(new SpriteUIPath.PathControlPoint { point = new Vector2(0, 0), ctrl = new Vector2(1, 0) });

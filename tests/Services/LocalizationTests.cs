@@ -14,8 +14,8 @@ public class LocalizationTests
 		TextMesh label = null, button = null;
 		Host.Build(() => {
 			label = Make("objective_lbl").AddComponent<TextMesh>();
-			Inspector(label.gameObject.AddComponent<LocalizeText>()).text_id = "SURVIVE";
-			mUIButton b = Inspector(Make("retry_bt").AddComponent<mUIButton>());
+			label.gameObject.AddComponent<LocalizeText>().text_id = "SURVIVE";
+			mUIButton b = Make("retry_bt").AddComponent<mUIButton>();
 			b.but_name = "retry_bt";
 			b.but_text = "KILL ALL";
 			button = Make("retry_bt/button_text").AddComponent<TextMesh>();
@@ -38,7 +38,7 @@ public class LocalizationTests
 		TextMesh label = null;
 		Host.Build(() => {
 			label = Make("objective_lbl").AddComponent<TextMesh>();
-			Inspector(label.gameObject.AddComponent<LocalizeText>()).text_id = "NO HIT";
+			label.gameObject.AddComponent<LocalizeText>().text_id = "NO HIT";
 		});
 		Assert.Equal("OHNE TREFFER", label.text);
 		Assert.True(LocalizationManager.LoadLanguage("klingon", true));

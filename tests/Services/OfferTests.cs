@@ -7,7 +7,7 @@ namespace Services {
 
 public class OfferTests
 {
-	static string Offer(string id, float max, string conditions = "", int cooldown = -1, string end = null)
+	internal static string Offer(string id, float max, string conditions = "", int cooldown = -1, string end = null)
 	{
 		return "{\"id\":\"" + id + "\",\"duration\":2,\"cooldown\":" + cooldown + (end == null ? "" : ",\"end_date\":\"" + end + "\"")
 			+ ",\"time_played\":{\"x\":-1,\"y\":-1},\"money_spent\":{\"x\":-1,\"y\":-1},\"level\":{\"x\":-1,\"y\":-1},\"total_coins\":{\"x\":-1,\"y\":-1},\"time_without_buy\":{\"x\":-1,\"y\":-1}"

@@ -43,12 +43,21 @@ public class ServerTests
 		NoErrors();
 	}
 
-	[Fact] // Job 11: the profile reaches the server at boot and on pause; the published special event is fetched, saved, and opens.
+	[Fact] // Job 11: the profile reaches the server at boot and on pause; a published config is saved encrypted and used at the next start;
+	// the published special event is fetched, saved, and opens.
 	public void ProfileSyncsAndTheSpecialEventArrives()
 	{
 		World.Reset();
 		GameServer.PublishSpecialEvent(Event(Start(DateTime.Now.AddHours(-1))));
+		GameServer.PublishConfig("offers/current_offers.json", "{\"offers\":[" + OfferTests.Offer("server_offer", 3f) + "]}");
 		Boot();
+		string offers = Application.persistentDataPath + "/Configs/offers/current_offers.json";
+		Assert.DoesNotContain("server_offer", File.ReadAllText(offers));
+		Assert.Contains("server_offer", ConfigManager.LoadEncryptedConfig(offers));
+		Host.Reset();
+		Boot();
+		MarketPlace.UpdateActiveOffer();
+		Assert.Equal(3f, MarketPlace.GetActiveUIOfferByProduct("buy_coins_01"));
 		Assert.Equal("Judas", JsonDocument.Parse(GameServer.Profile(User._id)).RootElement.GetProperty("user_name").GetString());
 		User.coins = 321;
 		Manager.SendMessage("OnApplicationPause", true);

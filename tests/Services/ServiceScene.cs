@@ -32,19 +32,6 @@ public static class ServiceScene
 		return cam;
 	}
 
-	// As the inspector leaves a serialized object: no serialized list or array is null.
-	public static T Inspector<T>(T o)
-	{
-		for (Type t = o.GetType(); t != null && t.Assembly != typeof(UnityEngine.Object).Assembly && t != typeof(object); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(o) != null) continue;
-				if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(f.FieldType));
-			}
-		return o;
-	}
-
 	// A child made at path under parent (or a root object), with the components T.
 	public static GameObject Make(string path, Transform parent = null)
 	{
@@ -61,7 +48,7 @@ public static class ServiceScene
 	// The level's heroes as its scene held them (LevelLayers/Heros/Jesus and Judas, with their models and skeletons), the level on.
 	public static void Heroes()
 	{
-		Host.RegisterPrefab("Tests/skel", () => { GameObject s = new GameObject("skel"); s.AddComponent<Animator>(); Inspector(s.AddComponent<SkeletalSprite>()); return s; });
+		Host.RegisterPrefab("Tests/skel", () => { GameObject s = new GameObject("skel"); s.AddComponent<Animator>(); s.AddComponent<SkeletalSprite>(); return s; });
 		GameObject skel = (GameObject)Resources.Load("Tests/skel");
 		Host.Build(() => {
 			GameObject layers = Make("LevelLayers");
