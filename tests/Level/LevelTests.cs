@@ -226,6 +226,15 @@ public class LevelTests : System.IDisposable
 		proj.SendMessage("destroyEvent", new AnimationEvent());
 		Host.Step();
 		Assert.False(proj.gameObject.activeSelf);
+		string cfg = System.IO.Path.Combine(Application.persistentDataPath, "stone_99");
+		System.IO.File.WriteAllText(cfg + ".json", "{\"HeroWeapon\":{\"attackInfo\":{\"damageAmmount\":99}}}");
+		HeroWeapon big = PoolManager.GetPoolFX(new SpawnInfo("Weapons/stone|" + cfg, null)).GetComponent<HeroWeapon>();
+		Assert.Equal(99f, big.attackInfo.damageAmmount);
+		big.GetComponent<Projectile>().Throw(hero, hero.transform.position, Vector2.right);
+		big.SendMessage("destroyEvent", new AnimationEvent());
+		Host.Step();
+		Assert.False(big.gameObject.activeSelf);
+		Assert.Equal(10f, big.attackInfo.damageAmmount);
 	}
 
 	[Fact] // 5. Special attacks: UIChargeButton charges, special_*_bt starts it, SkelSpecialProj spawns its blasts

@@ -17,7 +17,7 @@ public class HeroWeapon : MonoBehaviour {
 	private int orig_weaponUses;
 
 	void Awake() {
-		orig_attackInfo = attackInfo;
+		orig_attackInfo = CopyAttack(attackInfo);
 		orig_weaponType = weaponType;
 		orig_weaponUses = weaponUses;
 	}
@@ -97,9 +97,36 @@ public class HeroWeapon : MonoBehaviour {
 
 	// back to the prefab's values once a thrown copy is recovered (spawn configs may have changed them)
 	public void RestoreValues() {
-		attackInfo = orig_attackInfo;
+		attackInfo = CopyAttack(orig_attackInfo);
 		weaponType = orig_weaponType;
 		weaponUses = orig_weaponUses;
 		uses_left = weaponUses;
+	}
+
+	// the attack with a zone, fx spawn and rumble of its own
+	static AttackParameters CopyAttack(AttackParameters _src) {
+		AttackParameters copy = new AttackParameters();
+		copy.atttackType = _src.atttackType;
+		copy.attackSocket = _src.attackSocket;
+		copy.fxSoundsList = _src.fxSoundsList;
+		copy.fxSpawnInfo.spawnPath = _src.fxSpawnInfo.spawnPath;
+		copy.fxSpawnInfo.spawnConfigs = _src.fxSpawnInfo.spawnConfigs;
+		copy.fxSpawnInfo.spawnLocation = _src.fxSpawnInfo.spawnLocation;
+		copy.fxSpawnInfo.spawnLocally = _src.fxSpawnInfo.spawnLocally;
+		copy.fxSpawnInfo.spawnSocket = _src.fxSpawnInfo.spawnSocket;
+		if(_src.attackRumble != null) {
+			copy.attackRumble = new FollowTarget.RumbleData();
+			copy.attackRumble.rumble_duration = _src.attackRumble.rumble_duration;
+			copy.attackRumble.rumble_freq = _src.attackRumble.rumble_freq;
+			copy.attackRumble.rumble_x = _src.attackRumble.rumble_x;
+			copy.attackRumble.rumble_y = _src.attackRumble.rumble_y;
+			copy.attackRumble.rumble_rot = _src.attackRumble.rumble_rot;
+		}
+		copy.attackZone.Copy(_src.attackZone);
+		copy.attackDuration = _src.attackDuration;
+		copy.damageAmmount = _src.damageAmmount;
+		copy.attackFrequency = _src.attackFrequency;
+		copy.attackOnlyFirstHit = _src.attackOnlyFirstHit;
+		return copy;
 	}
 }
