@@ -1364,7 +1364,10 @@ public class GameManager : MonoBehaviour
                 MainThing = new GameObject("_MutantManagers");
                 MainThing.SetActive(false);
                 _instance = MainThing.AddComponent<GameManager>();
-                MainThing.AddComponent<MarketPlace>(); MainThing.AddComponent<SocialManager>(); MainThing.AddComponent<AudioManager>(); MainThing.AddComponent<ZendaRen>();
+                MainThing.AddComponent<MarketPlace>();
+                MainThing.AddComponent<SocialManager>();
+                MainThing.AddComponent<AudioManager>();
+                MainThing.AddComponent<ZendaRen>();
                 ConfigLoader.LoadFromJSON(MainThing, "mutant_managers");
                 MainThing.SetActive(true);
             }
