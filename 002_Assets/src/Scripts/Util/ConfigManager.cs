@@ -16,7 +16,7 @@ public static class ConfigManager {
     public static string data_server = "http://dataserver.example/";
 
     // the app's own key for its saved files
-    static readonly byte[] key = SHA256.HashData(Encoding.UTF8.GetBytes("WeldaTor.FistOfJesus.configs"));
+    static readonly byte[] key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("WeldaTor.FistOfJesus.configs"));
 
     //--------------------------------------------------------------------------
     public static void SaveEncryptedConfig(string path, string data) {
@@ -24,7 +24,7 @@ public static class ConfigManager {
         using (Aes aes = Aes.Create()) {
             aes.Key = key;
             byte[] plain = Encoding.UTF8.GetBytes(data);
-            byte[] cipher = aes.EncryptCbc(plain, aes.IV);
+            byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
             byte[] file = new byte[aes.IV.Length + cipher.Length];
             aes.IV.CopyTo(file, 0);
             cipher.CopyTo(file, aes.IV.Length);
@@ -44,7 +44,7 @@ public static class ConfigManager {
                 aes.Key = key;
                 byte[] iv = new byte[16];
                 Array.Copy(file, iv, 16);
-                return Encoding.UTF8.GetString(aes.DecryptCbc(new ReadOnlySpan<byte>(file, 16, file.Length - 16), iv));
+                return Encoding.UTF8.GetString(aes.CreateDecryptor(key, iv).TransformFinalBlock(file, 16, file.Length - 16));
             }
         }
         catch (Exception e) {
