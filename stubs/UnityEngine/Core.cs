@@ -498,14 +498,22 @@ namespace UnityEngine
 				return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
 			}
 			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
-			string root = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 			foreach (string ext in new[] { ".txt", ".json", ".bytes", "" })
 			{
-				string file = System.IO.Path.Combine(root, path + ext);
-				if (File.Exists(file)) return new TextAsset { name = System.IO.Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) };
+				string file = System.IO.Path.Combine(Root, path + ext);
+				if (File.Exists(file)) return Text(file);
 			}
 			return null;
 		}
+		// The text files in that folder of the game's Resources.
+		public static Object[] LoadAll(string path)
+		{
+			string dir = System.IO.Path.Combine(Root, path);
+			if (!Directory.Exists(dir)) return new Object[0];
+			return Directory.GetFiles(dir).Select(Text).ToArray();
+		}
+		static string Root { get { return System.IO.Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+		static Object Text(string file) { return new TextAsset { name = System.IO.Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) }; }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
 	}
 

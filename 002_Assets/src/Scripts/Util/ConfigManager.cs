@@ -66,11 +66,8 @@ public static class ConfigManager {
     public static IEnumerable<string> ListConfigsOnDir(string dir) {
 
         List<string> configs = new List<string>();
-        string root = Path.Combine(AppContext.BaseDirectory, "Resources");
-        if (Directory.Exists(Path.Combine(root, dir))) {
-            foreach (string file in Directory.GetFiles(Path.Combine(root, dir))) {
-                configs.Add(dir + "/" + Path.GetFileName(file));
-            }
+        foreach (TextAsset asset in Resources.LoadAll(dir)) {
+            configs.Add(dir + "/" + asset.name + ".json");
         }
         configs.Sort(StringComparer.Ordinal);
         return configs;
