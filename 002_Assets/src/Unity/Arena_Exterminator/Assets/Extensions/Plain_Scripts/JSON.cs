@@ -5,10 +5,9 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 
 using UnityEngine;
+using Facebook.MiniJSON;
 
 namespace WeldaTor {
 	/// <summary>
@@ -57,63 +56,91 @@ namespace WeldaTor {
 			set {
 				fields.Clear();
 				if (string.IsNullOrEmpty(value)) { return; }
-				try {
-					using (JsonDocument doc = JsonDocument.Parse(value)) {
-						JSON parsed = Parse(doc.RootElement) as JSON;
-						if (parsed != null) { fields = parsed.fields; }
-					}
-				} catch (JsonException e) {
-					Debug.LogWarning(":JSON: can't parse: " + e.Message);
+				object parsed = Json.Deserialize(value);
+				if (parsed == null) {
+					Debug.LogWarning(":JSON: can't parse: " + value);
+					return;
 				}
+				JSON obj = Parse(parsed) as JSON;
+				if (obj != null) { fields = obj.fields; }
 			}
 		}
 
 		public string serialized_beauty { get { return Write(true); } }
 
-		static object Parse(JsonElement e) {
-			switch (e.ValueKind) {
-			case JsonValueKind.Object:
+		static object Parse(object v) {
+			IDictionary<string, object> dict = v as IDictionary<string, object>;
+			if (dict != null) {
 				JSON obj = new JSON();
-				foreach (JsonProperty p in e.EnumerateObject()) { obj.fields[p.Name] = Parse(p.Value); }
+				foreach (KeyValuePair<string, object> kv in dict) { obj.fields[kv.Key] = Parse(kv.Value); }
 				return obj;
-			case JsonValueKind.Array:
-				List<object> list = new List<object>();
-				foreach (JsonElement item in e.EnumerateArray()) { list.Add(Parse(item)); }
-				return list;
-			case JsonValueKind.String: return e.GetString();
-			case JsonValueKind.Number: long l; return e.TryGetInt64(out l) ? (object)l : e.GetDouble();
-			case JsonValueKind.True: return true;
-			case JsonValueKind.False: return false;
-			default: return null;
 			}
+			IList items = v as IList;
+			if (items != null) {
+				List<object> list = new List<object>();
+				foreach (object item in items) { list.Add(Parse(item)); }
+				return list;
+			}
+			return v;
 		}
 
 		string Write(bool indented) {
-			using (MemoryStream ms = new MemoryStream()) {
-				using (Utf8JsonWriter w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = indented, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping })) { Write(w, this); }
-				return Encoding.UTF8.GetString(ms.ToArray());
-			}
+			StringBuilder sb = new StringBuilder();
+			Write(sb, this, indented ? "\n" : null);
+			return sb.ToString();
 		}
 
-		static void Write(Utf8JsonWriter w, object v) {
-			if (v == null) { w.WriteNullValue(); }
+		// indent: null on one line, else the line break and indentation the value starts on
+		static void Write(StringBuilder sb, object v, string indent) {
+			string inner = indent == null ? null : indent + "  ";
+			if (v == null) { sb.Append("null"); }
 			else if (v is JSON) {
-				w.WriteStartObject();
-				foreach (KeyValuePair<string, object> kv in ((JSON)v).fields) { w.WritePropertyName(kv.Key); Write(w, kv.Value); }
-				w.WriteEndObject();
+				sb.Append('{');
+				int n = 0;
+				foreach (KeyValuePair<string, object> kv in ((JSON)v).fields) {
+					sb.Append(n++ > 0 ? "," : "").Append(inner);
+					WriteString(sb, kv.Key);
+					sb.Append(indent == null ? ":" : ": ");
+					Write(sb, kv.Value, inner);
+				}
+				sb.Append(n > 0 ? indent : "").Append('}');
 			}
-			else if (v is string) { w.WriteStringValue((string)v); }
-			else if (v is bool) { w.WriteBooleanValue((bool)v); }
-			else if (v is float) { w.WriteNumberValue((float)v); }
-			else if (v is double) { w.WriteNumberValue((double)v); }
-			else if (v is decimal) { w.WriteNumberValue((decimal)v); }
+			else if (v is string) { WriteString(sb, (string)v); }
+			else if (v is bool) { sb.Append((bool)v ? "true" : "false"); }
+			else if (v is float) { sb.Append(((float)v).ToString("R", CultureInfo.InvariantCulture)); }
+			else if (v is double) { sb.Append(((double)v).ToString("R", CultureInfo.InvariantCulture)); }
+			else if (v is decimal) { sb.Append(((decimal)v).ToString(CultureInfo.InvariantCulture)); }
 			else if (v is IList) {
-				w.WriteStartArray();
-				foreach (object item in (IList)v) { Write(w, item); }
-				w.WriteEndArray();
+				sb.Append('[');
+				int n = 0;
+				foreach (object item in (IList)v) {
+					sb.Append(n++ > 0 ? "," : "").Append(inner);
+					Write(sb, item, inner);
+				}
+				sb.Append(n > 0 ? indent : "").Append(']');
 			}
-			else if (v is IConvertible && !(v is Enum) && !(v is DateTime) && !(v is char)) { w.WriteNumberValue(Convert.ToInt64(v, CultureInfo.InvariantCulture)); }
-			else { Write(w, ToValue(v)); }
+			else if (v is IConvertible && !(v is Enum) && !(v is DateTime) && !(v is char)) { sb.Append(Convert.ToInt64(v, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)); }
+			else { Write(sb, ToValue(v), indent); }
+		}
+
+		static void WriteString(StringBuilder sb, string s) {
+			sb.Append('"');
+			foreach (char c in s) {
+				switch (c) {
+				case '"': sb.Append("\\\""); break;
+				case '\\': sb.Append("\\\\"); break;
+				case '\n': sb.Append("\\n"); break;
+				case '\r': sb.Append("\\r"); break;
+				case '\t': sb.Append("\\t"); break;
+				case '\b': sb.Append("\\b"); break;
+				case '\f': sb.Append("\\f"); break;
+				default:
+					if (c < ' ') { sb.Append("\\u").Append(((int)c).ToString("x4")); }
+					else { sb.Append(c); }
+					break;
+				}
+			}
+			sb.Append('"');
 		}
 		#endregion
 
