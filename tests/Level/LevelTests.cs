@@ -577,6 +577,7 @@ public class LevelTests : System.IDisposable
 		GameObject hero = LevelScene.Load();
 		Assert.True(LevelManager.IsSpecialLevel());
 		Assert.Equal("Judas", hero.name);
+		Assert.True(hero.activeSelf);
 		Assert.Equal(new Vector3(-3f, -1f, 0), hero.transform.localPosition);
 		Assert.Equal(3f, hero.GetComponent<ModelInfo>().GetFloat("fish_count"));
 		Transform palm = GameObject.Find("Deco").transform.FindChild("palm");

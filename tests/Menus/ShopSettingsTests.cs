@@ -37,10 +37,14 @@ public class ShopSettingsTests
 		MenuScene.Boot();
 		MainMenu.GoToMenu("Menu.MapGalilea", true);
 		MainMenu.GoToMenu("Menu.CoinShop");
+		string money_spent = null;
+		var send_event = FlurryAgent.SendEventFunction;
+		FlurryAgent.SendEventFunction = (id, p) => { if (id == "coins_shop") money_spent = p["money_spent"]; send_event(id, p); };
 		com.weldator.marketplace.MarketPlaceGooglePlay.ApproveNextPurchase();
 		MenuScene.Click("Menu.CoinShop", "CoinShopBuy_click", "buy_coins_01");
 		Host.Step();
 		Assert.Equal("SUCCESS", MenuScene.Text("Menu.CoinShop/processing_bar/processing_txt"));
+		Assert.Equal(MenuScene.Text("Menu.CoinShop/panel_coin_offer_1/buy_coins_01/button_text"), money_spent);
 		Assert.Equal(5000, GameManager.game_user.coins);
 		Assert.True(GameManager.game_user.money_buy_done);
 		Assert.False(MenuScene.Find("Menu.CoinShop/advice_ads_lbl").gameObject.activeSelf);
