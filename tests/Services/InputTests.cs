@@ -52,6 +52,21 @@ public class InputTests
 		NoErrors();
 	}
 
+	[Fact] // A touch the system cancels lets go of its button; with no touch axis of that name, the input manager's axis is read.
+	public void CancelledTouchLetsGoAndHardwareAxisIsRead()
+	{
+		World.Reset();
+		Boot();
+		Host.Build(() => Button("play_bt", 0));
+		Touch(TouchPhase.Began, Screen(0.5f, 0));
+		Touch(TouchPhase.Canceled, Screen(0.5f, 0));
+		Touch(TouchPhase.Ended);
+		Assert.False(InputTouchManager.GetButton("play_bt"));
+		Input.SetAxis("menu_cursor.x", 0.5f);
+		Assert.Equal(new Vector2(0.5f, 0), InputTouchManager.GetAxis("menu_cursor"));
+		NoErrors();
+	}
+
 	[Fact] // The deepest button takes the touch; a panel's layer block and the depth block leave out the others; the mouse clicks too.
 	public void DepthAndLayerBlocksDecideWhoGetsTheTouch()
 	{

@@ -134,6 +134,7 @@ public class InputTouchManager : MonoBehaviour
 		
 		Vector2 axis;
 		bool isValid = false;
+		bool isFound = false;
 		
 		try
 		{
@@ -151,6 +152,7 @@ public class InputTouchManager : MonoBehaviour
 		}
 
 		foreach(TouchAxis t_axis in _manager.touchAxes) {	
+			isFound |= t_axis.axis.GetName() == _axis_name;
 			if(t_axis.axis.GetName() == _axis_name && IsValidAxis(t_axis)) {
 				isValid = true;
 				Vector2 t_a = t_axis.axis.GetAxis();
@@ -158,7 +160,7 @@ public class InputTouchManager : MonoBehaviour
 					axis = t_a;
 			}
 		}
-		if(!isValid)
+		if(isFound && !isValid)
 			axis = Vector2.zero;
 		
 		return axis;
@@ -461,7 +463,7 @@ public class InputTouchManager : MonoBehaviour
 		
 		List<int> removal = new List<int>();
 		foreach(ClickInfo cI in current_clicks.Values) {
-			if(cI.state == TouchPhase.Ended) {
+			if(cI.state == TouchPhase.Ended || cI.state == TouchPhase.Canceled) {
 				removal.Add(cI.clickID);
 			
 			}
