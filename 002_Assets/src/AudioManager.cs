@@ -60,7 +60,8 @@ public class AudioManager : MonoBehaviour {
 	public static void Initialize () {
 		_instance = Object.FindObjectOfType(typeof(AudioManager)) as AudioManager;
 		if (!_instance && Application.isPlaying) {
-			_instance = GameManager.GetManagerObject().AddComponent<AudioManager>();
+			_instance = GameManager.GetManagerObject().GetComponent<AudioManager>();
+			if (!_instance) { _instance = GameManager.GetManagerObject().AddComponent<AudioManager>(); }
 		}
 	}
 	

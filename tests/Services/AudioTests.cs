@@ -32,6 +32,16 @@ public class AudioTests
 		NoErrors();
 	}
 
+	[Fact] // With no manager in the scene yet, a sound plays at its category's volume, on the managers' own AudioManager.
+	public void SoundPlaysWithNoManagerYet()
+	{
+		World.Reset();
+		AudioSource hit = AudioManager.PlaySound(new AudioClip { name = "hit" });
+		Assert.Equal(AudioManager.GetAudioCategoryValue("SFX"), hit.volume);
+		Assert.Single(GameManager.GetManagerObject().GetComponents<AudioManager>());
+		NoErrors();
+	}
+
 	[Fact] // Finished sounds go back to the pool and are reused; looped ones play until stopped; an unknown category is ignored.
 	public void SoundsAreReusedAndLoopsStop()
 	{
