@@ -51,6 +51,22 @@ public class LayoutTests
 		NoErrors();
 	}
 
+	[Fact] // A camera with no safe zone shows the whole screen.
+	public void CameraWithNoSafeZoneShowsTheScreen()
+	{
+		World.Reset();
+		Host.StartScene("MainMenuScene", () => {
+			GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
+			cam.AddComponent<Camera>();
+			cam.AddComponent<CameraAdaptable>().pixelRatio = 100;
+		});
+		Host.Step();
+		Assert.Equal(new Vector2(12.8f, 7.2f), CameraAdaptable.cam_size);
+		Assert.Equal(100f, CameraAdaptable.cam_ppu, 3);
+		Assert.Equal(3.6f, Camera.main.orthographicSize, 3);
+		NoErrors();
+	}
+
 	[Fact] // A text's shadow copies it behind; a bar stretches to a share of the screen or of another widget; a path traces its sprites.
 	public void ShadowsStretchedBarsAndPaths()
 	{

@@ -213,7 +213,7 @@ public class CameraAdaptable : MonoBehaviour {
             new_cam_size.y = safeZone.y;
             new_cam_size.x = new_cam_size.y*aspect_ratio;
         }
-        else {
+        else if (safeZone.x > 0 && safeZone.y > 0) {
             new_cam_size.x = safeZone.x;
             new_cam_size.y = safeZone.y;
         }
