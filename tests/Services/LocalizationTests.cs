@@ -29,6 +29,20 @@ public class LocalizationTests
 		NoErrors();
 	}
 
+	[Fact] // A message id given twice keeps its first translation, and the keys after it keep theirs.
+	public void DuplicateIdLeavesTheOtherKeysAligned()
+	{
+		World.Reset();
+		Boot();
+		string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Languages", "twice.txt");
+		System.IO.File.WriteAllText(file, "msgid \"A\"\nmsgstr \"1\"\nmsgid \"A\"\nmsgstr \"2\"\nmsgid \"B\"\nmsgstr \"3\"\n");
+		try { Assert.True(LocalizationManager.LoadLanguage("twice")); }
+		finally { System.IO.File.Delete(file); }
+		Assert.Equal("1", LocalizationManager.GetText("A"));
+		Assert.Equal("3", LocalizationManager.GetText("B"));
+		NoErrors();
+	}
+
 	[Fact] // An unknown language falls back to English; a text follows a change of its id; the objectives read localized.
 	public void UnknownLanguageFallsBackAndTextIdChangesFollow()
 	{

@@ -98,10 +98,9 @@ public class LocalizationManager : MonoBehaviour {
 					Debug.LogWarning( ":LOCALIZATION MANAGER: try to duplicate key: " + id );
 				} else {
 					textTable.Add( id, translated );
-
-					translated = null;
-					id = null;
 				}
+				translated = null;
+				id = null;
 			}
 			line = sr.ReadLine();
 		}
