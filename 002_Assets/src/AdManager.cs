@@ -84,7 +84,7 @@ public class AdManager : MonoBehaviour {
 	}
 
 	public void CloseProxyAd () {
-		proxy_ad.SetActive(false);
+		if (proxy_ad) { proxy_ad.SetActive(false); }
 		_instance.didCloseInterstitialCB (CBLocation.Default);
 	}
 

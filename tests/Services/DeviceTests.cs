@@ -8,7 +8,7 @@ namespace Services {
 
 public class DeviceTests
 {
-	[Fact] // Job 12: the loading screen asks for an interstitial, none is there, so its curtain goes as soon as it is told to.
+	[Fact] // Job 12: the loading screen asks for an interstitial, none is there, so its curtain goes as soon as it is told to; closing the proxy ad closes the interstitial.
 	public void LoadingScreenGoesWithNoAdToShow()
 	{
 		World.Reset();
@@ -37,6 +37,7 @@ public class DeviceTests
 		anim.SetState(0, "base.destroy_FX", "", 1f);
 		Host.Step();
 		Assert.False(screen);
+		Assert.Contains(":CB: Closed interstitial", Log(() => GameManager.GetManagerObject().SendMessage("CloseProxyAd")));
 		NoErrors();
 	}
 
