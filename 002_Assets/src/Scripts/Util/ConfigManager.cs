@@ -96,8 +96,14 @@ public static class ConfigManager {
         JSON answer = new JSON();
         answer.serialized = _sync.text;
         JSON configs = answer.ToJSON("configs");
+        string dir = Path.GetFullPath(Application.persistentDataPath + "/Configs/");
         foreach (string relPath in configs.Keys) {
-            SaveEncryptedConfig(Application.persistentDataPath + "/Configs/" + relPath, configs.ToJSON(relPath).serialized);
+            // a key that leads out of the Configs folder is not written
+            string path = Path.GetFullPath(dir + relPath);
+            if (!path.StartsWith(dir, StringComparison.Ordinal)) {
+                continue;
+            }
+            SaveEncryptedConfig(path, configs.ToJSON(relPath).serialized);
         }
         if (answer.ContainsKey("config_version")) {
             GameManager.game_user.config_version = answer.ToString("config_version");
