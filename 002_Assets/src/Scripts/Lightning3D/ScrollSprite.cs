@@ -249,6 +249,9 @@ public class ScrollSprite : MonoBehaviour
 			last_useCamLimY = useCamLimY;
 		}
 
+		// no sprite: FillCells filled no cells to recycle
+		if (tiledSprite == null) return;
+
 		// RECYCLE DETECTION. MOVE CHILDREN IN RIGH AND LEFT DIRECTION
 		float deltaX;
 		// moving left to right

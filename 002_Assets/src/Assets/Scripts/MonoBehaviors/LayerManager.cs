@@ -84,7 +84,7 @@ public class LayerManager : MonoBehaviour {
 		
 		LayerGroupInfo g = null;
 		foreach(LayerGroupInfo t_g in _instance.layerGroups) {
-			if(t_g._tags == null) break;
+			if(t_g._tags == null) continue;
 			foreach(string _tag in t_g._tags) {
 				if(_go.CompareTag(_tag)) {
 					g = t_g;
