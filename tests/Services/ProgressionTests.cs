@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static Services.ServiceScene;
+using Accum = GameManager.PlayerPerk.PerkGrade.PerkEffectAccumType;
 
 namespace Services {
 
@@ -108,6 +111,39 @@ public class ProgressionTests
 		Assert.Equal(3, gifts.Length);
 		foreach (string g in gifts)
 			Assert.True(GameManager.GetPerkGrade(g, User.UserPerkGrade(g) + 1).price == 0 && g != "perk_throw_jesus", g);
+		NoErrors();
+	}
+
+	// Puts a perk in the game's perk list: one grade a value, for player levels 1, 2, ...
+	static void Perk(string name, Accum type, string effect, params float[] values)
+	{
+		GameManager.PlayerPerk perk = new GameManager.PlayerPerk { name = name };
+		for (int i = 0; i < values.Length; i++)
+		{
+			perk.perk_grades.Add(new GameManager.PlayerPerk.PerkGrade { level = i + 1, effectAccumType = type });
+			perk.perk_grades[i].effects[effect] = values[i];
+		}
+		((Dictionary<string, GameManager.PlayerPerk>)typeof(GameManager).GetField("perks_dict", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager))[name] = perk;
+	}
+
+	[Fact] // Perk grades: a tooltip adds each grade's effect, an unknown perk has its key; multiplied effects start from the first grade;
+	// a levelled gift whose levels the player passed is offered at its last grade.
+	public void TooltipsMultipliedEffectsAndLevelledGifts()
+	{
+		World.Reset();
+		Boot();
+		User.level = 5;
+		Perk("perk_speedup", Accum.Additive, "speed_up", 0.05f, 0.1f);
+		Assert.Equal("+15% speed.", GameManager.GetPerkTooltip("perk_speedup", 1));
+		Assert.Equal("tooltip.perk_none", GameManager.GetPerkTooltip("perk_none"));
+		Perk("perk_fast", Accum.Multiply, "fast_mult", 1.5f, 2f);
+		Assert.True(User.GivePerk("perk_fast") && User.GivePerk("perk_fast"));
+		Heroes();
+		User.ApplyUserPerks(LevelManager.jesus_model, LevelManager.judas_model);
+		Assert.Equal(3f, LevelManager.jesus_model.GetFloat("fast_mult"));
+		Perk("gift_levels", Accum.Gift, "coins", 10, 20);
+		Assert.Contains("gift_levels", GameManager.GetGiftImprovement(50));
+		Assert.Equal(0, User.UserPerkGrade("gift_levels"));
 		NoErrors();
 	}
 

@@ -703,7 +703,7 @@ public class GameManager : MonoBehaviour
                                 perk_effects[effect_key] = p.effects[effect_key];
                                 break;
                             case PlayerPerk.PerkGrade.PerkEffectAccumType.Multiply:
-                                perk_effects[effect_key] = (current_val == 0) ? 1.0f : current_val * p.effects[effect_key];
+                                perk_effects[effect_key] = (current_val == 0) ? p.effects[effect_key] : current_val * p.effects[effect_key];
                                 break;
                             default: // additive
                                 perk_effects[effect_key] = current_val + p.effects[effect_key];
@@ -1727,8 +1727,9 @@ public class GameManager : MonoBehaviour
         }
 
         float total = 0;
-        for (int i = 0; i <= _grade; i++)
+        for (int i = 0; i <= _grade && p != null; i++)
         {
+            p = GetPerkGrade(_perk_name, i);
             foreach (string effect_key in p.effects.Keys)
             {
                 switch (p.effectAccumType)
@@ -1737,7 +1738,7 @@ public class GameManager : MonoBehaviour
                         total = p.effects[effect_key];
                         break;
                     case PlayerPerk.PerkGrade.PerkEffectAccumType.Multiply:
-                        total = (total == 0) ? 1.0f : total * p.effects[effect_key];
+                        total = (total == 0) ? p.effects[effect_key] : total * p.effects[effect_key];
                         break;
                     default: // additive
                         total += p.effects[effect_key];
@@ -1770,7 +1771,7 @@ public class GameManager : MonoBehaviour
             {
                 if (grade.effects.Count > 0 || next_grade == 0)
                 {
-                    while (grade.isImmediate && grade.level > 0 && grade.level < game_user.level)
+                    while (grade.isImmediate && grade.level > 0 && grade.level < game_user.level && next_grade + 1 < perk.perk_grades.Count)
                     {
                         game_user.user_perks[perk.name] = next_grade;
                         next_grade++;
