@@ -73,5 +73,24 @@ public class SocialTests
 		Assert.True(gc == false && steam == null && !gameCenter.localUser.authenticated && !steamPlatform.localUser.authenticated);
 		NoErrors();
 	}
+
+	[Fact] // Each caller of a user load gets its own answer, on a failed Facebook picture too; Game Center's score load answers its caller.
+	public void UserLoadsAndScoreLoadsAnswerEachCaller()
+	{
+		World.Reset();
+		Boot();
+		IUserProfile[] fb = null, two = null, three = null;
+		SocialManager.LoadUser("1", "facebook", users => fb = users);
+		Assert.Equal("Judas", Assert.Single(fb).userName);
+		SocialManager.LoadUser("2", "local", users => two = users);
+		SocialManager.LoadUser("3", "local", users => three = users);
+		Host.Step();
+		Assert.True(Assert.Single(two).id == "2" && Assert.Single(three).id == "3");
+		bool? loaded = null;
+		ISocialPlatform gameCenter = new WeldaTor.Social.GameCenterSocialPlatform();
+		gameCenter.LoadScores(gameCenter.CreateLeaderboard(), ok => loaded = ok);
+		Assert.True(loaded == false);
+		NoErrors();
+	}
 }
 }

@@ -72,13 +72,14 @@ namespace WeldaTor.Social
 		
 		public void LoadUsers (string[] userIDs, Action<IUserProfile[]> callback)
 		{
-			user_callback = callback;
-			user_profile = new FacebookSocialUserProfile();
-			usersProfile = new IUserProfile[1];
+			FacebookSocialPlatform load = (FacebookSocialPlatform)MemberwiseClone();	// each load keeps its own user, profile and callback
+			load.user_callback = callback;
+			load.user_profile = new FacebookSocialUserProfile();
+			load.usersProfile = new IUserProfile[1];
 			
-			userId = userIDs[0];
+			load.userId = userIDs[0];
 
-			FB.API("/" + userId + "?fields=name", Facebook.HttpMethod.GET, LoadedNameProfile);
+			FB.API("/" + load.userId + "?fields=name", Facebook.HttpMethod.GET, load.LoadedNameProfile);
 		}
 
 		public void LoadedNameProfile(FBResult result)
@@ -107,6 +108,7 @@ namespace WeldaTor.Social
 				Texture2D image = null;
 				
 				user_profile.SetPictureProfile(image);
+				user_callback(usersProfile);
 			}
 			else
 			{
@@ -124,6 +126,8 @@ namespace WeldaTor.Social
 						this.SetPictureProfileByUrl(image_url)
 						);
 				}
+				else
+					user_callback(usersProfile);
 			}
 		}
 
@@ -133,7 +137,8 @@ namespace WeldaTor.Social
 
 			yield return www;
 
-			user_profile.SetPictureProfile(www.texture);
+			if (string.IsNullOrEmpty(www.error))
+				user_profile.SetPictureProfile(www.texture);
 			usersProfile[0] = user_profile;
 
 			user_callback(usersProfile);

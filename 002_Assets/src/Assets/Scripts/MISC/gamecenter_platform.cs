@@ -71,7 +71,7 @@ namespace WeldaTor.Social
 		public void LoadScores (ILeaderboard board, Action<bool> callback)
 		{
 			if (_gc_instance == null) { return; }
-			_gc_instance.LoadScores(board.id, null);
+			_gc_instance.LoadScores(board, callback);
 		}
 		
 		public void LoadUsers (string[] userIDs, Action<IUserProfile[]> callback)

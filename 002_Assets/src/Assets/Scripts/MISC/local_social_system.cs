@@ -211,6 +211,7 @@ namespace WeldaTor.Social
 		private System.Collections.IEnumerator LoadUserLocal()
 		{
 			string coroutineUserId = userId;
+			Action<IUserProfile[]> coroutineCallback = user_callback;
 			
 			WWWForm form = new WWWForm();
 			
@@ -223,6 +224,7 @@ namespace WeldaTor.Social
 			if (!string.IsNullOrEmpty(_sync.error))
 			{
 				DebugConsole.Log(":SYNC: Error load user local -> " + _sync.error );
+				coroutineCallback(new IUserProfile[0]);
 				yield break;
 			}
 			
@@ -263,7 +265,7 @@ namespace WeldaTor.Social
 								
 								userProfiles[0] = _userProfile;
 								
-								user_callback(userProfiles);
+								coroutineCallback(userProfiles);
 							}
 						});
 					}
@@ -274,7 +276,7 @@ namespace WeldaTor.Social
 						
 						userProfiles[0] = _userProfile;
 						
-						user_callback(userProfiles);
+						coroutineCallback(userProfiles);
 					}
 				}
 				else
@@ -283,7 +285,7 @@ namespace WeldaTor.Social
 					
 					userProfiles[0] =	_userProfile;
 					
-					user_callback(userProfiles);
+					coroutineCallback(userProfiles);
 				}
 			}
 			else
@@ -294,7 +296,7 @@ namespace WeldaTor.Social
 				
 				userProfiles[0] = _userProfile;
 				
-				user_callback(userProfiles);		
+				coroutineCallback(userProfiles);		
 			}
 		}
 		

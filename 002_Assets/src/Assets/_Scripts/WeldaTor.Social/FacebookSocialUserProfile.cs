@@ -29,6 +29,8 @@ namespace WeldaTor.Social
 			WWW image_load 	= new WWW(url_pic);
 
 			yield return image_load;
+			if (!string.IsNullOrEmpty(image_load.error))
+				yield break;
 			SetPictureProfile(image_load.texture);
 
 			GameObject map_spots = GameObject.Find("map_spots");
@@ -45,7 +47,7 @@ namespace WeldaTor.Social
 		{
 			intern_image = _img;
 
-			Debug.Log(":FB: friend " + userName + " photo " + _img.width + "x" + _img.height);
+			Debug.Log(":FB: friend " + userName + " photo " + (_img ? _img.width + "x" + _img.height : "none"));
 		}
 
 		public void LoadedPictureProfile(FBResult result)
