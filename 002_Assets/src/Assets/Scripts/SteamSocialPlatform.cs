@@ -268,7 +268,7 @@ namespace WeldaTor.Social {
 				return;
 			}
 			
-			SteamFriends.ActivateGameOverlay("OfficialGameGroup");
+			SteamFriends.ActivateGameOverlay("Achievements");
 		}
 
 		public void ShowLeaderboardUI() {
@@ -276,7 +276,7 @@ namespace WeldaTor.Social {
 				return;
 			}
 			
-			SteamFriends.ActivateGameOverlay("Achievements");
+			SteamFriends.ActivateGameOverlay("Stats");
 		}
 
         public void ShowWindowsPost() {

@@ -99,6 +99,8 @@ namespace WeldaTor.Social
 			WWW www = new WWW(url);
 
 			yield return www;
+			if (!string.IsNullOrEmpty(www.error))
+				yield break;
 
 			intern_image = www.texture;
 

@@ -93,8 +93,14 @@ namespace WeldaTor.Social
 				byte[] Image = new byte[ImageWidth * ImageHeight * 4];
 				ret = SteamUtils.GetImageRGBA( image, Image, (int)(ImageWidth * ImageHeight * 4) );
 				
+				// Steam gives the rows top first, the texture takes them bottom first
+				byte[] Flipped = new byte[Image.Length];
+				int row = (int)ImageWidth * 4;
+				for(int y = 0; y < ImageHeight; y++)
+					System.Array.Copy(Image, y * row, Flipped, ((int)ImageHeight - 1 - y) * row, row);
+				
 				intern_image = new Texture2D((int)ImageWidth, (int)ImageHeight, TextureFormat.RGBA32, false, true);
-				intern_image.LoadRawTextureData(Image);
+				intern_image.LoadRawTextureData(Flipped);
 				intern_image.Apply();
 			}
 			

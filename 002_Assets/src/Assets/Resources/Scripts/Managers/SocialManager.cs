@@ -297,8 +297,9 @@ public class SocialManager : MonoBehaviour
         {
             if(_instance.social_platforms[i].localUser.authenticated)
             {
+                int platform = i;
                 _instance.social_platforms[i].ReportScore(score, board, (bool success) => {
-                    DebugConsole.Log("" + i + ": " + (success ? "Reported score successfully" : "Failed to report score") );
+                    DebugConsole.Log("" + platform + ": " + (success ? "Reported score successfully" : "Failed to report score") );
                 });
             }
         }
