@@ -589,4 +589,33 @@ public class LevelTests : System.IDisposable
 		Host.RunSeconds(1.2f);
 		Assert.Equal(2, LayerManager.GetChildCount("Zombies"));
 	}
+
+	static Spawner Wave(string path, float after)
+	{
+		Spawner sp = LevelScene.Add<Spawner>(null, path); sp.tag = "wave";
+		sp.spawnList.Add(new Spawner.Spawn { spawnPath = "Zombies/zombie" }); sp.spawnPoints.Add(new Vector3(3f, 0, 0));
+		sp.spawnConditions = new[] { new Spawner.SpawnCondition { condType = Spawner.SpawnConditionType.Time, condValue = after } };
+		return sp;
+	}
+
+	[Fact] // 8. A no-more-enemies goal waits for every spawner of its tag, whichever is listed last
+	public void TheNoMoreEnemiesGoalWaitsForEverySpawnerOfItsTag()
+	{
+		GameObject hero = LevelScene.Start(l => l.levelWinConditions[0] = new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.NoMoreEnemies, winTag = "wave" },
+			() => { Wave("Spawners/late", 50f); Wave("Spawners/early", 0.2f); });
+		Host.RunSeconds(0.4f);
+		Kill(LayerManager.GetChildByIdx(0, "Zombies").gameObject, hero);
+		Assert.True(GameObject.Find("Spawners/early").GetComponent<Spawner>().IsCompleted());
+		Assert.False(LevelManager.IsObjectiveCompleted(0) || LevelManager.IsLevelEnded());
+	}
+
+	[Fact] // 8. A spawner's health condition adds to its other conditions
+	public void ASpawnerWithAHealthConditionStillWaitsForItsTime()
+	{
+		LevelScene.Start(null, () => { Spawner sp = Wave("Spawners/guard", 50f);
+			LevelScene.Model(sp.gameObject, new System.Collections.Generic.Dictionary<string, float> { { "health", 10f } });
+			sp.spawnConditions = new[] { sp.spawnConditions[0], new Spawner.SpawnCondition { condType = Spawner.SpawnConditionType.Health, condValue = 20f } }; });
+		Host.RunSeconds(0.5f);
+		Assert.Equal(0, LayerManager.GetChildCount("Zombies"));
+	}
 }

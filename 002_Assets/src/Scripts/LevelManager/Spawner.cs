@@ -198,7 +198,7 @@ public class Spawner : MonoBehaviour {
 						break;
 					case SpawnConditionType.Health:
 						if (_model) {
-							full_filled = _model.GetFloat("health") <= spawnConditions[i].condValue;
+							full_filled &= _model.GetFloat("health") <= spawnConditions[i].condValue;
 						}
 						break;
 					case SpawnConditionType.Points:						

@@ -403,6 +403,9 @@ public class LevelManager : MonoBehaviour {
                                         _spawner.name == _win_condition.winTag ||
                                         (_spawned_mi && _spawned_mi.GetFlag(_win_condition.winTag));
                         _ret = !_has_tag || !_spawner.gameObject.activeInHierarchy || _spawner.IsCompleted();
+                        if (!_ret) {
+                            break;
+                        }
                     }
                     break;
                 case GameManager.GameLevelData.WinConditionType.NoHit:
@@ -450,6 +453,7 @@ public class LevelManager : MonoBehaviour {
                             _ret = 1f;
                         } else {
                             _ret = 0f;
+                            break;
                         }
                     }
                     break;
@@ -643,7 +647,7 @@ public class LevelManager : MonoBehaviour {
     private static float GetCombochainMult(int chain_len) {
         if (chain_len == 19) {
             return 7f;
-        } else if (chain_len > 20) {
+        } else if (chain_len >= 20) {
             return 10f;
         }
         return 1f + Mathf.Max(0f, (chain_len-2) * chain_mult_inc);
@@ -782,10 +786,10 @@ public class LevelManager : MonoBehaviour {
         for (int a=0; a < GameManager.current_level_data.levelWinConditions.Count; a++) {
             if (GameManager.current_level_data.levelWinConditions[a].winCondition == GameManager.GameLevelData.WinConditionType.KillEnemiesType) {
                 bool _has_tag = (level_time_remaining > 0f) && 
-                                string.IsNullOrEmpty(GameManager.current_level_data.levelWinConditions[a].winTag) || 
+                                (string.IsNullOrEmpty(GameManager.current_level_data.levelWinConditions[a].winTag) || 
                                  (_enemy.gameObject.tag == GameManager.current_level_data.levelWinConditions[a].winTag ||
                                  _enemy.name == GameManager.current_level_data.levelWinConditions[a].winTag ||
-                                 (_mi && _mi.GetFlag(GameManager.current_level_data.levelWinConditions[a].winTag)));
+                                 (_mi && _mi.GetFlag(GameManager.current_level_data.levelWinConditions[a].winTag))));
                 if(_has_tag) {
                     GameManager.current_level_data.levelWinConditions[a].winCount++;
                 }
