@@ -618,4 +618,41 @@ public class LevelTests : System.IDisposable
 		Host.RunSeconds(0.5f);
 		Assert.Equal(0, LayerManager.GetChildCount("Zombies"));
 	}
+
+	[Fact] // 9. An FX with no Animator still ends and goes back to the pool
+	public void AnFXWithoutAnimatorEndsAndIsRecycled()
+	{
+		LevelScene.Start();
+		Host.RegisterPrefab("FX/glow", () => { GameObject g = new GameObject("glow"); g.AddComponent<FX>().fx_duration = 0.5f; return g; });
+		GameObject fx = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "FX/glow" });
+		Host.RunSeconds(0.6f);
+		Assert.False(fx.activeSelf);
+	}
+
+	[Fact] // 9. A paused FX lengthened by its owner's multiplier resumes for the time it had left
+	public void APausedFXResumesForTheTimeItHadLeft()
+	{
+		GameObject hero = LevelScene.Start();
+		hero.GetComponent<ModelInfo>().SetFloat("FX/powup.duration_mult", 2f);
+		FX fx = PoolManager.GetPoolFX(new SpawnInfo("FX/powup", hero.transform)).GetComponent<FX>();
+		Host.RunSeconds(1f);
+		fx.PauseFX(); fx.gameObject.SetActive(false); Host.Step(); fx.gameObject.SetActive(true);
+		Host.RunSeconds(0.9f);
+		Assert.False(fx.GetComponent<Animator>().GetBool("destroy"));
+		Host.RunSeconds(0.2f);
+		Assert.True(fx.GetComponent<Animator>().GetBool("destroy"));
+	}
+
+	[Fact] // 9. A pooled effect sizes each particle system from that system's own texture
+	public void AnEffectsParticlesTakeTheSizeOfTheirOwnTexture()
+	{
+		LevelScene.Start();
+		Host.RegisterPrefab("FX/sparks", () => { GameObject s = new GameObject("sparks");
+			Renderer r = LevelScene.Go(s, "ps", typeof(ParticleSystem)).AddComponent<Renderer>();
+			r.sharedMaterial = new Material((Shader)null) { mainTexture = new Texture2D(64, 64, TextureFormat.RGBA32, false, false) };
+			return s; });
+		ParticleSystem ps = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "FX/sparks" }).GetComponentInChildren<ParticleSystem>();
+		Assert.Equal(64f / CameraAdaptable.GetPixelRatio, ps.startSize);
+		Assert.True(ps.isPlaying);
+	}
 }

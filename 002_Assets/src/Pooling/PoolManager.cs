@@ -292,7 +292,7 @@ public class PoolManager : MonoBehaviour {
 			particles = ob.GetComponentsInChildren<ParticleSystem>();
 		}
 		foreach ( ParticleSystem p in particles ) {
-			p.startSize = ob.renderer.material.mainTexture.width / CameraAdaptable.GetPixelRatio;
+			p.startSize = p.renderer.sharedMaterial.mainTexture.width / CameraAdaptable.GetPixelRatio;
 
 			if ( !p.isPlaying ) {
 				p.Play();

@@ -27,7 +27,6 @@ public class FX : MonoBehaviour {
     {
         if (fx_paused)
         {
-            fx_paused = false;
             StartCoroutine(WaitForFXEnd());
         }
     }
@@ -51,7 +50,7 @@ public class FX : MonoBehaviour {
         if (fx_duration <= 0f)
         {
             //wait until "start" animation has ended
-            while (!anim.GetCurrentAnimatorStateInfo(0).IsName("base.idle_FX") || anim.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f)
+            while (anim && (!anim.GetCurrentAnimatorStateInfo(0).IsName("base.idle_FX") || anim.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f))
             {
                 yield return null;
             }
@@ -62,7 +61,7 @@ public class FX : MonoBehaviour {
             {
                 ModelInfo owner_model = objectToAttachFX.GetComponent<ModelInfo>();
 
-                if(owner_model)
+                if(owner_model && !fx_paused)
                 {
                     float mult_duration = owner_model.GetFloat(name + ".duration_mult");
                     if(mult_duration > 0)
@@ -70,6 +69,7 @@ public class FX : MonoBehaviour {
                 }
             }
 
+            fx_paused = false;
             fx_timer = new TimeManager.Timer(false, -1f);
             fx_timer.Reset(actual_duration);
             while (!fx_timer.HasElapsed())
@@ -78,8 +78,9 @@ public class FX : MonoBehaviour {
             }
         }
         //start "destroy" animation
-        anim.SetTrigger("destroy");
-        AnimatorStateInfo state = anim.GetCurrentAnimatorStateInfo(0);
+        if (anim)
+            anim.SetTrigger("destroy");
+        AnimatorStateInfo state = anim ? anim.GetCurrentAnimatorStateInfo(0) : new AnimatorStateInfo();
 
         AnimatorStateInfo old_state = state;
         while (state.nameHash != 0 && old_state.nameHash == state.nameHash)
