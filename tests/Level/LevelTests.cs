@@ -655,4 +655,15 @@ public class LevelTests : System.IDisposable
 		Assert.Equal(64f / CameraAdaptable.GetPixelRatio, ps.startSize);
 		Assert.True(ps.isPlaying);
 	}
+
+	[Fact] // 16. An objective completed while another waits for the panel is announced once
+	public void AnObjectiveCompletedBehindAnotherIsAnnouncedOnce()
+	{
+		LevelScene.Start(l => l.levelWinConditions = new System.Collections.Generic.List<GameManager.GameLevelData.LevelWinCondition> {
+			new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.GetPoints, winValue = 100, notifyPercentage = 0.5f },
+			new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.GetCoins, winValue = 10, notifyPercentage = 0.5f } });
+		LevelManager.level_points += 50; LevelManager.level_coins += 10;
+		Host.RunSeconds(10f);
+		Assert.False(CameraAdaptable.cam_t.FindChild("GameUI/panel_objective").gameObject.activeSelf);
+	}
 }

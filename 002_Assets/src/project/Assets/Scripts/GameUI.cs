@@ -243,10 +243,10 @@ public class GameUI : MonoBehaviour {
                 combochain_ui.offsetValue_x = Mathf.MoveTowards(combochain_ui.offsetValue_x, 0, combochain_speed * TimeManager.game_dt);
                 combochain_ui.SetDirty(false);
             }
-            combochain_stamp_idx = Mathf.Clamp(LevelManager.combochainValue, 0, combochainGradeStamps.Length);
+            combochain_stamp_idx = Mathf.Clamp(LevelManager.combochainValue, 0, combochainGradeStamps.Length - 1);
         } else if (!combochain_showgrade_timer.HasElapsed()) {
             // show grade
-            if (!combochain_grade.activeSelf && combochain_stamp_idx < combochainGradeStamps.Length) {
+            if (!combochain_grade.activeSelf && combochain_stamp_idx >= 0 && combochain_stamp_idx < combochainGradeStamps.Length) {
                 (combochain_grade.renderer as SpriteRenderer).sprite = combochainGradeStamps[combochain_stamp_idx];
                 combochain_grade.SetActive(true);
             }
@@ -728,8 +728,8 @@ public class GameUI : MonoBehaviour {
                         notifyObjectiveState = 0;
                     }
                     
-                    if (LevelManager.getObjectivePercentage(wc_toNotify[0]) == 1) {
-                        wc_notified.Add(wc_toNotify[0]);
+                    if (currPercentage == 1) {
+                        wc_notified.Add(i);
                     }
                 }
                 
