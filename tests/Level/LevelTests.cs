@@ -563,18 +563,7 @@ public class LevelTests : System.IDisposable
 	[Fact] // 19. Special event level building: SpecialLvlLoader from special_data.json
 	public void TheSpecialLevelIsBuiltFromTheEventData()
 	{
-		World.Reset();
-		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
-		ev["decorationList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"resourcePath\": \"Deco/palm\", \"tag\": \"Deco\", \"pos\": {\"x\": 1, \"y\": 2, \"z\": 0}, \"rot\": {\"x\": 0, \"y\": 0, \"z\": 0, \"w\": 1}, \"scale\": {\"x\": 2, \"y\": 2, \"z\": 1}, \"sortingLayer\": 0, \"orderInLayer\": 7}]");
-		ev["spawnersList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"name\": \"wave\", \"position\": {\"x\": 3, \"y\": 0, \"z\": 0}, \"loopCount\": 1, \"spawnCount\": 2, \"spawnType\": \"Sequential\", \"spawnList\": [{\"spawnPath\": \"Zombies/zombie\", \"probability\": 1}], \"spawnConditions\": [{\"condType\": \"Time\", \"condValue\": 1}]}, {\"name\": \"wave2\", \"parentSpawner\": \"wave\", \"loopCount\": 1, \"spawnCount\": 1}]");
-		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
-		LevelScene.Boot(null, () => {
-			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
-			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
-			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
-		Host.RegisterPrefab("Deco/palm", () => { GameObject d = new GameObject("palm"); d.AddComponent<SpriteRenderer>(); return d; });
-		GameManager.game_spLvlInfo.LoadSpecialLevelData();
-		GameObject hero = LevelScene.Load();
+		GameObject hero = SpecialLevel("[{\"name\": \"wave\", \"position\": {\"x\": 3, \"y\": 0, \"z\": 0}, \"loopCount\": 1, \"spawnCount\": 2, \"spawnType\": \"Sequential\", \"spawnList\": [{\"spawnPath\": \"Zombies/zombie\", \"probability\": 1}], \"spawnConditions\": [{\"condType\": \"Time\", \"condValue\": 1}]}, {\"name\": \"wave2\", \"parentSpawner\": \"wave\", \"loopCount\": 1, \"spawnCount\": 1}]");
 		Assert.True(LevelManager.IsSpecialLevel());
 		Assert.Equal("Judas", hero.name);
 		Assert.True(hero.activeSelf);
@@ -665,5 +654,30 @@ public class LevelTests : System.IDisposable
 		LevelManager.level_points += 50; LevelManager.level_coins += 10;
 		Host.RunSeconds(10f);
 		Assert.False(CameraAdaptable.cam_t.FindChild("GameUI/panel_objective").gameObject.activeSelf);
+	}
+
+	// The special event level built by SpecialLvlLoader from special_data.json with these spawners.
+	static GameObject SpecialLevel(string spawners)
+	{
+		World.Reset();
+		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
+		ev["decorationList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"resourcePath\": \"Deco/palm\", \"tag\": \"Deco\", \"pos\": {\"x\": 1, \"y\": 2, \"z\": 0}, \"rot\": {\"x\": 0, \"y\": 0, \"z\": 0, \"w\": 1}, \"scale\": {\"x\": 2, \"y\": 2, \"z\": 1}, \"sortingLayer\": 0, \"orderInLayer\": 7}]");
+		ev["spawnersList"] = System.Text.Json.Nodes.JsonNode.Parse(spawners);
+		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
+		LevelScene.Boot(null, () => {
+			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
+			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
+			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
+		Host.RegisterPrefab("Deco/palm", () => { GameObject d = new GameObject("palm"); d.AddComponent<SpriteRenderer>(); return d; });
+		GameManager.game_spLvlInfo.LoadSpecialLevelData();
+		return LevelScene.Load();
+	}
+
+	[Fact] // 19. Special level spawners of one name are renamed apart, each linked to its own parent
+	public void SpecialLevelSpawnersOfOneNameKeepTheirOwnParents()
+	{
+		SpecialLevel("[{\"name\": \"a0\"}, {\"name\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"a0\"}]");
+		Assert.Same(GameObject.Find("Spawners/p").GetComponent<Spawner>(), GameObject.Find("Spawners/a").GetComponent<Spawner>().parentSpawner);
+		Assert.Same(GameObject.Find("Spawners/a0").GetComponent<Spawner>(), GameObject.Find("Spawners/a1").GetComponent<Spawner>().parentSpawner);
 	}
 }

@@ -242,6 +242,7 @@ public class SpecialLvlLoader : MonoBehaviour {
         //----------------------------------------------------------------------
         Transform mTransformSpawner = GameObject.Find("Spawners").transform;
         Dictionary<string, GameObject> OBJECTS_MAP_SPAWNERS = new Dictionary<string, GameObject>();
+        Dictionary<SpawnerInfo, GameObject> OBJECTS_OF_SPAWNER_INFOS = new Dictionary<SpawnerInfo, GameObject>();
         int iNSpawner = 0;
         foreach (SpawnerInfo sInfo in GameManager.game_spLvlInfo.spawnersList) {
 
@@ -265,13 +266,14 @@ public class SpecialLvlLoader : MonoBehaviour {
             //------------------------------------------------------------------
             // Fix multi names
             //------------------------------------------------------------------
-            if (OBJECTS_MAP_SPAWNERS.ContainsKey(goInstance.name))
+            while (OBJECTS_MAP_SPAWNERS.ContainsKey(goInstance.name))
             {
-                goInstance.name = goInstance.name + iNSpawner;
+                goInstance.name = sInfo.name + iNSpawner;
                 iNSpawner++;
             }
 
             OBJECTS_MAP_SPAWNERS.Add(goInstance.name, goInstance);
+            OBJECTS_OF_SPAWNER_INFOS[sInfo] = goInstance;
         }
 
         //----------------------------------------------------------------------
@@ -281,9 +283,9 @@ public class SpecialLvlLoader : MonoBehaviour {
         {
             if (sInfo.parentSpawner != string.Empty && sInfo.parentSpawner != null) {
 
-                OBJECTS_MAP_SPAWNERS[sInfo.name].GetComponent<Spawner>().parentSpawner = OBJECTS_MAP_SPAWNERS[sInfo.parentSpawner].GetComponent<Spawner>();
+                OBJECTS_OF_SPAWNER_INFOS[sInfo].GetComponent<Spawner>().parentSpawner = OBJECTS_MAP_SPAWNERS[sInfo.parentSpawner].GetComponent<Spawner>();
 
-                OBJECTS_MAP_SPAWNERS[sInfo.name].GetComponent<Spawner>().OnEnable();
+                OBJECTS_OF_SPAWNER_INFOS[sInfo].GetComponent<Spawner>().OnEnable();
             }
         }
     }
