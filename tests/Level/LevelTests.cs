@@ -680,4 +680,22 @@ public class LevelTests : System.IDisposable
 		Assert.Same(GameObject.Find("Spawners/p").GetComponent<Spawner>(), GameObject.Find("Spawners/a").GetComponent<Spawner>().parentSpawner);
 		Assert.Same(GameObject.Find("Spawners/a0").GetComponent<Spawner>(), GameObject.Find("Spawners/a1").GetComponent<Spawner>().parentSpawner);
 	}
+
+	[Fact] // 9. An item's active time: a new one restarts its timer, and an item regenerated after its time ran out gets it again
+	public void AnItemsActiveTimeRestartsWhenSetAndWhenItRegenerates()
+	{
+		GameObject hero = LevelScene.Start();
+		Host.RegisterPrefab("Items/gem", () => { GameObject g = LevelScene.Item("UpdateCoinsScore", "coins", 5); g.GetComponent<ItemCapturable>().timeItemActive = 3f; return g; });
+		GameObject kept = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Items/gem" }), regen = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Items/gem" });
+		kept.transform.position = hero.transform.position + new Vector3(3f, 0, 0); regen.transform.position = hero.transform.position - new Vector3(3f, 0, 0);
+		regen.GetComponent<ItemCapturable>().regenerate_timer = 1f;
+		Host.RunSeconds(1f);
+		kept.GetComponent<ItemCapturable>().SetTimeItemActive(10f);
+		Host.RunSeconds(1.5f);
+		regen.transform.position = hero.transform.position;
+		Host.RunSeconds(2.5f);
+		Assert.Equal(5, LevelManager.level_coins);
+		Assert.True(kept.activeSelf && regen.activeSelf);
+	}
+
 }

@@ -129,6 +129,7 @@ public class ItemCapturable : MonoBehaviour {
 	public void SetTimeItemActive(float _time) {
 		currTimeItAct = _time;
 		activeInfinite = _time==0? true: false;
+		itActTimer.Reset(currTimeItAct);
 	}
 
     IEnumerator Capture(GameObject _hero) {
@@ -186,6 +187,8 @@ public class ItemCapturable : MonoBehaviour {
 
 			mercy_state = true;
 			mercyTimer = new TimeManager.Timer (false,mercy_time);
+			itActTimer.Reset(currTimeItAct);
+			isBlinking = false;
 		}
 	}
 
