@@ -698,4 +698,12 @@ public class LevelTests : System.IDisposable
 		Assert.True(kept.activeSelf && regen.activeSelf);
 	}
 
+	[Fact] // 1. A level with no data of its own loads as the generated default level, which lists no pools
+	public void ALevelWithoutDataLoadsAsTheDefaultLevel()
+	{
+		World.Reset();
+		LevelScene.Boot(null, null, 777);
+		Assert.NotNull(LevelScene.Load());
+		Assert.True(LevelManager.level_loaded);
+	}
 }

@@ -2064,9 +2064,12 @@ public class GameManager : MonoBehaviour
         {
             PoolManager.PrecachePool(cpool);
         }
-        foreach (PoolManager.CachePoolData cpool in current_level_data.gameObjectPoolList)
+        if (current_level_data.gameObjectPoolList != null)
         {
-            PoolManager.PrecachePool(cpool);
+            foreach (PoolManager.CachePoolData cpool in current_level_data.gameObjectPoolList)
+            {
+                PoolManager.PrecachePool(cpool);
+            }
         }
 
         game_user.GetLevelRecord(levelID).times_played += 1;
