@@ -40,6 +40,7 @@ public class ObjectDestroyable : MonoBehaviour {
 
 				destroyed = true;
 				AudioManager.PlaySound(destroySound, false, "SFX");
+				LevelManager.ObjectDestroyed(name);
 			}
 
 			AnimatorStateInfo animState = GetComponent<Animator> ().GetCurrentAnimatorStateInfo (0);
@@ -54,8 +55,6 @@ public class ObjectDestroyable : MonoBehaviour {
 				}
 				PoolManager.RecoverObject (gameObject);
 			}
-
-			LevelManager.ObjectDestroyed(name);
 
 		}
 	}
