@@ -68,7 +68,7 @@ public class FollowTarget : MonoBehaviour {
 			}
 		}
 		
-		if (secureZone.width != 0.0f && secureZone.width != 0.0f && collisionZone.width != 0.0f && collisionZone.height != 0.0f) {
+		if (secureZone.width != 0.0f && secureZone.height != 0.0f && collisionZone.width != 0.0f && collisionZone.height != 0.0f) {
 			//Level Collisions
 			GameObject _left_collision = GameObject.Find("LevelCollisionUp");
 			if (!_left_collision) {
@@ -89,7 +89,7 @@ public class FollowTarget : MonoBehaviour {
 				_down_collision.AddComponent<BoxCollider2D>();
 				_down_collision.AddComponent<GameElement>();
 			}
-			_down_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionZone.width, 2);
+			_down_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionZone.width, collisionDeltaSize);
 			_down_collision.transform.position = new Vector3(collisionZone.x, collisionZone.y - collisionZone.height / 2 - collisionDeltaSize / 2, 0.0f);
 			
 			GameObject _right_collision = GameObject.Find("LevelCollisionLeft");
@@ -100,7 +100,7 @@ public class FollowTarget : MonoBehaviour {
 				_right_collision.AddComponent<BoxCollider2D>();
 				_right_collision.AddComponent<GameElement>();
 			}
-			_right_collision.GetComponent<BoxCollider2D>().size = new Vector2(2, collisionZone.height + 2 * collisionDeltaSize);
+			_right_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionDeltaSize, collisionZone.height + 2 * collisionDeltaSize);
 			_right_collision.transform.position = new Vector3(collisionZone.x - collisionZone.width / 2 - collisionDeltaSize / 2, collisionZone.y, 0.0f);
 			
 			GameObject _up_collision = GameObject.Find("LevelCollisionRight");
@@ -257,7 +257,7 @@ public class FollowTarget : MonoBehaviour {
 	}
 
 	void OnDrawGizmos() {
-		if (secureZone.width == 0.0f || secureZone.width == 0.0f || collisionZone.width == 0.0f || collisionZone.height == 0.0f)
+		if (secureZone.width == 0.0f || secureZone.height == 0.0f || collisionZone.width == 0.0f || collisionZone.height == 0.0f)
 			return;
 		
 		Gizmos.color = Color.blue;
