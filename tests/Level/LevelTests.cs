@@ -706,4 +706,16 @@ public class LevelTests : System.IDisposable
 		Assert.NotNull(LevelScene.Load());
 		Assert.True(LevelManager.level_loaded);
 	}
+
+	[Fact] // 7. Switching characters while an FX that waits for its clip plays on the hero
+	public void TheSwitchGoesOnWhileAClipTimedFXPlaysOnTheHero()
+	{
+		GameObject jesus = LevelScene.Start();
+		Host.RegisterPrefab("FX/hit", () => { GameObject h = new GameObject("hit"); h.AddComponent<Animator>(); h.AddComponent<FX>(); return h; });
+		PoolManager.GetPoolFX(new SpawnInfo("FX/hit", jesus.transform) { spawnLocally = true });
+		LevelManager.SwitchCharacter();
+		LevelScene.Play(jesus, "switch_out", "switch_out", 1f);
+		Assert.False(jesus.activeSelf);
+		Assert.Equal("Judas", LevelManager.game_player.name);
+	}
 }

@@ -33,7 +33,7 @@ public class FX : MonoBehaviour {
 
     public void PauseFX()
     {
-        if (!fx_timer.HasElapsed())
+        if (fx_timer != null && !fx_timer.HasElapsed())
         {
             fx_paused = true;
             actual_duration = fx_timer.Remaining();
