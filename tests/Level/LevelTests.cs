@@ -563,18 +563,7 @@ public class LevelTests : System.IDisposable
 	[Fact] // 19. Special event level building: SpecialLvlLoader from special_data.json
 	public void TheSpecialLevelIsBuiltFromTheEventData()
 	{
-		World.Reset();
-		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
-		ev["decorationList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"resourcePath\": \"Deco/palm\", \"tag\": \"Deco\", \"pos\": {\"x\": 1, \"y\": 2, \"z\": 0}, \"rot\": {\"x\": 0, \"y\": 0, \"z\": 0, \"w\": 1}, \"scale\": {\"x\": 2, \"y\": 2, \"z\": 1}, \"sortingLayer\": 0, \"orderInLayer\": 7}]");
-		ev["spawnersList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"name\": \"wave\", \"position\": {\"x\": 3, \"y\": 0, \"z\": 0}, \"loopCount\": 1, \"spawnCount\": 2, \"spawnType\": \"Sequential\", \"spawnList\": [{\"spawnPath\": \"Zombies/zombie\", \"probability\": 1}], \"spawnConditions\": [{\"condType\": \"Time\", \"condValue\": 1}]}, {\"name\": \"wave2\", \"parentSpawner\": \"wave\", \"loopCount\": 1, \"spawnCount\": 1}]");
-		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
-		LevelScene.Boot(null, () => {
-			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
-			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
-			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
-		Host.RegisterPrefab("Deco/palm", () => { GameObject d = new GameObject("palm"); d.AddComponent<SpriteRenderer>(); return d; });
-		GameManager.game_spLvlInfo.LoadSpecialLevelData();
-		GameObject hero = LevelScene.Load();
+		GameObject hero = SpecialLevel("[{\"name\": \"wave\", \"position\": {\"x\": 3, \"y\": 0, \"z\": 0}, \"loopCount\": 1, \"spawnCount\": 2, \"spawnType\": \"Sequential\", \"spawnList\": [{\"spawnPath\": \"Zombies/zombie\", \"probability\": 1}], \"spawnConditions\": [{\"condType\": \"Time\", \"condValue\": 1}]}, {\"name\": \"wave2\", \"parentSpawner\": \"wave\", \"loopCount\": 1, \"spawnCount\": 1}]");
 		Assert.True(LevelManager.IsSpecialLevel());
 		Assert.Equal("Judas", hero.name);
 		Assert.True(hero.activeSelf);
@@ -588,5 +577,145 @@ public class LevelTests : System.IDisposable
 		Assert.Equal(2, wave.spawnCount);
 		Host.RunSeconds(1.2f);
 		Assert.Equal(2, LayerManager.GetChildCount("Zombies"));
+	}
+
+	static Spawner Wave(string path, float after)
+	{
+		Spawner sp = LevelScene.Add<Spawner>(null, path); sp.tag = "wave";
+		sp.spawnList.Add(new Spawner.Spawn { spawnPath = "Zombies/zombie" }); sp.spawnPoints.Add(new Vector3(3f, 0, 0));
+		sp.spawnConditions = new[] { new Spawner.SpawnCondition { condType = Spawner.SpawnConditionType.Time, condValue = after } };
+		return sp;
+	}
+
+	[Fact] // 8. A no-more-enemies goal waits for every spawner of its tag, whichever is listed last
+	public void TheNoMoreEnemiesGoalWaitsForEverySpawnerOfItsTag()
+	{
+		GameObject hero = LevelScene.Start(l => l.levelWinConditions[0] = new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.NoMoreEnemies, winTag = "wave" },
+			() => { Wave("Spawners/late", 50f); Wave("Spawners/early", 0.2f); });
+		Host.RunSeconds(0.4f);
+		Kill(LayerManager.GetChildByIdx(0, "Zombies").gameObject, hero);
+		Assert.True(GameObject.Find("Spawners/early").GetComponent<Spawner>().IsCompleted());
+		Assert.False(LevelManager.IsObjectiveCompleted(0) || LevelManager.IsLevelEnded());
+	}
+
+	[Fact] // 8. A spawner's health condition adds to its other conditions
+	public void ASpawnerWithAHealthConditionStillWaitsForItsTime()
+	{
+		LevelScene.Start(null, () => { Spawner sp = Wave("Spawners/guard", 50f);
+			LevelScene.Model(sp.gameObject, new System.Collections.Generic.Dictionary<string, float> { { "health", 10f } });
+			sp.spawnConditions = new[] { sp.spawnConditions[0], new Spawner.SpawnCondition { condType = Spawner.SpawnConditionType.Health, condValue = 20f } }; });
+		Host.RunSeconds(0.5f);
+		Assert.Equal(0, LayerManager.GetChildCount("Zombies"));
+	}
+
+	[Fact] // 9. An FX with no Animator still ends and goes back to the pool
+	public void AnFXWithoutAnimatorEndsAndIsRecycled()
+	{
+		LevelScene.Start();
+		Host.RegisterPrefab("FX/glow", () => { GameObject g = new GameObject("glow"); g.AddComponent<FX>().fx_duration = 0.5f; return g; });
+		GameObject fx = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "FX/glow" });
+		Host.RunSeconds(0.6f);
+		Assert.False(fx.activeSelf);
+	}
+
+	[Fact] // 9. A paused FX lengthened by its owner's multiplier resumes for the time it had left
+	public void APausedFXResumesForTheTimeItHadLeft()
+	{
+		GameObject hero = LevelScene.Start();
+		hero.GetComponent<ModelInfo>().SetFloat("FX/powup.duration_mult", 2f);
+		FX fx = PoolManager.GetPoolFX(new SpawnInfo("FX/powup", hero.transform)).GetComponent<FX>();
+		Host.RunSeconds(1f);
+		fx.PauseFX(); fx.gameObject.SetActive(false); Host.Step(); fx.gameObject.SetActive(true);
+		Host.RunSeconds(0.9f);
+		Assert.False(fx.GetComponent<Animator>().GetBool("destroy"));
+		Host.RunSeconds(0.2f);
+		Assert.True(fx.GetComponent<Animator>().GetBool("destroy"));
+	}
+
+	[Fact] // 9. A pooled effect sizes each particle system from that system's own texture
+	public void AnEffectsParticlesTakeTheSizeOfTheirOwnTexture()
+	{
+		LevelScene.Start();
+		Host.RegisterPrefab("FX/sparks", () => { GameObject s = new GameObject("sparks");
+			Renderer r = LevelScene.Go(s, "ps", typeof(ParticleSystem)).AddComponent<Renderer>();
+			r.sharedMaterial = new Material((Shader)null) { mainTexture = new Texture2D(64, 64, TextureFormat.RGBA32, false, false) };
+			return s; });
+		ParticleSystem ps = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "FX/sparks" }).GetComponentInChildren<ParticleSystem>();
+		Assert.Equal(64f / CameraAdaptable.GetPixelRatio, ps.startSize);
+		Assert.True(ps.isPlaying);
+	}
+
+	[Fact] // 16. An objective completed while another waits for the panel is announced once
+	public void AnObjectiveCompletedBehindAnotherIsAnnouncedOnce()
+	{
+		LevelScene.Start(l => l.levelWinConditions = new System.Collections.Generic.List<GameManager.GameLevelData.LevelWinCondition> {
+			new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.GetPoints, winValue = 100, notifyPercentage = 0.5f },
+			new GameManager.GameLevelData.LevelWinCondition { winCondition = GameManager.GameLevelData.WinConditionType.GetCoins, winValue = 10, notifyPercentage = 0.5f } });
+		LevelManager.level_points += 50; LevelManager.level_coins += 10;
+		Host.RunSeconds(10f);
+		Assert.False(CameraAdaptable.cam_t.FindChild("GameUI/panel_objective").gameObject.activeSelf);
+	}
+
+	// The special event level built by SpecialLvlLoader from special_data.json with these spawners.
+	static GameObject SpecialLevel(string spawners)
+	{
+		World.Reset();
+		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
+		ev["decorationList"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"resourcePath\": \"Deco/palm\", \"tag\": \"Deco\", \"pos\": {\"x\": 1, \"y\": 2, \"z\": 0}, \"rot\": {\"x\": 0, \"y\": 0, \"z\": 0, \"w\": 1}, \"scale\": {\"x\": 2, \"y\": 2, \"z\": 1}, \"sortingLayer\": 0, \"orderInLayer\": 7}]");
+		ev["spawnersList"] = System.Text.Json.Nodes.JsonNode.Parse(spawners);
+		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
+		LevelScene.Boot(null, () => {
+			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
+			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
+			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
+		Host.RegisterPrefab("Deco/palm", () => { GameObject d = new GameObject("palm"); d.AddComponent<SpriteRenderer>(); return d; });
+		GameManager.game_spLvlInfo.LoadSpecialLevelData();
+		return LevelScene.Load();
+	}
+
+	[Fact] // 19. Special level spawners of one name are renamed apart, each linked to its own parent
+	public void SpecialLevelSpawnersOfOneNameKeepTheirOwnParents()
+	{
+		SpecialLevel("[{\"name\": \"a0\"}, {\"name\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"a0\"}]");
+		Assert.Same(GameObject.Find("Spawners/p").GetComponent<Spawner>(), GameObject.Find("Spawners/a").GetComponent<Spawner>().parentSpawner);
+		Assert.Same(GameObject.Find("Spawners/a0").GetComponent<Spawner>(), GameObject.Find("Spawners/a1").GetComponent<Spawner>().parentSpawner);
+	}
+
+	[Fact] // 9. An item's active time: a new one restarts its timer, and an item regenerated after its time ran out gets it again
+	public void AnItemsActiveTimeRestartsWhenSetAndWhenItRegenerates()
+	{
+		GameObject hero = LevelScene.Start();
+		Host.RegisterPrefab("Items/gem", () => { GameObject g = LevelScene.Item("UpdateCoinsScore", "coins", 5); g.GetComponent<ItemCapturable>().timeItemActive = 3f; return g; });
+		GameObject kept = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Items/gem" }), regen = PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Items/gem" });
+		kept.transform.position = hero.transform.position + new Vector3(3f, 0, 0); regen.transform.position = hero.transform.position - new Vector3(3f, 0, 0);
+		regen.GetComponent<ItemCapturable>().regenerate_timer = 1f;
+		Host.RunSeconds(1f);
+		kept.GetComponent<ItemCapturable>().SetTimeItemActive(10f);
+		Host.RunSeconds(1.5f);
+		regen.transform.position = hero.transform.position;
+		Host.RunSeconds(2.5f);
+		Assert.Equal(5, LevelManager.level_coins);
+		Assert.True(kept.activeSelf && regen.activeSelf);
+	}
+
+	[Fact] // 1. A level with no data of its own loads as the generated default level, which lists no pools
+	public void ALevelWithoutDataLoadsAsTheDefaultLevel()
+	{
+		World.Reset();
+		LevelScene.Boot(null, null, 777);
+		Assert.NotNull(LevelScene.Load());
+		Assert.True(LevelManager.level_loaded);
+	}
+
+	[Fact] // 7. Switching characters while an FX that waits for its clip plays on the hero
+	public void TheSwitchGoesOnWhileAClipTimedFXPlaysOnTheHero()
+	{
+		GameObject jesus = LevelScene.Start();
+		Host.RegisterPrefab("FX/hit", () => { GameObject h = new GameObject("hit"); h.AddComponent<Animator>(); h.AddComponent<FX>(); return h; });
+		PoolManager.GetPoolFX(new SpawnInfo("FX/hit", jesus.transform) { spawnLocally = true });
+		LevelManager.SwitchCharacter();
+		LevelScene.Play(jesus, "switch_out", "switch_out", 1f);
+		Assert.False(jesus.activeSelf);
+		Assert.Equal("Judas", LevelManager.game_player.name);
 	}
 }
