@@ -235,4 +235,16 @@ public class LevelRuleTests : System.IDisposable
 		LevelManager.level_time_remaining = 0f;
 		Assert.True(done(0));
 	}
+
+	[Fact] // An endless attack (negative duration) runs until it is cancelled, then ends
+	public void AnEndlessAttackEndsOnceCancelled()
+	{
+		GameObject hero = LevelScene.Start();
+		ActionAttack aa = hero.GetComponent<ActionAttack>();
+		aa.SetAttackDuration("normal_attack_01", -1f);
+		aa.RequestAttack("normal_attack_01");
+		Host.Run(3);
+		aa.CancelAttack();
+		Assert.True(System.Threading.Tasks.Task.Run(() => Host.Run(3)).Wait(5000));
+	}
 }

@@ -226,7 +226,7 @@ public class ActionAttack : ActionGeneric {
 				yield return null;
 			}
 
-		} while ((! _atk_timer.HasElapsed() && ! cancel_requested) || attackInfinite);
+		} while ((! _atk_timer.HasElapsed() || attackInfinite) && ! cancel_requested);
 			_atk_timer.Reset(-1f);
 			cancel_requested = false;
 	}
