@@ -247,4 +247,20 @@ public class LevelRuleTests : System.IDisposable
 		aa.CancelAttack();
 		Assert.True(System.Threading.Tasks.Task.Run(() => Host.Run(3)).Wait(5000));
 	}
+
+	[Fact] // StateHandler disabled: its states end (the hit one gives the body back to physics); enabled again with an empty query tag
+	public void ADisabledHeroEndsItsStatesAndIgnoresAnEmptyQueryTag()
+	{
+		GameObject hero = LevelScene.Start();
+		Rigidbody2D rb = hero.GetComponent<Rigidbody2D>();
+		StateHandler sh = hero.GetComponent<StateHandler>();
+		sh.stateQueries[0] = new StateHandler.StateQuery { query_name = "CanMove", state_tags = new[] { "", "idle", "move" } };
+		LevelScene.Play(hero, "hit", "hit");
+		Assert.True(rb.isKinematic);
+		hero.SetActive(false);
+		Assert.False(rb.isKinematic);
+		hero.SetActive(true);
+		LevelScene.Play(hero, "idle", "idle");
+		Assert.True(sh.QueryAction("CanMove"));
+	}
 }

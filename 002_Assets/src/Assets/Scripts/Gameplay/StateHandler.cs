@@ -38,6 +38,7 @@ public class StateHandler : MonoBehaviour
     {
       foreach(StateQueryCached state_query in state_queries_dict[_query])
       {
+        if (state_query == null) continue; // empty tag entry
         if (state_query.tag_hash == _state.tagHash || state_query.tag_hash == _state.nameHash)
         {
           return !state_query.neg;
@@ -128,6 +129,14 @@ public class StateHandler : MonoBehaviour
   }
   void OnDisable()
   {
+    for (int i = active_states.Count - 1; i >= 0; --i)
+    {
+      active_states[i].EndState();
+    }
+    for (int i = force_states.Count - 1; i >= 0; --i)
+    {
+      force_states[i].EndState();
+    }
     InitHandler();
   }
 
