@@ -263,4 +263,15 @@ public class LevelRuleTests : System.IDisposable
 		LevelScene.Play(hero, "idle", "idle");
 		Assert.True(sh.QueryAction("CanMove"));
 	}
+
+	[Fact] // StateControlInput on a hero without ActionMove: no error each frame
+	public void AHeroWithoutAMoveComponentRunsWithoutErrors()
+	{
+		World.Reset();
+		LevelScene.Boot();
+		Host.RegisterPrefab("Players/JesusPlayer", () => { GameObject h = LevelScene.Hero("JesusPlayer"); Object.DestroyImmediate(h.GetComponent<ActionMove>()); return h; });
+		LevelScene.Load();
+		Host.Run(3);
+		Assert.Empty(Host.exceptions);
+	}
 }

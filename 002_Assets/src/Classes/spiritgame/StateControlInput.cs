@@ -89,7 +89,7 @@ public class StateControlInput : ControllerState
             }
             else
             {
-                if (_actMove.input.sqrMagnitude > 0)
+                if (_actMove && _actMove.input.sqrMagnitude > 0)
                 {
                     _actMove.ForceStopMovement();
                 }
@@ -313,7 +313,7 @@ public class StateControlInput : ControllerState
                             else if (can_fire)
                             {
 
-                                LevelManager.DoneSpecialAttack("special_rain");
+                                LevelManager.DoneSpecialAttack("special_ray");
 
                                 _model.SetFloat("special_fire_charge", 0);
                                 _animator.SetFloat("attack_idx", 0);

@@ -76,7 +76,7 @@ public class StateDead : ControllerState
 		
 		isDeadAnimEnded = false;
 		
-		if(!dead_counted) {
+		if(!dead_counted && !isPlayer) {
 			LevelManager.level_points += _model.GetInt("killPoints");
 			LevelManager.level_xp += _model.GetInt("xpPoints");
 			LevelManager.EnemyKilled(gameObject);
