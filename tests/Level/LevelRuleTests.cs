@@ -274,4 +274,14 @@ public class LevelRuleTests : System.IDisposable
 		Host.Run(3);
 		Assert.Empty(Host.exceptions);
 	}
+
+	[Fact] // A blow with no damage model (no attacker) still hits
+	public void ABlowWithNoDamageModelHits()
+	{
+		GameObject hero = LevelScene.Start();
+		GameObject z = Brute(b => { });
+		Assert.True(z.GetComponentInChildren<DamageBox>().SetDamageData(new DamageData { damage = 10f, attackType = "trap", damageOrigin = hero.transform }));
+		Assert.Equal(20f, z.GetComponent<ModelInfo>().GetFloat("health"));
+		Assert.True(LevelScene.Anim(z).GetBool("hit"));
+	}
 }

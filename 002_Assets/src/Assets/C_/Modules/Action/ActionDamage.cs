@@ -85,8 +85,8 @@ public class ActionDamage : ActionGeneric {
     public override void DoDisable() {
         onlyBackDamage = orig_onlyBackDamage;
         changeOrientationOnHit = orig_changeOrientationOnHit;
-        genericDamageFilter = orig_genericDamageFilter;
-        filters_dict = orig_filters_dict;
+        genericDamageFilter = new DamageFilter(orig_genericDamageFilter);
+        filters_dict = new Dictionary<string, DamageFilter>(orig_filters_dict);
     }
 
     public virtual bool ApplyDamage(DamageData _damageData) {
@@ -283,7 +283,7 @@ public class ActionDamage : ActionGeneric {
             float _spasm_prob = _filter.stunProb == 0f ? 0f
                 : _filter.stunProb + 0.33f * (1f - _filter.stunProb) * (1f - _health_pct)
             ;
-            float _mod_falloff = 1f + _damageData.damageModel.GetFloat("knockout.probability_mod");
+            float _mod_falloff = 1f + (_damageData.damageModel ? _damageData.damageModel.GetFloat("knockout.probability_mod") : 0f);
             _spasm_prob *= _mod_falloff;
 
             // select the hit animation
