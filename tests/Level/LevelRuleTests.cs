@@ -284,4 +284,16 @@ public class LevelRuleTests : System.IDisposable
 		Assert.Equal(20f, z.GetComponent<ModelInfo>().GetFloat("health"));
 		Assert.True(LevelScene.Anim(z).GetBool("hit"));
 	}
+
+	[Fact] // A pooled centurion used again gives back the weapons of its last use
+	public void APooledCenturionUsedAgainHoldsOnlyItsNewWeapons()
+	{
+		LevelScene.Start();
+		Host.RegisterPrefab("Weapons/knife", () => LevelScene.Weapon("knife", WeaponType.Throw, 5f));
+		GameObject c = Brute(b => LevelScene.State<StateCenturion>(b, "centurion").weaponPathList = new[] { "Weapons/knife" }, "Zombies/centurion");
+		Assert.Single(c.GetComponentsInChildren<HeroWeapon>(true));
+		PoolManager.RecoverObject(c);
+		Assert.Same(c, PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Zombies/centurion" }));
+		Assert.Single(c.GetComponentsInChildren<HeroWeapon>(true));
+	}
 }

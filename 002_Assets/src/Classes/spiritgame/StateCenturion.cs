@@ -53,6 +53,18 @@ public class StateCenturion : ControllerState
         {
             weapon_list = new List<GameObject>(weaponPathList.Length);
         }
+        else
+        {
+            // a pooled centurion used again: the weapons of its last use go back to the pool
+            foreach (GameObject prev_elem in weapon_list)
+            {
+                if (prev_elem && prev_elem.transform.parent == this.transform)
+                {
+                    PoolManager.RecoverObject(prev_elem);
+                }
+            }
+            weapon_list.Clear();
+        }
 
         for (int i = 0; i < weaponPathList.Length; i++)
         {
