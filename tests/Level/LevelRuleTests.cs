@@ -296,4 +296,21 @@ public class LevelRuleTests : System.IDisposable
 		Assert.Same(c, PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Zombies/centurion" }));
 		Assert.Single(c.GetComponentsInChildren<HeroWeapon>(true));
 	}
+
+	class Exits : MonoBehaviour { public List<GameObject> left = new List<GameObject>(); void Left(GameObject go) { left.Add(go); } }
+
+	[Fact] // A continuous sensor calls its exit callback once a sensed object leaves its area
+	public void TheFatalitySensorCallsItsExitCallbackWhenAZombieLeaves()
+	{
+		GameObject hero = LevelScene.Start();
+		hero.transform.position = Vector3.zero;
+		Exits exits = new GameObject("exits").AddComponent<Exits>();
+		SensorObject.GetSensorByName(hero, "FatalityRangeSensor").exitCB = new CallbackSimple { methodTarget = exits.gameObject, methodName = "Left" };
+		GameObject z = Brute(b => b.GetComponent<StateIAMove>().forceBeginAtStart = false);
+		Host.Run(30);
+		Assert.Empty(exits.left);
+		z.transform.position = new Vector3(5f, 0, 0);
+		Host.Run(30);
+		Assert.Equal(new[] { z.GetComponentInChildren<DamageBox>().gameObject }, exits.left);
+	}
 }

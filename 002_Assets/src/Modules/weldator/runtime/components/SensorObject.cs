@@ -105,6 +105,7 @@ public class SensorObject : MonoBehaviour {
 		}
 		
 		// filter hits, clear removed from _inside
+		List<GameObject> _prev_sensed = new List<GameObject>(_sensed);
 		_sensed.Clear();
 		var _sensed_ids = new HashSet<int>();
 		for(int i = 0; i < num; i++) {
@@ -129,6 +130,11 @@ public class SensorObject : MonoBehaviour {
 				}
 				_sensed.Add(_alloc_hits[i].gameObject);
 				_sensed_ids.Add(_alloc_hits[i].gameObject.GetInstanceID());
+			}
+		}
+		foreach(GameObject _go in _prev_sensed) {
+			if(!_sensed_ids.Contains(_go.GetInstanceID()) && _inside.Remove(_go.GetInstanceID()) && sensorContinuous) {
+				exitCB.Call(_go);
 			}
 		}
 		_inside.RemoveWhere(x => !_sensed_ids.Contains(x) );
