@@ -313,4 +313,21 @@ public class LevelRuleTests : System.IDisposable
 		Host.Run(30);
 		Assert.Equal(new[] { z.GetComponentInChildren<DamageBox>().gameObject }, exits.left);
 	}
+
+	[Fact] // Special breads: items drawn by their configured odds, any weapon of the list
+	public void TheBreadsSpecialDrawsItemsByTheirOddsAndAnyListedWeapon()
+	{
+		GameObject hero = LevelScene.Start();
+		foreach (string p in new[] { "FX/itemfeedback_yellow", "Items/fish_03", "Items/axe", "Items/bat" })
+			Host.RegisterPrefab(p, () => { GameObject i = new GameObject("item"); i.AddComponent<Animator>(); return i; });
+		ModelInfo mi = hero.GetComponent<ModelInfo>();
+		mi.SetFloat("special_breads_prob_fish", 0.000001f); mi.SetFloat("special_breads_prob_weapon", 1f);
+		mi.SetString("special_breads_weapon_list", "axe,bat"); mi.SetFloat("special_breads_num_items", 20f);
+		hero.GetComponent<SetupCharacter>().GetSkeletal().SendMessage("SkelSpecialProj", new AnimationEvent { stringParameter = "FX/items" });
+		Host.RunSeconds(2.5f);
+		System.Func<string, int> count = n => System.Array.FindAll((Animator[])Object.FindObjectsOfType(typeof(Animator)), a => a.name == n && a.gameObject.activeSelf).Length;
+		Assert.Equal(0, count("Items/fish_03"));
+		Assert.Equal(20, count("Items/axe") + count("Items/bat"));
+		Assert.NotEqual(0, count("Items/bat"));
+	}
 }

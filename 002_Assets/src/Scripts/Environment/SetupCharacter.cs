@@ -346,12 +346,17 @@ public class SetupCharacter : MonoBehaviour
 
 				for(int i = 0 ; i < num_items ; i ++)
 				{
-					int random_item = Random.Range(0,items_prob_list.Count);
+					float random_prob = Random.value;
+					int random_item = 0;
+					while(random_item < items_prob_list.Count - 1 && items_prob_list[random_item].prob < random_prob)
+					{
+						random_item ++;
+					}
 
 					switch(items_prob_list[random_item].resource_name)
 					{
 						case "weapons":
-							int limit = weapon_list.Length - 1;
+							int limit = weapon_list.Length;
 							int random_weapon = Random.Range(0,limit);
 							resource_name_list[i] =  "Items/" + weapon_list[random_weapon];		
 						break;
