@@ -235,4 +235,99 @@ public class LevelRuleTests : System.IDisposable
 		LevelManager.level_time_remaining = 0f;
 		Assert.True(done(0));
 	}
+
+	[Fact] // An endless attack (negative duration) runs until it is cancelled, then ends
+	public void AnEndlessAttackEndsOnceCancelled()
+	{
+		GameObject hero = LevelScene.Start();
+		ActionAttack aa = hero.GetComponent<ActionAttack>();
+		aa.SetAttackDuration("normal_attack_01", -1f);
+		aa.RequestAttack("normal_attack_01");
+		Host.Run(3);
+		aa.CancelAttack();
+		Assert.True(System.Threading.Tasks.Task.Run(() => Host.Run(3)).Wait(5000));
+	}
+
+	[Fact] // StateHandler disabled: its states end (the hit one gives the body back to physics); enabled again with an empty query tag
+	public void ADisabledHeroEndsItsStatesAndIgnoresAnEmptyQueryTag()
+	{
+		GameObject hero = LevelScene.Start();
+		Rigidbody2D rb = hero.GetComponent<Rigidbody2D>();
+		StateHandler sh = hero.GetComponent<StateHandler>();
+		sh.stateQueries[0] = new StateHandler.StateQuery { query_name = "CanMove", state_tags = new[] { "", "idle", "move" } };
+		LevelScene.Play(hero, "hit", "hit");
+		Assert.True(rb.isKinematic);
+		hero.SetActive(false);
+		Assert.False(rb.isKinematic);
+		hero.SetActive(true);
+		LevelScene.Play(hero, "idle", "idle");
+		Assert.True(sh.QueryAction("CanMove"));
+	}
+
+	[Fact] // StateControlInput on a hero without ActionMove: no error each frame
+	public void AHeroWithoutAMoveComponentRunsWithoutErrors()
+	{
+		World.Reset();
+		LevelScene.Boot();
+		Host.RegisterPrefab("Players/JesusPlayer", () => { GameObject h = LevelScene.Hero("JesusPlayer"); Object.DestroyImmediate(h.GetComponent<ActionMove>()); return h; });
+		LevelScene.Load();
+		Host.Run(3);
+		Assert.Empty(Host.exceptions);
+	}
+
+	[Fact] // A blow with no damage model (no attacker) still hits
+	public void ABlowWithNoDamageModelHits()
+	{
+		GameObject hero = LevelScene.Start();
+		GameObject z = Brute(b => { });
+		Assert.True(z.GetComponentInChildren<DamageBox>().SetDamageData(new DamageData { damage = 10f, attackType = "trap", damageOrigin = hero.transform }));
+		Assert.Equal(20f, z.GetComponent<ModelInfo>().GetFloat("health"));
+		Assert.True(LevelScene.Anim(z).GetBool("hit"));
+	}
+
+	[Fact] // A pooled centurion used again gives back the weapons of its last use
+	public void APooledCenturionUsedAgainHoldsOnlyItsNewWeapons()
+	{
+		LevelScene.Start();
+		Host.RegisterPrefab("Weapons/knife", () => LevelScene.Weapon("knife", WeaponType.Throw, 5f));
+		GameObject c = Brute(b => LevelScene.State<StateCenturion>(b, "centurion").weaponPathList = new[] { "Weapons/knife" }, "Zombies/centurion");
+		Assert.Single(c.GetComponentsInChildren<HeroWeapon>(true));
+		PoolManager.RecoverObject(c);
+		Assert.Same(c, PoolManager.GetPoolFX(new SpawnInfo { spawnPath = "Zombies/centurion" }));
+		Assert.Single(c.GetComponentsInChildren<HeroWeapon>(true));
+	}
+
+	class Exits : MonoBehaviour { public List<GameObject> left = new List<GameObject>(); void Left(GameObject go) { left.Add(go); } }
+
+	[Fact] // A continuous sensor calls its exit callback once a sensed object leaves its area
+	public void TheFatalitySensorCallsItsExitCallbackWhenAZombieLeaves()
+	{
+		GameObject hero = LevelScene.Start();
+		hero.transform.position = Vector3.zero;
+		Exits exits = new GameObject("exits").AddComponent<Exits>();
+		SensorObject.GetSensorByName(hero, "FatalityRangeSensor").exitCB = new CallbackSimple { methodTarget = exits.gameObject, methodName = "Left" };
+		GameObject z = Brute(b => b.GetComponent<StateIAMove>().forceBeginAtStart = false);
+		Host.Run(30);
+		Assert.Empty(exits.left);
+		z.transform.position = new Vector3(5f, 0, 0);
+		Host.Run(30);
+		Assert.Equal(new[] { z.GetComponentInChildren<DamageBox>().gameObject }, exits.left);
+	}
+
+	[Fact] // Special breads: items drawn by their configured odds, any weapon of the list
+	public void TheBreadsSpecialDrawsItemsByTheirOddsAndAnyListedWeapon()
+	{
+		GameObject hero = LevelScene.Start();
+		foreach (string p in new[] { "FX/itemfeedback_yellow", "Items/fish_03", "Items/axe", "Items/bat" })
+			Host.RegisterPrefab(p, () => { GameObject i = new GameObject("item"); i.AddComponent<Animator>(); return i; });
+		ModelInfo mi = hero.GetComponent<ModelInfo>();
+		mi.SetFloat("special_breads_prob_fish", 0.000001f); mi.SetFloat("special_breads_prob_weapon", 1f);
+		mi.SetString("special_breads_weapon_list", "axe,bat"); mi.SetFloat("special_breads_num_items", 20f);
+		hero.GetComponent<SetupCharacter>().GetSkeletal().SendMessage("SkelSpecialProj", new AnimationEvent { stringParameter = "FX/items" });
+		Host.RunSeconds(2.5f);
+		System.Func<string, int> count = n => System.Array.FindAll((Animator[])Object.FindObjectsOfType(typeof(Animator)), a => a.name == n && a.gameObject.activeSelf).Length;
+		Assert.Equal(0, count("Items/fish_03"));
+		Assert.Equal(20, count("Items/axe") + count("Items/bat"));
+		Assert.NotEqual(0, count("Items/bat"));
+	}
 }
