@@ -39,6 +39,7 @@ public class MenuPanelNotifSpecialEvent : MenuPanel {
 	
 	void OnEnable () {
         base.OnEnable();
+		updateTime = false;
 		
 		SpecialLvlInfo spLvlInfo = GameManager.game_spLvlInfo;
 		switch(GameManager.game_user.spEvNotiToShow){
@@ -120,7 +121,8 @@ public class MenuPanelNotifSpecialEvent : MenuPanel {
         }
         if (pos < 4 && pos > 0){
             transform.FindChild("panel_sp_winners/wn_star").gameObject.SetActive(true);
-			GameManager.game_user.user_coins += GameManager.game_spLvlInfo.coinsReward[pos-1];
+			if (transform.FindChild("panel_sp_winners").gameObject.activeSelf) // paid with the winners notice, once an event
+				GameManager.game_user.user_coins += GameManager.game_spLvlInfo.coinsReward[pos-1];
 			mUILayout starLayout = transform.FindChild("panel_sp_winners/wn_star").GetComponent<mUILayout>();
             starLayout.offsetValue_x = your_star[pos-1].x;
             starLayout.offsetValue_y = your_star[pos-1].y;
@@ -185,20 +187,19 @@ public class MenuPanelNotifSpecialEvent : MenuPanel {
 
 			if (logins.ContainsKey("local")) login = logins["local"];
 			
-			t.name = login.id;
-			
+			if (login != null)
 			SocialManager.LoadUser(login.id, login.service, (users) => {
 				if (users.Length == 1) {
 					
 					if (users[0].userName != null){
-						transform.FindChild("panel_sp_winners/"+users[0].id+"/wn_info_box/wn_name").GetComponent<TextMesh>().text = 
+						t.FindChild("wn_info_box/wn_name").GetComponent<TextMesh>().text = 
 						users[0].userName.Split(new string[]{" ", "_" , "." , "-"}, StringSplitOptions.RemoveEmptyEntries)[0];
 					}
 					
 					if (users[0].image)
 					{
 						
-						Transform t2 = transform.FindChild("panel_sp_winners/"+users[0].id+"/wn_info_box/wn_thumb");
+						Transform t2 = t.FindChild("wn_info_box/wn_thumb");
 						SpriteRenderer sr =t2.GetComponent<SpriteRenderer>();
 						Sprite thumb_user = Sprite.Create(users[0].image, new Rect(0, 0, users[0].image.width, users[0].image.height), new Vector2(0.5f,0.5f),180.0f);
 						sr.sprite = thumb_user;

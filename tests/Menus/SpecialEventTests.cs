@@ -54,7 +54,7 @@ public class SpecialEventTests
 		MenuScene.NoErrors();
 	}
 
-	[Fact] // Job 18: the notice of the opened event shows its timer and participate opens the event; the winners notice lists the server's winners and pays the user's prize.
+	[Fact] // Job 18: the notice of the opened event shows its timer and participate opens the event; the winners notice lists the server's winners and pays the user's prize, once, though the event ends under it.
 	public void SpecialEventNotifications()
 	{
 		OpenEvent(900);
@@ -72,7 +72,53 @@ public class SpecialEventTests
 		Assert.Equal("900", MenuScene.Find("Menu.NotifSpecialEvent/panel_sp_winners").GetChild(2).FindChild("wn_info_box/wn_pts").GetComponent<TextMesh>().text);
 		Assert.True(MenuScene.Find("Menu.NotifSpecialEvent/panel_sp_winners/wn_star").gameObject.activeSelf);
 		Assert.Equal(6000, GameManager.game_user.coins);
+		GameManager.game_spLvlInfo.dateTimeEnd = DateTime.Now;
+		Host.Run(3);
+		Assert.Equal(6000, GameManager.game_user.coins);
 		MenuScene.NoErrors();
+	}
+
+	[Fact] // Job 18: the event ending under its open notice loads the winners there; the winners notice after it pays the prize once, a winner without a local login listed too.
+	public void SpecialEventEndsUnderTheNoticeAndPaysOnce()
+	{
+		OpenEvent(900);
+		GameManager.TryNotifSpecialEvent();
+		Host.Step();
+		GameManager.game_spLvlInfo.dateTimeEnd = DateTime.Now;
+		Host.Run(3);
+		MenuScene.Click("Menu.NotifSpecialEvent", "Close_click");
+		GameManager.game_user.social_logins.Clear();
+		GameManager.UpdateServerUserInfo();
+		Host.Run(3);
+		GameManager.TryNotifSpecialEvent();
+		Host.Run(3);
+		Assert.True(MenuScene.Open("Menu.NotifSpecialEvent"));
+		Assert.Equal("900", MenuScene.Text("Menu.NotifSpecialEvent/panel_sp_winners/winner_1/wn_info_box/wn_pts"));
+		Assert.Equal(6000, GameManager.game_user.coins);
+		MenuScene.NoErrors();
+	}
+
+	[Fact] // Job 17: the menu scene loaded under a level (the level is the loaded scene, the menu waits hidden) still syncs the studio's event.
+	public void SpecialEventSyncsUnderALevel()
+	{
+		World.Reset();
+		JsonObject ev = JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
+		ev["spLvlVersion"] = 2;
+		GameServer.PublishSpecialEvent(ev.ToJsonString());
+		Host.RegisterScene("MainMenuScene", () => {
+			GameObject menu = new GameObject("MainMenu");
+			MenuScene.Kid(menu.transform, "Menu.MapGalilea/map_container/map_spots/map_spot_lvl_spevent").AddComponent<MapSpotLevel>();
+			menu.AddComponent<MainMenu>();
+		});
+		Host.StartScene("Level-01", () => {
+			GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
+			cam.AddComponent<Camera>();
+			cam.AddComponent<CameraAdaptable>();
+		});
+		MainMenu.Initialize();
+		Host.Run(5);
+		Assert.False(MenuScene.Menu.activeSelf);
+		Assert.Equal(2f, GameManager.game_spLvlInfo.spLvlVersion);
 	}
 
 	[Fact] // Job 19: the record strip shows the own record and no rank without friends; posting the record logs it; Facebook login stays signed out.

@@ -257,7 +257,7 @@ public class MainMenu : MonoBehaviour
     last_selected_level = -1;
 
     GameManager.game_spLvlInfo.LoadSpecialLevelData();
-    StartCoroutine(GameManager.game_spLvlInfo.SyncSpecialEventData());
+    GameManager.GetManagerObject().GetComponent<GameManager>().StartCoroutine(GameManager.game_spLvlInfo.SyncSpecialEventData());
     Camera.main.transform.FindChild("MainMenu/Menu.MapGalilea/map_container/map_spots/map_spot_lvl_spevent").GetComponent<MapSpotLevel>().levelID =
       GameManager.game_spLvlInfo.levelID;
   }
