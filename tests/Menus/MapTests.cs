@@ -30,6 +30,21 @@ public class MapTests
 		GameManager.game_user.game_version = 2;
 		map.SelectedLevel("level.10000");
 		Assert.True(MenuScene.Open("Menu.SpecialEvent"));
+		foreach (MapSpotLevel s in map.GetComponentsInChildren<MapSpotLevel>()) s.UpdateRecordThumb();
+		MenuScene.NoErrors();
+	}
+
+	[Fact] // Job 4: going to a spot centres the map on it, when the screen's shape scales the map too.
+	public void GoToSpotCentresTheMap()
+	{
+		World.Reset();
+		Screen.SetResolution(1024, 768, true);
+		MenuScene.Boot();
+		MainMenu.GoToMenu("Menu.MapGalilea", true);
+		MenuScene.Find("Menu.MapGalilea/map_container/map_spots/map_spot_lvl_1").localPosition = new Vector3(0.5f, 0.2f, 0);
+		MenuScene.Panel("Menu.MapGalilea").GetComponent<MapZoomScroll>().GoToSpot(1);
+		Host.Step();
+		Assert.Equal(Camera.main.transform.position.x, MenuScene.Find("Menu.MapGalilea/map_container/map_char_selected").position.x, 2);
 		MenuScene.NoErrors();
 	}
 
@@ -66,6 +81,19 @@ public class MapTests
 		Assert.NotNull(GameObject.Find("level_01_marker"));
 		Assert.False(MenuScene.Open(""));
 		Assert.Equal(0, GameManager.game_user.last_level_played);
+		MenuScene.NoErrors();
+	}
+
+	[Fact] // Job 5: the pre-game opened with no level selected closes.
+	public void PreGameWithoutLevelCloses()
+	{
+		World.Reset();
+		MenuScene.Boot();
+		MainMenu.GoToMenu("Menu.MapGalilea", true);
+		MainMenu.GoToMenu("Menu.PreGame");
+		MenuScene.Click("Menu.PreGame", "PregameClose_click");
+		Host.Step();
+		Assert.False(MenuScene.Open("Menu.PreGame"));
 		MenuScene.NoErrors();
 	}
 

@@ -225,7 +225,7 @@ public class MapSpotLevel : MonoBehaviour
 
   public void UpdateRecordThumb()
   {
-    if (_gld == null) return;
+    if (_gld == null || !spot_record_thumb) return;
 
     spot_record_thumb.SetActive(false);
 

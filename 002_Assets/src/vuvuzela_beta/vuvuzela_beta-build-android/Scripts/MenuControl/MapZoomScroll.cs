@@ -228,7 +228,7 @@ public class MapZoomScroll : MonoBehaviour
 			if(map_spots[i].levelID == spot_id)
 			{
 				char_selected_mini.position = map_spots[i].transform.position + Vector3.up * 0.05f - Vector3.forward * 0.1f;
-				map_focus = char_selected_mini.localPosition;
+				map_focus = char_selected_mini.localPosition * map_base_size;
 				
 				return;
 			}

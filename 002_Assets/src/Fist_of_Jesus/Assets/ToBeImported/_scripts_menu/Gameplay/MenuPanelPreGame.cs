@@ -158,16 +158,17 @@ public class MenuPanelPreGame : MenuPanel
 	
 	private void OnDisable() {
 		MainMenu.HideMenu("Menu.RecordStrip");
-		if (selected_gld.isBonus) {
+		if (selected_gld != null && selected_gld.isBonus) {
 			MainMenu.HideMenu("Menu.DimLayerBonus");
 			MainMenu.GoToMenu("Menu.DimLayer");
 			
-		} else if (selected_gld.isTutorial){
+		} else if (selected_gld != null && selected_gld.isTutorial){
 			MainMenu.HideMenu("Menu.DimLayerTutorial");
 			MainMenu.GoToMenu("Menu.DimLayer");
 			
-		} else if (selected_gld.isSpecialEvent){
+		} else if (selected_gld != null && selected_gld.isSpecialEvent){
 			MainMenu.HideMenu("Menu.DimLayerSpecial");
+			MainMenu.GoToMenu("Menu.DimLayer");
 			
 		}
 		base.OnDisable();
@@ -245,7 +246,7 @@ public class MenuPanelPreGame : MenuPanel
 	}
 	
 	private void PregameClose_click() {
-		if (selected_gld.isSpecialEvent && !GameManager.game_spLvlInfo.firstPlayFree) {
+		if (selected_gld != null && selected_gld.isSpecialEvent && !GameManager.game_spLvlInfo.firstPlayFree) {
 			GameManager.game_user.user_coins += GameManager.game_spLvlInfo.specialPrice;
 		}
 		HidePanel();
