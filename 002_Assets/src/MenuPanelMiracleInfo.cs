@@ -59,8 +59,8 @@ public class MenuPanelMiracleInfo : MenuPanel {
 		
 		miracle_buy_panel = transform.FindChild("miracle_info_panel/miracle_buy_panel").gameObject;
 		buy_bt = transform.FindChild("miracle_info_panel/miracle_buy_panel/miracle_bt_buy").GetComponent<mUIButton>();
-		buy_bt.but_text =  selected_thumb.buyCoins.ToString();
-		miracle_buy_panel.SetActive(!has_stars);
+		buy_bt.but_text =  (selected_thumb!=null)? selected_thumb.buyCoins.ToString() : "0";
+		miracle_buy_panel.SetActive(!has_stars && selected_thumb!=null);
 		
 		star_target = transform.FindChild("miracle_info_panel/star_counter_panel/star_target_counter").GetComponent<mUICounter>();
 		star_user = transform.FindChild("miracle_info_panel/star_counter_panel/star_user_counter").GetComponent<mUICounter>();
@@ -68,7 +68,9 @@ public class MenuPanelMiracleInfo : MenuPanel {
 		star_user.SetCounter(GameManager.game_user.stars);
 		
 		miracle_info_txt = transform.FindChild("miracle_info_panel/miracle_info_lbl").GetComponent<TextMesh>();
-		miracle_info_txt.text = LocalizationManager.GetText(selected_thumb.labelID).Replace("__0__", miracle_stars.ToString());
+		if (selected_thumb!=null){
+			miracle_info_txt.text = LocalizationManager.GetText(selected_thumb.labelID).Replace("__0__", miracle_stars.ToString());
+		}
 
 		
 	}

@@ -94,6 +94,21 @@ public class ProfileTests
 		MenuScene.NoErrors();
 	}
 
+	[Fact] // Job 12: a miracle the panel has no picture for still opens and is worked with the stars.
+	public void MiracleWithoutThumbWorks()
+	{
+		World.Reset();
+		MenuScene.Boot();
+		MainMenu.GoToMenu("Menu.MapGalilea", true);
+		MenuScene.Panel("Menu.MiracleInfo").GetComponent<MenuPanelMiracleInfo>().miracleThumbs = new MenuPanelMiracleInfo.MiracleThumbInfo[0];
+		GameManager.game_user.levelRecords.Add(new GameManager.UserData.LevelRecord { level_id = 0, stars = 3 });
+		MainMenu.last_selected_level = 5;
+		MainMenu.GoToMenu("Menu.MiracleInfo");
+		MenuScene.Click("Menu.MiracleInfo", "MiracleWork_click", "miracle_bt_work");
+		Assert.True(GameManager.game_user.IsMiracleWorked(5));
+		MenuScene.NoErrors();
+	}
+
 	[Fact] // Job 13: the souls bar and the day perks follow the souls saved; reaching today's target gives the day's perk.
 	public void DailyKillsFollowTheSouls()
 	{
