@@ -132,6 +132,18 @@ public class LevelMenuTests : System.IDisposable
 		Assert.True(MenuScene.Open("Menu.GameOver") && !MenuScene.Open("Menu.Continue"));
 	}
 
+	[Fact] // Job 8: short of coins in the first second, the coin shop closed lets the countdown run on to game over.
+	public void ContinueCountsOnAfterTheShopCloses()
+	{
+		Die(OnlyJesus());
+		GameManager.game_user.user_coins = 50;
+		MenuScene.Click("Menu.Continue", "ContinueYes_click");
+		Host.Step();
+		MainMenu.HideMenu("Menu.CoinShop");
+		Host.RunSeconds(12f);
+		Assert.True(MenuScene.Open("Menu.GameOver"));
+	}
+
 	[Fact] // Job 22: the level's end dialog types its lines, skips ahead, brings in the speakers and, closed, goes on to the results.
 	public void EndDialogPlaysThenShowsTheResults()
 	{

@@ -179,7 +179,7 @@ public class MenuPanelPostGame : MenuPanel
 				{
 					updating_text.text += "%"; //show hp as a percentage
 				}
-				else if (panel_phase == 6) //weapons
+				else if (panel_phase == 5) //weapons
 				{
 					updating_text.text = string.Empty;
 					for (int w = 0; w < inter_display; w++)

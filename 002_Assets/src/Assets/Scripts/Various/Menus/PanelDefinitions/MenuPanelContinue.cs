@@ -60,16 +60,16 @@ public class MenuPanelContinue : MenuPanel
 		if(stopTime)
 			return;
 		
+		if(menu_coinShop_t && !menu_coinShop_t.gameObject.activeInHierarchy && timerIsPaused == true){
+			timerIsPaused = false;
+			waitForSeconds.Resume();
+		}
 		if(initDelay){
 			if(waitForSeconds.HasElapsed()){
 				initDelay = false;
 				waitForSeconds = new TimeManager.Timer(true,time);
 			}
 		}else{
-			if(menu_coinShop_t && !menu_coinShop_t.gameObject.activeInHierarchy && timerIsPaused == true){
-				timerIsPaused = false;
-				waitForSeconds.Resume();
-			}
 			if(!waitForSeconds.HasElapsed()){
 				continueTime.text = Mathf.Floor(waitForSeconds.Remaining()).ToString();
 			}else{
