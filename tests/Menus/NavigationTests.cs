@@ -28,6 +28,29 @@ public class NavigationTests
 		MenuScene.NoErrors();
 	}
 
+	[Fact] // Job 1: the coin counter counts up to the user's coins with one counter sound.
+	public void CoinCounterCountsWithOneSound()
+	{
+		World.Reset();
+		MenuScene.Boot();
+		MainMenu.GoToMenu("Menu.CoinCounter", true);
+		Host.Step();
+		mUICounter counter = MenuScene.Find("Menu.CoinCounter/coin_counter_panel/coin_counter").GetComponent<mUICounter>();
+		counter.counterSound = new AudioClip { name = "coins" };
+		counter.countTime = 0.5f;
+		GameManager.game_user.coins += 100;
+		int sounds = 0;
+		for (int i = 0; i < 60; i++)
+		{
+			Host.Step();
+			foreach (Transform t in new[] { CameraAdaptable.cam_t, GameManager.GetManagerObject().transform })
+				foreach (Transform s in t) if (s.name == "sound_tmp_coins") { s.name = "played"; sounds++; }
+		}
+		Assert.Equal(GameManager.game_user.coins, counter.number_display);
+		Assert.Equal(1, sounds);
+		MenuScene.NoErrors();
+	}
+
 	[Fact] // Job 2: the splash's click loads the map behind the loading screen, with the counters and buttons.
 	public void SplashClickOpensTheMap()
 	{

@@ -112,7 +112,7 @@ public class mUICounter : MonoBehaviour {
 	void Update () {
 		if ( number_display != prev_display ) {
 			// start playing the sound
-			if ( counterSound ){
+			if ( counterSound && last_change < 0 ){
 				currentSound = AudioManager.PlaySound(counterSound, false, "SFX");
 			}
 			
