@@ -233,7 +233,7 @@ public class mUIScrollStrip : MonoBehaviour, mUITouchElement {
 			scroll_last_speed = Mathf.Lerp(scroll_last_speed, remain_x * spring_force, TimeManager.dt * 10.0f);
 
 			if(bForceGo){
-				new_pos.x = Mathf.MoveTowards(new_pos.x, new_pos_selected_item , TimeManager.dt * ForceGoSpeed);
+				new_pos.x = Mathf.MoveTowards(new_pos.x, new_pos_selected_item , TimeManager.dt * ForceGoSpeed * ( item_dist_x + interItemSpace ));
 				scroll_last_speed = 0f;
 			}else
 				new_pos.x += scroll_last_speed * TimeManager.dt;
@@ -307,7 +307,7 @@ public class mUIScrollStrip : MonoBehaviour, mUITouchElement {
 	bool bForceGo;
 	public void GoTo(int new_selection, bool bInmediate){
 		
-		ForceGoSpeed = Mathf.Abs(new_selection - last_selected )*( item_dist_x + interItemSpace ) / 0.5f;
+		ForceGoSpeed = Mathf.Max( Mathf.Abs(new_selection - last_selected ), 1 ) / 0.5f;
 		
 		if( (new_selection >= 0 && new_selection < item_count) || (new_selection == 0 && item_count == 0) ){
 			bForceGo = true;

@@ -74,10 +74,10 @@ public class mUIPanel : MonoBehaviour
 		if(_panel_up == null)
 		{
 			_panel_bg = transform.FindChild("panel_bg");
-			_panel_up = transform.FindChild("panel_up");
-			_panel_down = transform.FindChild("panel_down");
-			_panel_left = transform.FindChild("panel_left");
-			_panel_right = transform.FindChild("panel_right");
+			_panel_up = transform.FindChild("panel_border_up");
+			_panel_down = transform.FindChild("panel_border_dw");
+			_panel_left = transform.FindChild("panel_border_lt");
+			_panel_right = transform.FindChild("panel_border_rt");
 		}
 		
 		_panel_up.SendMessage("RecomputePixelAspect");
