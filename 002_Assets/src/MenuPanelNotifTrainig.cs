@@ -6,7 +6,7 @@ public class MenuPanelNotifTrainig : MenuPanel {
 	
 	public void OnEnable(){
         base.OnEnable();
-		if (trainigIcons.Length<6) return;
+		if (trainigIcons.Length<9) return;
 		SpriteRenderer sr = transform.FindChild("panel_training/training_icon").renderer as SpriteRenderer;
 		switch(GameManager.last_training_unlocked){
 			case -1001:

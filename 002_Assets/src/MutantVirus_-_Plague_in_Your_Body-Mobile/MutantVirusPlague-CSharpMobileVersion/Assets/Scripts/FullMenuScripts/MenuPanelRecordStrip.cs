@@ -221,7 +221,7 @@ public class MenuPanelRecordStrip : MenuPanel {
 					TextMesh friend_points = new_friend.transform.FindChild("menu_records_pts").GetComponent<TextMesh>();
 					friend_points.text = current_board.scores[i].points.ToString();
 					TextMesh friend_name = new_friend.transform.FindChild("menu_records_name").GetComponent<TextMesh>();
-					friend_name.text = player.userName.Split(new string[]{" ","_",".","-"},StringSplitOptions.RemoveEmptyEntries)[0];
+					if (!String.IsNullOrEmpty(player.userName)) friend_name.text = player.userName.Split(new string[]{" ","_",".","-"},StringSplitOptions.RemoveEmptyEntries)[0];
 					
 					if (player.image) {
 						SpriteRenderer friend_icon = new_friend.transform.FindChild("menu_records_thumb").GetComponent<SpriteRenderer>();
@@ -345,7 +345,7 @@ public class MenuPanelRecordStrip : MenuPanel {
 							TextMesh friend_points = opponent_panel.transform.FindChild("menu_records_pts").GetComponent<TextMesh>();
 							friend_points.text = current_board.scores[rank_indx-1].points.ToString();
 							TextMesh friend_name = opponent_panel.transform.FindChild("menu_records_name").GetComponent<TextMesh>();
-							friend_name.text = opponents[0].userName.Split(new string[]{" ","_",".","-"},StringSplitOptions.RemoveEmptyEntries)[0];
+							if (!String.IsNullOrEmpty(opponents[0].userName)) friend_name.text = opponents[0].userName.Split(new string[]{" ","_",".","-"},StringSplitOptions.RemoveEmptyEntries)[0];
 						
 							if (opponents[0].image) {
 								SpriteRenderer friend_icon = opponent_panel.transform.FindChild("menu_records_thumb").GetComponent<SpriteRenderer>();
@@ -358,7 +358,7 @@ public class MenuPanelRecordStrip : MenuPanel {
 					});
             }
 		
-		if (current_board!=null) {
+		if (current_board!=null && current_board.scores!=null) {
 			if (current_board.scores.Count <=1) {
 				for (int i=opponent_records.childCount-1;i>=0;i--) {
 					opponent_records.GetChild(i).gameObject.SetActive(false);
