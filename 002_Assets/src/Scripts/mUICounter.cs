@@ -33,6 +33,7 @@ public class mUICounter : MonoBehaviour {
 	}
 	
 	public void ClearCounter() {
+		foreach (SpriteRenderer digit in sprite_display) Destroy(digit.gameObject);
 		sprite_display.Clear();
 	}
 	
