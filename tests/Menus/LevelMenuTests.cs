@@ -123,6 +123,19 @@ public class LevelMenuTests : System.IDisposable
 		Assert.Contains(GameServer.Events, e => e["eventID"] == "level_continue" && e["parameters"].Contains("\"continue\":\"NO\""));
 	}
 
+	[Fact] // Job 8: a second press of continue while the paid one plays charges nothing more.
+	public void ContinueChargesOnce()
+	{
+		Die(OnlyJesus());
+		GameManager.game_user.user_coins = 250;
+		MenuScene.Click("Menu.Continue", "ContinueYes_click");
+		Host.Step();
+		MenuScene.Click("Menu.Continue", "ContinueYes_click");
+		Host.RunSeconds(1.5f);
+		Assert.Equal(150, GameManager.game_user.user_coins);
+		Assert.False(MainMenu.IsMenuOpen(null) || LevelManager.IsLevelEnded());
+	}
+
 	[Fact] // Job 8: declining to continue goes straight on to game over.
 	public void ContinueNoEndsTheLevel()
 	{

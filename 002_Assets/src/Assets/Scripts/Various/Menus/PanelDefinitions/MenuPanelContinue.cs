@@ -80,6 +80,10 @@ public class MenuPanelContinue : MenuPanel
 	
 	IEnumerator ContinueYes_click()
 	{
+		// already paid, resuming
+		if(stopTime)
+			yield break;
+		
 		waitForSeconds.Pause();
 		timerIsPaused = true;
 		
