@@ -227,6 +227,21 @@ public class LevelMenuTests : System.IDisposable
 		Host.RunSeconds(12f);
 	}
 
+	[Fact] // Job 6: the special event's level won while the event is open saves its record, which the event's ranking reads.
+	public void PostGameSavesTheSpecialEventRecord()
+	{
+		MenuScene.BootLevel(null, () => {
+			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
+			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
+			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
+		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
+		ev["dateTimeStart_str"] = System.DateTime.Now.AddHours(-1).ToString("MM/dd/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
+		GameManager.game_spLvlInfo.LoadSpecialLevelData();
+		Win(LevelScene.Load(), 6000);
+		Assert.True(GameManager.game_user.GetLevelRecord(10000).points >= 6000);
+	}
+
 	[Fact] // Job 6: retry replays the level with the hero it began with; a poorer second run keeps the best record.
 	public void PostGameRetryReplaysAndKeepsTheBestRecord()
 	{

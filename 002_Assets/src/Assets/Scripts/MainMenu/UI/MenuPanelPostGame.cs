@@ -341,7 +341,7 @@ public class MenuPanelPostGame : MenuPanel
 					rec.stars = LevelManager.level_points > GameManager.game_level_data.levelStarFull ? 3 : (LevelManager.level_points > (GameManager.game_level_data.levelStarFull * GameManager.game_level_data.levelStarMargin)?2:1);
 					
 					if( GameManager.current_level_data.levelID < 10000 ||
-					   (GameManager.current_level_data.levelID > 10000 && GameManager.game_spLvlInfo.IsOpen()))
+					   (GameManager.current_level_data.levelID >= 10000 && GameManager.game_spLvlInfo.IsOpen()))
 						GameManager.game_user.SetLevelRecord( rec );
 					
 					Dictionary<string, string > eventInfo = new Dictionary<string, string>(); 
