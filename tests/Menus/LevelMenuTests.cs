@@ -123,6 +123,19 @@ public class LevelMenuTests : System.IDisposable
 		Assert.Contains(GameServer.Events, e => e["eventID"] == "level_continue" && e["parameters"].Contains("\"continue\":\"NO\""));
 	}
 
+	[Fact] // Job 8: a second press of continue while the paid one plays charges nothing more.
+	public void ContinueChargesOnce()
+	{
+		Die(OnlyJesus());
+		GameManager.game_user.user_coins = 250;
+		MenuScene.Click("Menu.Continue", "ContinueYes_click");
+		Host.Step();
+		MenuScene.Click("Menu.Continue", "ContinueYes_click");
+		Host.RunSeconds(1.5f);
+		Assert.Equal(150, GameManager.game_user.user_coins);
+		Assert.False(MainMenu.IsMenuOpen(null) || LevelManager.IsLevelEnded());
+	}
+
 	[Fact] // Job 8: declining to continue goes straight on to game over.
 	public void ContinueNoEndsTheLevel()
 	{
@@ -130,6 +143,18 @@ public class LevelMenuTests : System.IDisposable
 		MenuScene.Click("Menu.Continue", "ContinueNo_click");
 		Host.RunSeconds(1f);
 		Assert.True(MenuScene.Open("Menu.GameOver") && !MenuScene.Open("Menu.Continue"));
+	}
+
+	[Fact] // Job 8: short of coins in the first second, the coin shop closed lets the countdown run on to game over.
+	public void ContinueCountsOnAfterTheShopCloses()
+	{
+		Die(OnlyJesus());
+		GameManager.game_user.user_coins = 50;
+		MenuScene.Click("Menu.Continue", "ContinueYes_click");
+		Host.Step();
+		MainMenu.HideMenu("Menu.CoinShop");
+		Host.RunSeconds(12f);
+		Assert.True(MenuScene.Open("Menu.GameOver"));
 	}
 
 	[Fact] // Job 22: the level's end dialog types its lines, skips ahead, brings in the speakers and, closed, goes on to the results.
@@ -200,6 +225,21 @@ public class LevelMenuTests : System.IDisposable
 		LevelManager.level_points = points;
 		for (int i = 0; i < 3; i++) LevelManager.EnemyKilled(hero);
 		Host.RunSeconds(12f);
+	}
+
+	[Fact] // Job 6: the special event's level won while the event is open saves its record, which the event's ranking reads.
+	public void PostGameSavesTheSpecialEventRecord()
+	{
+		MenuScene.BootLevel(null, () => {
+			foreach (string n in new[] { "Background", "Deco", "Projectiles", "Spawners" }) new GameObject(n);
+			foreach (string h in new[] { "Jesus", "Judas" }) { GameObject p = (GameObject)Object.Instantiate(Resources.Load("Players/" + h + "Player")); p.name = h; p.transform.parent = GameObject.Find("LevelLayers/Heros").transform; }
+			new GameObject("SpecialEvent").AddComponent<SpecialLvlLoader>(); }, 10000);
+		var ev = System.Text.Json.Nodes.JsonNode.Parse(ConfigManager.ReadConfigFile("specialEvent/special_data.json")).AsObject();
+		ev["dateTimeStart_str"] = System.DateTime.Now.AddHours(-1).ToString("MM/dd/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+		ConfigManager.SaveEncryptedConfig(Application.persistentDataPath + "/Configs/specialEvent/special_data.json", ev.ToJsonString());
+		GameManager.game_spLvlInfo.LoadSpecialLevelData();
+		Win(LevelScene.Load(), 6000);
+		Assert.True(GameManager.game_user.GetLevelRecord(10000).points >= 6000);
 	}
 
 	[Fact] // Job 6: retry replays the level with the hero it began with; a poorer second run keeps the best record.

@@ -33,6 +33,7 @@ public class mUICounter : MonoBehaviour {
 	}
 	
 	public void ClearCounter() {
+		foreach (SpriteRenderer digit in sprite_display) Destroy(digit.gameObject);
 		sprite_display.Clear();
 	}
 	
@@ -112,7 +113,7 @@ public class mUICounter : MonoBehaviour {
 	void Update () {
 		if ( number_display != prev_display ) {
 			// start playing the sound
-			if ( counterSound ){
+			if ( counterSound && last_change < 0 ){
 				currentSound = AudioManager.PlaySound(counterSound, false, "SFX");
 			}
 			

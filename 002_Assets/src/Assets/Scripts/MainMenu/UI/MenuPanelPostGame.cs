@@ -179,7 +179,7 @@ public class MenuPanelPostGame : MenuPanel
 				{
 					updating_text.text += "%"; //show hp as a percentage
 				}
-				else if (panel_phase == 6) //weapons
+				else if (panel_phase == 5) //weapons
 				{
 					updating_text.text = string.Empty;
 					for (int w = 0; w < inter_display; w++)
@@ -341,7 +341,7 @@ public class MenuPanelPostGame : MenuPanel
 					rec.stars = LevelManager.level_points > GameManager.game_level_data.levelStarFull ? 3 : (LevelManager.level_points > (GameManager.game_level_data.levelStarFull * GameManager.game_level_data.levelStarMargin)?2:1);
 					
 					if( GameManager.current_level_data.levelID < 10000 ||
-					   (GameManager.current_level_data.levelID > 10000 && GameManager.game_spLvlInfo.IsOpen()))
+					   (GameManager.current_level_data.levelID >= 10000 && GameManager.game_spLvlInfo.IsOpen()))
 						GameManager.game_user.SetLevelRecord( rec );
 					
 					Dictionary<string, string > eventInfo = new Dictionary<string, string>(); 
