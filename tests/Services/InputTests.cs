@@ -142,7 +142,7 @@ public class InputTests
 		NoErrors();
 	}
 
-	[Fact] // The scroll strip follows the drag and, let go, springs to the item it was dragged to.
+	[Fact] // The scroll strip follows the drag and, let go, springs to the item it was dragged to; sent back to it, or to the last item left, it glides there.
 	public void ScrollStripSnapsToTheDraggedItem()
 	{
 		World.Reset();
@@ -168,6 +168,16 @@ public class InputTests
 		Input.SetTouches();
 		Host.Run(300);
 		Assert.Equal(1, strip.last_selected);
+		Assert.Equal(-3f, strip.transform.localPosition.x, 2);
+		strip.transform.localPosition = new Vector3(-3.6f, 0, 0);
+		strip.GoTo(1, false);
+		Host.Run(120);
+		Assert.Equal(-3f, strip.transform.localPosition.x, 2);
+		strip.GoTo(2, true);
+		Host.Run(60);
+		Object.DestroyImmediate(strip.transform.FindChild("item_2").gameObject);
+		strip.ParseChildrenItems();
+		Host.RunSeconds(0.6f);
 		Assert.Equal(-3f, strip.transform.localPosition.x, 2);
 		NoErrors();
 	}

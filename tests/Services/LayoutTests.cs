@@ -67,7 +67,7 @@ public class LayoutTests
 		NoErrors();
 	}
 
-	[Fact] // A text's shadow copies it behind; a bar stretches to a share of the screen or of another widget; a path traces its sprites.
+	[Fact] // A text's shadow copies it behind; a bar stretches to a share of the screen or of another widget; a path traces its sprites; a panel sizes its borders as it wakes.
 	public void ShadowsStretchedBarsAndPaths()
 	{
 		World.Reset();
@@ -94,6 +94,10 @@ public class LayoutTests
 			path.pathSprite = Square(0.1f);
 			path.path_points.Add(new SpriteUIPath.PathControlPoint { point = new Vector2(0, 0), ctrl = new Vector2(1, 0) });
 			path.path_points.Add(new SpriteUIPath.PathControlPoint { point = new Vector2(4, 0), ctrl = new Vector2(1, 0) });
+			Make("panel").AddComponent<mUILayout>();
+			Make("panel/panel_bg").AddComponent<mUILayout>();
+			foreach (string b in new[] { "up", "dw", "lt", "rt" }) Make("panel/panel_border_" + b);
+			GameObject.Find("panel").AddComponent<mUIPanel>().panelSize = new Vector2(4, 3);
 		});
 		Host.Step();
 		TextMesh shadow = title.transform.FindChild("title_shadow").GetComponent<TextMesh>();
@@ -113,6 +117,7 @@ public class LayoutTests
 		path.steps = 0;
 		path.TracePath();
 		Assert.Equal(0, path.transform.childCount);
+		Assert.Equal(2f, GameObject.Find("panel/panel_bg").transform.localScale.y);
 		NoErrors();
 	}
 }
