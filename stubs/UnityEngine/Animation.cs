@@ -93,6 +93,8 @@ namespace UnityEngine
 			if (!float.IsNegativeInfinity(normalizedTime)) s.time = normalizedTime;
 			Put(layer < 0 ? 0 : layer, s);
 		}
+		// As in Unity 4, a deactivated Animator loses its state: here it goes back to no state.
+		internal void Rewind() { states.Clear(); }
 		void Put(int layer, AnimatorStateInfo s)
 		{
 			while (states.Count <= layer) states.Add(new AnimatorStateInfo());

@@ -716,6 +716,7 @@ namespace UnityEngine
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
 				if (mb != null && mb.awoken && mb.enabled && !mb.destroyed) Call(mb, "OnDisable");
+				if (c is Animator) ((Animator)c).Rewind();
 			}
 		}
 		internal static void ApplyActivation(List<KeyValuePair<GameObject, bool>> before)

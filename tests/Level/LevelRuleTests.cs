@@ -248,8 +248,8 @@ public class LevelRuleTests : System.IDisposable
 		Assert.True(System.Threading.Tasks.Task.Run(() => Host.Run(3)).Wait(5000));
 	}
 
-	[Fact] // StateHandler disabled: its states end (the hit one gives the body back to physics); enabled again with an empty query tag
-	public void ADisabledHeroEndsItsStatesAndIgnoresAnEmptyQueryTag()
+	[Fact] // StateHandler disabled: its states end (the hit one gives the body back to physics); enabled again in the state it left, they begin again; an empty query tag is skipped
+	public void ADisabledHeroEndsItsStatesAndBeginsThemAgainWhenEnabled()
 	{
 		GameObject hero = LevelScene.Start();
 		Rigidbody2D rb = hero.GetComponent<Rigidbody2D>();
@@ -262,6 +262,13 @@ public class LevelRuleTests : System.IDisposable
 		hero.SetActive(true);
 		LevelScene.Play(hero, "idle", "idle");
 		Assert.True(sh.QueryAction("CanMove"));
+		hero.SetActive(false);
+		hero.SetActive(true);
+		LevelScene.Play(hero, "idle", "idle");
+		float x = hero.transform.position.x;
+		Input.SetAxis("joystick_move.x", 1f);
+		Host.RunSeconds(0.5f);
+		Assert.InRange(hero.transform.position.x - x, 0.8f, 1.1f);
 	}
 
 	[Fact] // StateControlInput on a hero without ActionMove: no error each frame

@@ -137,6 +137,7 @@ public class StateHandler : MonoBehaviour
     {
       force_states[i].EndState();
     }
+    prev_state = prev_tag = 0;
     InitHandler();
   }
 
