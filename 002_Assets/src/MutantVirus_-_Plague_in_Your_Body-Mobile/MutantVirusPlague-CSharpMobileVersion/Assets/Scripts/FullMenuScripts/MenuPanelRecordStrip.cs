@@ -312,7 +312,7 @@ public class MenuPanelRecordStrip : MenuPanel {
 					local_login = player_logins["local"];
 				}
 				if (local_login==null) {
-					return;
+					continue;
 				}
 					GameObject new_friend = Instantiate(record_box_tpl) as GameObject;
 					new_friend.name = "user_"+local_login.id;
