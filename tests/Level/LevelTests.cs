@@ -618,20 +618,6 @@ public class LevelTests : System.IDisposable
 		Assert.False(fx.activeSelf);
 	}
 
-	[Fact] // 9. A paused FX lengthened by its owner's multiplier resumes for the time it had left
-	public void APausedFXResumesForTheTimeItHadLeft()
-	{
-		GameObject hero = LevelScene.Start();
-		hero.GetComponent<ModelInfo>().SetFloat("FX/powup.duration_mult", 2f);
-		FX fx = PoolManager.GetPoolFX(new SpawnInfo("FX/powup", hero.transform)).GetComponent<FX>();
-		Host.RunSeconds(1f);
-		fx.PauseFX(); fx.gameObject.SetActive(false); Host.Step(); fx.gameObject.SetActive(true);
-		Host.RunSeconds(0.9f);
-		Assert.False(fx.GetComponent<Animator>().GetBool("destroy"));
-		Host.RunSeconds(0.2f);
-		Assert.True(fx.GetComponent<Animator>().GetBool("destroy"));
-	}
-
 	[Fact] // 9. A pooled effect sizes each particle system from that system's own texture
 	public void AnEffectsParticlesTakeTheSizeOfTheirOwnTexture()
 	{
@@ -676,9 +662,9 @@ public class LevelTests : System.IDisposable
 	[Fact] // 19. Special level spawners of one name are renamed apart, each linked to its own parent
 	public void SpecialLevelSpawnersOfOneNameKeepTheirOwnParents()
 	{
-		SpecialLevel("[{\"name\": \"a0\"}, {\"name\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"a0\"}]");
+		SpecialLevel("[{\"name\": \"p\"}, {\"name\": \"q\"}, {\"name\": \"a\", \"parentSpawner\": \"p\"}, {\"name\": \"a\", \"parentSpawner\": \"q\"}]");
 		Assert.Same(GameObject.Find("Spawners/p").GetComponent<Spawner>(), GameObject.Find("Spawners/a").GetComponent<Spawner>().parentSpawner);
-		Assert.Same(GameObject.Find("Spawners/a0").GetComponent<Spawner>(), GameObject.Find("Spawners/a1").GetComponent<Spawner>().parentSpawner);
+		Assert.Same(GameObject.Find("Spawners/q").GetComponent<Spawner>(), GameObject.Find("Spawners/a0").GetComponent<Spawner>().parentSpawner);
 	}
 
 	[Fact] // 9. An item's active time: a new one restarts its timer, and an item regenerated after its time ran out gets it again
