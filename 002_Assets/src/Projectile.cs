@@ -257,7 +257,7 @@ public class Projectile : MonoBehaviour {
 			_spwnInfo.spawnParent = null;
 			
 			GameObject fxobj = PoolManager.GetPoolFX(_spwnInfo);
-			fxobj.transform.position = base.transform.position;
+			fxobj.transform.position = transform.position;
 		}
 	}
 	

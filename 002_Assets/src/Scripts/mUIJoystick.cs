@@ -70,7 +70,7 @@ public class mUIJoystick : MonoBehaviour, mUITouchAxis {
 		Vector3 final_pos = new Vector3(0,0,-0.001f);
 		Vector2[] joy_clicks = InputTouchManager.GetAllAxisClicks(joystickName);
 		if (joy_clicks.Length > 0 ) {
-			final_pos = (Vector3)Camera.main.ScreenToWorldPoint(joy_clicks[0]) - _transform.position;
+			final_pos = Camera.main.ScreenToWorldPoint(joy_clicks[0]) - _transform.position;
 		}
 		
 		final_pos.x = final_pos.x * joyRadius/joyRange.x;

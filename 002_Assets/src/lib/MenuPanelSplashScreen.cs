@@ -43,7 +43,7 @@ public class MenuPanelSplashScreen : MonoBehaviour {
 		AudioManager.PlayMusic(MainMenu.GetMainMenuMusic());
 		
 		// Deactivate facebook button if user its already connected
-		WeldaTor.Social.FacebookSocialPlatform facebook_pltm = (WeldaTor.Social.FacebookSocialPlatform)(object)SocialManager.GetPlatform("facebook");
+		WeldaTor.Social.FacebookSocialPlatform facebook_pltm = (WeldaTor.Social.FacebookSocialPlatform)SocialManager.GetPlatform("facebook");
 		bool is_connected = (facebook_pltm != null) && (facebook_pltm.localUser != null) && (facebook_pltm.localUser.authenticated); 
 		transform.FindChild("fb_button").gameObject.SetActive(!is_connected);
 	}

@@ -633,21 +633,21 @@ public class GameManager : MonoBehaviour
                 int js_pos = perk_key.IndexOf("_js");
                 int jd_pos = perk_key.IndexOf("_jd");
 
-                if (js_pos > -1 && (bool)LevelManager.jesus_model)
+                if (js_pos > -1 && LevelManager.jesus_model)
                 {
                     DebugConsole.Log("Jesus "+perk_key+" "+perk_effects[perk_key]);
                     _model_jesus.SetFloat(perk_key.Remove(js_pos), perk_effects[perk_key]);
                 }
-                else if (jd_pos > -1 && (bool)LevelManager.judas_model)
+                else if (jd_pos > -1 && LevelManager.judas_model)
                 {
                     DebugConsole.Log("Judas "+ perk_key +" " + perk_effects[perk_key]);
                     _model_judas.SetFloat(perk_key.Remove(jd_pos), perk_effects[perk_key]);
                 }
                 else
                 {
-                    if ((bool)LevelManager.jesus_model)
+                    if (LevelManager.jesus_model)
                         _model_jesus.SetFloat(perk_key, perk_effects[perk_key]);
-                    if ((bool)LevelManager.judas_model)
+                    if (LevelManager.judas_model)
                         _model_judas.SetFloat(perk_key, perk_effects[perk_key]);
                 }
             }
@@ -662,17 +662,17 @@ public class GameManager : MonoBehaviour
         {
             if (GameManager.game_user.HasPerkGrade("perk_relic_more_health"))
             {
-                if ((bool)LevelManager.jesus_model)
+                if (LevelManager.jesus_model)
                     _model_jesus.SetFloat("health", _model_jesus.GetFloat("health") * 1.25f);
-                if ((bool)LevelManager.judas_model)
+                if (LevelManager.judas_model)
                     _model_judas.SetFloat("health", _model_judas.GetFloat("health") * 1.25f);
             }
 
             if (GameManager.game_user.HasPerkGrade("perk_relic_more_power"))
             {
-                if ((bool)LevelManager.jesus_model)
+                if (LevelManager.jesus_model)
                     _model_jesus.SetFloat("power.damage_mult", _model_jesus.GetFloat("power.damage_mult") * 1.25f);
-                if ((bool)LevelManager.judas_model)
+                if (LevelManager.judas_model)
                     _model_judas.SetFloat("power.damage_mult", _model_judas.GetFloat("power.damage_mult") * 1.25f);
             }
         }
@@ -1144,7 +1144,7 @@ public class GameManager : MonoBehaviour
         load_menu_panel = (with_profile) ? "Menu.JudasProfile" : string.Empty;
 
         load.Disappear();
-        while ((bool)load)
+        while (load)
             yield return null;
         Resources.UnloadUnusedAssets();
         TryNotifSpecialEvent();

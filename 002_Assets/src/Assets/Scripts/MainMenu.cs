@@ -368,7 +368,7 @@ public class MainMenu : MonoBehaviour
 
     tr = transform.FindChild("Menu.SoulsBar/souls_saved_panel/souls_bar_day");
     if (souls_day_sprite == null && tr)
-      souls_day_sprite = tr.renderer.renderer as SpriteRenderer;
+      souls_day_sprite = tr.renderer as SpriteRenderer;
 
     tr = transform.FindChild("Menu.DailyKills");
     if (souls_day_icons == null || souls_day_icons.Length == 0)

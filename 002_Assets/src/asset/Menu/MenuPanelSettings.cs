@@ -177,7 +177,7 @@ public class MenuPanelSettings : MenuPanel {
 				forceUpdate = true;
 			}
 			else {
-				((WeldaTor.Social.FacebookSocialUser)(object)fb_user).UnAuthenticate();
+				((WeldaTor.Social.FacebookSocialUser)fb_user).UnAuthenticate();
 				GameManager.game_user.user_image = 1;
 			}
 		}

@@ -112,7 +112,7 @@ namespace WeldaTor.Social
 			}
 			else
 			{
-				Dictionary<string, object> data = (Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
+				Dictionary<string, object> data = (Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text);
 				Dictionary<string, object> profile = (Dictionary<string, object>)(data["data"]);
 				
 				object obj_image_url = null;

@@ -74,7 +74,7 @@ namespace WeldaTor.Social
 			}
 			else
 			{
-				Dictionary<string, object> data = (Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
+				Dictionary<string, object> data = (Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text);
 				Dictionary<string, object> profile = (Dictionary<string, object>)(data["data"]);
 
 				object obj_image_url = null;
@@ -217,8 +217,8 @@ namespace WeldaTor.Social
 			{
 				FB_lastResponse = "User Info OK: " + result.Text;
 
-				intern_id = 	(string)((Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>)["id"];
-				intern_userName =  (string)((Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>)["name"];
+				intern_id = 	(string)((Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text))["id"];
+				intern_userName =  (string)((Dictionary<string, object>)Facebook.MiniJSON.Json.Deserialize(result.Text))["name"];
 
 				log_stat = true;
 

@@ -283,7 +283,7 @@ public class GameUI : MonoBehaviour {
 
         // Boss UI Health Bar
         if (!health_boss_bar_t) {
-            health_boss_bar_t = base.transform.Find("health_boss_bar");
+            health_boss_bar_t = transform.Find("health_boss_bar");
         }
         if (health_boss_bar_t && !health_boss_bar_t.gameObject.activeSelf && LayerManager.GetChildCount("Bosses") > 0) {
             ConnectBossHealthBar();

@@ -74,7 +74,7 @@ public class MenuPanelEndGameScreen : MenuPanel
 		myPoints.GetComponent<mUILayout>().SetDirty(false);
 		
 		phrase = transform.FindChild("end_phrase_lbl").GetComponent<TextMesh>();
-		current_idx = (int)Random.Range(0, phraseCodes.Length);
+		current_idx = Random.Range(0, phraseCodes.Length);
 		NextPhrase_click();
 		
 	}
