@@ -168,11 +168,11 @@ public class MapSpotLevel : MonoBehaviour
     // Update thumbnail
     if (open)
     {
-      if (cond_miracle) new_spot_sprite = parent_map.spotTypeThumbs[5];
-      else if (_gld.isBonus) new_spot_sprite = parent_map.spotTypeThumbs[6];
+      if (cond_miracle) new_spot_sprite = parent_map.spotTypeThumbs[(int)GameManager.GameLevelData.MapSpotType.miracle];
+      else if (_gld.isBonus) new_spot_sprite = parent_map.spotTypeThumbs[(int)GameManager.GameLevelData.MapSpotType.duel];
       else if (_gld.isSpecialEvent)
       {
-        new_spot_sprite = parent_map.spotTypeThumbs[24];
+        new_spot_sprite = parent_map.spotTypeThumbs[(int)GameManager.GameLevelData.MapSpotType.special_event];
         if (GameManager.game_spLvlInfo.IsOpen() && !spEvActive.gameObject.activeInHierarchy) { spEvActive.gameObject.SetActive(true); }
         else if (!GameManager.game_spLvlInfo.IsOpen() && spEvActive.gameObject.activeInHierarchy) { spEvActive.gameObject.SetActive(false); }
       }

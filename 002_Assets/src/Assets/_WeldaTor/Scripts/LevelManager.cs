@@ -486,8 +486,8 @@ public class LevelManager : MonoBehaviour {
         Vector3 _new_player_pos = CameraAdaptable.cam_t.position;
         _new_player_pos.z = 0f;
 
-		bool create_jesus = (GameManager.CharsAvailableCurrPlatform == 0 || GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.OnlyJesus);
-		bool create_judas = (GameManager.CharsAvailableCurrPlatform == 0 || GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.OnlyJudas);
+		bool create_jesus = (GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.BothCharacters || GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.OnlyJesus);
+		bool create_judas = (GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.BothCharacters || GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.OnlyJudas);
 
 		if (GameManager.current_level_data.isSpecialEvent) {
 			switch( GameManager.current_level_data.charactersAvailable ) {

@@ -442,7 +442,7 @@ public class GameUI : MonoBehaviour {
     // Switch character button
     public void SwitchCharacter_click() {
         if (LevelManager.game_player.GetComponent<SetupCharacter>().GetStateHandler().QueryAction("IsSpecialAttack") || !LevelManager.canSwitchChar || LevelManager.IsLevelEnded() || LevelManager.isDoingSwitchChar || TimeManager.pause_game) {
-            if (!LevelManager.canSwitchChar && GameManager.CharsAvailableCurrPlatform == 0) {
+            if (!LevelManager.canSwitchChar && GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.BothCharacters) {
                 AudioManager.PlaySound(noSwitchCharSound, false, "SFX");
             }
             return;
@@ -459,7 +459,7 @@ public class GameUI : MonoBehaviour {
         switch (GameManager.game_user.char_selected) {
             case 0:
                 if (immediate) {
-                    if (GameManager.CharsAvailableCurrPlatform == 0 && GameManager.current_level_data.charactersAvailable == 0) {
+                    if (GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.BothCharacters && GameManager.current_level_data.charactersAvailable == GameManager.GameLevelData.CharactersAvailableType.BothCharacters) {
                         _instance.ui_avatars_anim.Play("UI_avatar_JesusACT_JudasWAIT");
                     } else {
                         _instance.ui_avatars_anim.Play("UI_avatar_OnlyJesus");
@@ -518,7 +518,7 @@ public class GameUI : MonoBehaviour {
                 break;
             case 1:
                 if (immediate) {
-                    if (GameManager.CharsAvailableCurrPlatform == 0 && GameManager.current_level_data.charactersAvailable == 0) {
+                    if (GameManager.CharsAvailableCurrPlatform == GameManager.GameLevelData.CharactersAvailableType.BothCharacters && GameManager.current_level_data.charactersAvailable == GameManager.GameLevelData.CharactersAvailableType.BothCharacters) {
                         _instance.ui_avatars_anim.Play("UI_avatar_JudasACT_JesusWAIT");
                     } else {
                         _instance.ui_avatars_anim.Play("UI_avatar_OnlyJudas");
