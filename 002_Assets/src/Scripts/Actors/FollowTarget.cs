@@ -70,16 +70,16 @@ public class FollowTarget : MonoBehaviour {
 		
 		if (secureZone.width != 0.0f && secureZone.height != 0.0f && collisionZone.width != 0.0f && collisionZone.height != 0.0f) {
 			//Level Collisions
-			GameObject _left_collision = GameObject.Find("LevelCollisionUp");
-			if (!_left_collision) {
-				_left_collision = new GameObject("LevelCollisionUp");
-				_left_collision.tag = "LevelCollision";
-				_left_collision.layer = 12;
-				_left_collision.AddComponent<BoxCollider2D>();
-				_left_collision.AddComponent<GameElement>();
+			GameObject _up_collision = GameObject.Find("LevelCollisionUp");
+			if (!_up_collision) {
+				_up_collision = new GameObject("LevelCollisionUp");
+				_up_collision.tag = "LevelCollision";
+				_up_collision.layer = 12;
+				_up_collision.AddComponent<BoxCollider2D>();
+				_up_collision.AddComponent<GameElement>();
 			}
-			_left_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionZone.width, collisionDeltaSize);
-			_left_collision.transform.position = new Vector3(collisionZone.x, collisionZone.y + collisionZone.height / 2 + collisionDeltaSize / 2, 0.0f);
+			_up_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionZone.width, collisionDeltaSize);
+			_up_collision.transform.position = new Vector3(collisionZone.x, collisionZone.y + collisionZone.height / 2 + collisionDeltaSize / 2, 0.0f);
 			
 			GameObject _down_collision = GameObject.Find("LevelCollisionDown");
 			if (!_down_collision) {
@@ -92,27 +92,27 @@ public class FollowTarget : MonoBehaviour {
 			_down_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionZone.width, collisionDeltaSize);
 			_down_collision.transform.position = new Vector3(collisionZone.x, collisionZone.y - collisionZone.height / 2 - collisionDeltaSize / 2, 0.0f);
 			
-			GameObject _right_collision = GameObject.Find("LevelCollisionLeft");
+			GameObject _left_collision = GameObject.Find("LevelCollisionLeft");
+			if (!_left_collision) {
+				_left_collision = new GameObject("LevelCollisionLeft");
+				_left_collision.tag = "LevelCollision";
+				_left_collision.layer = 13;
+				_left_collision.AddComponent<BoxCollider2D>();
+				_left_collision.AddComponent<GameElement>();
+			}
+			_left_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionDeltaSize, collisionZone.height + 2 * collisionDeltaSize);
+			_left_collision.transform.position = new Vector3(collisionZone.x - collisionZone.width / 2 - collisionDeltaSize / 2, collisionZone.y, 0.0f);
+			
+			GameObject _right_collision = GameObject.Find("LevelCollisionRight");
 			if (!_right_collision) {
-				_right_collision = new GameObject("LevelCollisionLeft");
+				_right_collision = new GameObject("LevelCollisionRight");
 				_right_collision.tag = "LevelCollision";
 				_right_collision.layer = 13;
 				_right_collision.AddComponent<BoxCollider2D>();
 				_right_collision.AddComponent<GameElement>();
 			}
 			_right_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionDeltaSize, collisionZone.height + 2 * collisionDeltaSize);
-			_right_collision.transform.position = new Vector3(collisionZone.x - collisionZone.width / 2 - collisionDeltaSize / 2, collisionZone.y, 0.0f);
-			
-			GameObject _up_collision = GameObject.Find("LevelCollisionRight");
-			if (!_up_collision) {
-				_up_collision = new GameObject("LevelCollisionRight");
-				_up_collision.tag = "LevelCollision";
-				_up_collision.layer = 13;
-				_up_collision.AddComponent<BoxCollider2D>();
-				_up_collision.AddComponent<GameElement>();
-			}
-			_up_collision.GetComponent<BoxCollider2D>().size = new Vector2(collisionDeltaSize, collisionZone.height + 2 * collisionDeltaSize);
-			_up_collision.transform.position = new Vector3(collisionZone.x +  collisionZone.width / 2 + collisionDeltaSize / 2, collisionZone.y, 0.0f);
+			_right_collision.transform.position = new Vector3(collisionZone.x +  collisionZone.width / 2 + collisionDeltaSize / 2, collisionZone.y, 0.0f);
 		} 
 		
 		Ymin = (secureZone.y - secureZone.height / 2);

@@ -21,7 +21,7 @@ namespace WeldaTor.Social
 			}
 		}
 		
-		public ILocalUser localUser { get { if(_gc_instance != null){ILocalUser log_user = _gc_instance.localUser; return log_user;} else{return null;} }}
+		public ILocalUser localUser { get { if(_gc_instance != null){return _gc_instance.localUser;} else{return null;} }}
 		
 		public void Authenticate (ILocalUser log_user, System.Action<bool> callback)
 		{

@@ -51,8 +51,8 @@ public class MenuPanelEndGameScreen : MenuPanel
 			Texture2D userPhoto = localUser.image;
 			if(userPhoto){
 				SpriteRenderer sr = transform.FindChild("own_record_panel/menu_records_own_thumb").GetComponent<SpriteRenderer>();
-				Sprite defaultEnemy = Sprite.Create(userPhoto, new Rect(0,0,userPhoto.width,userPhoto.height), new Vector2(.5f,.5f), 180);
-				sr.sprite = defaultEnemy;
+				Sprite photoSprite = Sprite.Create(userPhoto, new Rect(0,0,userPhoto.width,userPhoto.height), new Vector2(.5f,.5f), 180);
+				sr.sprite = photoSprite;
 				sr.color = Color.white;
 				sr.transform.localScale = new Vector3(51.0f/userPhoto.width, 51.0f/userPhoto.height,1);
 				sr.GetComponent<mUILayout>().SetDirty(false);
@@ -105,8 +105,7 @@ public class MenuPanelEndGameScreen : MenuPanel
 	
 	void EndScreenPostFB_click()
 	{
-		string linkPublicadoFB = LocalizationManager.GetText("fb_post_link_android");
-		string linkPostFB = linkPublicadoFB;
+		string linkPostFB = LocalizationManager.GetText("fb_post_link_android");
 		FB.Feed(
 			string.Empty, 
 			linkPostFB, 
